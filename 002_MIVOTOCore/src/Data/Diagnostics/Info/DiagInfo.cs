@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Newtonsoft.Json;
+
+namespace MIVOTO.Core.Data.Diagnostics.Info
+{
+    /// <summary>
+    /// Property names are lowercase so they match the keys in the description JSON file directly.
+    /// </summary>
+    public class DiagInfo
+    {
+        public int primary { get; set; }
+        public int secondary { get; set; }
+        public string source { get; set; }
+        public string description { get; set; }
+    }
+
+    public class DiagInfos
+    {
+        public DiagInfo[] Diags { get; set; }
+
+        public static DiagInfos Load(Stream stream)
+        {
+            using (var reader = new StreamReader(stream))
+            {
+                var serializer = new JsonSerializer();
+                var out_ = (DiagInfos) serializer.Deserialize(reader, typeof(DiagInfos));
+                return out_;
+            }
+        }
+
+        public static DiagInfos Load(string filePath)
+        {
+            // The FileStream is disposed here and also by the StreamReader in the stream overload;
+            // disposing a stream twice is allowed.
+            using (var f_in = new FileStream(filePath, FileMode.Open))
+            {
+                return Load(f_in);
+            }
+        }
+
+        /// <summary>
+        /// Looks up a description by primary and secondary code. If several entries share the
+        /// primary code, an exact secondary match is needed. If there is one entry, it serves every
+        /// secondary code, and the secondary number is appended to its source.
+        /// </summary>
+        public DiagInfo GetDiagDetailInfo(int primary, int secondary)
+        {
+            var out_ = new DiagInfo();
+            // Diags must be non-null; a file that has no "Diags" key makes this throw.
+            IEnumerable<DiagInfo> filteredInfo = Diags.Where(d => d.primary == primary);
+
+            if (filteredInfo.Count() > 1)
+            {
+                // This branch can return null when no secondary matches, except for primary 1,
+                // which falls back to entry 01-00 when it exists.
+                out_ = filteredInfo.FirstOrDefault(p => p.secondary == secondary);
+
+                if (out_ == null && primary == 1)
+                {
+                    //Hack - if we didn't find a specific match (for things like vanguard 01-11) default to 01-00 if possible
+                    out_ = filteredInfo.FirstOrDefault(p => p.secondary == 0);
+                }
+            }
+            else
+            {
+                // At most one entry has this primary code, so any secondary code is accepted.
+                // Example: entry 5 with source "Pump" and request 5-3 gives the source "Pump 3".
+                DiagInfo tDiag = filteredInfo.FirstOrDefault();
+
+                if (tDiag != null)
+                {
+                    out_.primary = tDiag.primary;
+                    out_.secondary = secondary;
+                    out_.description = tDiag.description;
+                    out_.source = $"{tDiag.source} {secondary}";
+                }
+                else
+                {
+                    out_.primary = primary;
+                    out_.secondary = secondary;
+                    out_.description = "Unknown.  Contact MIVOTO.";
+                    out_.source = "Unknown Diagnostic.";
+                }
+            }
+
+            return out_;
+        }
+    }
+}

@@ -1,0 +1,16 @@
+namespace MIVOTO.Core.Data.MAP {
+    /// <summary>
+    /// Values are explicit, so a member may move without changing its number; there is no value
+    /// six-free gap.
+    /// </summary>
+    public enum MAPCommand {
+        Erase = 0,
+        Read = 1,
+        Write = 2,
+        StatusRequest = 3,
+        OperationCompleted = 4,
+        OperationFailed = 5,
+        BootLoad = 6,
+        EdcpGeneration = 7,
+    }
+}

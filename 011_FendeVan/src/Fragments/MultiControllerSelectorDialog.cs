@@ -1,0 +1,56 @@
+using System.Threading;
+using System.Threading.Tasks;
+using Android.Content;
+using Android.Support.V4.App;
+
+namespace FendeVan.Fragments
+{
+    /// <summary>
+    /// Lets the user pick one controller by name and returns the index tapped.
+    /// </summary>
+    public class MultiControllerSelectorDialog : DialogFragment
+    {
+        private readonly string[] _items;
+        private ManualResetEvent _waitHandle;
+        private int _selected;
+
+        public MultiControllerSelectorDialog(string[] items)
+        {
+            _items = items;
+        }
+
+        /// <summary>
+        /// The returned index is the position in the items array; the task finishes only when an
+        /// item is tapped, so closing the dialog any other way leaves it waiting.
+        /// </summary>
+        public async Task<int> ShowAsync(FragmentManager manager)
+        {
+            _waitHandle = new ManualResetEvent(false);
+            
+            Show(manager, "tag");
+
+            // WaitOne runs on a worker task because it blocks and the tap handler that releases it
+            // runs on the UI thread.
+            var t = new Task<int>(() =>
+            {
+                _waitHandle.WaitOne();
+                return _selected;
+            });
+            t.Start();
+            return await t;
+        }
+
+        public override Android.App.Dialog OnCreateDialog(Android.OS.Bundle savedInstanceState)
+        {
+            base.OnCreateDialog(savedInstanceState);
+            var builder = new Android.App.AlertDialog.Builder(Activity);
+            builder.SetTitle("Multiple Controllers Found: Select Target");
+            builder.SetItems(_items, (e, args) =>
+            {
+                _selected = args.Which;
+                _waitHandle.Set();
+            });
+            return builder.Create();
+        }
+    }
+}
