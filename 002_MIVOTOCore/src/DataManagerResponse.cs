@@ -1,5 +1,3 @@
-using MIVOTO.Core.DeviceModel.Specification;
-
 namespace MIVOTO.Core
 {
     public class DataManagerResponse

@@ -11,16 +11,16 @@ namespace MIVOTO.Tools.Diagnostics
             var strVal = "N/A";
             switch (status)
             {
-                case StatusCode.StatusEnum.ACTIVE:
+                case StatusCode.StatusEnum.Active:
                     strVal = "ACTIVE";
                     break;
-                case StatusCode.StatusEnum.PENDING:
+                case StatusCode.StatusEnum.ActivePending:
                     strVal = "PENDING";
                     break;
-                case StatusCode.StatusEnum.HISTORY:
+                case StatusCode.StatusEnum.History:
                     strVal = "HISTORY";
                     break;
-                case StatusCode.StatusEnum.PREVIOUSACTIVE:
+                case StatusCode.StatusEnum.Inactive:
                     strVal = "PREVIOUS ACTIVE";
                     break;
             }
@@ -34,25 +34,25 @@ namespace MIVOTO.Tools.Diagnostics
             var strVal = "N/A";
             switch (status)
             {
-                case State.StateEnum.ACTIVE:
+                case State.StateEnum.Active:
                     strVal = "ACTIVE";
                     break;
-                case State.StateEnum.PENDING:
+                case State.StateEnum.Pending:
                     strVal = "PENDING";
                     break;
-                case State.StateEnum.HISTORY:
+                case State.StateEnum.History:
                     strVal = "HISTORY";
                     break;
 
-                case State.StateEnum.PREVIOUSACTIVE:
+                case State.StateEnum.PreviousActive:
                     strVal = "PREVIOUS ACTIVE";
                     break;
 
-                case State.StateEnum.PREVIOUSPENDING:
+                case State.StateEnum.PreviousPending:
                     strVal = "PREVIOUS PENDING";
                     break;
 
-                case State.StateEnum.RECONFIRMACTIVE:
+                case State.StateEnum.ReconfirmingActive:
                     strVal = "RECONFIRM ACTIVE";
                     break;
             }

@@ -57,7 +57,7 @@ namespace MIVOTO.Comm.J1939.Gateway
                 //continuously read messages off of the receive queue
                 foreach (var packet in ReceiveQueue.GetConsumingEnumerable())
                 {
-                    if (packet.Status == ProtocolPacketStatus.Success)
+                    if (packet.Status == ProtocolPacketStatus.Ok)
                     {
                         HandleReceivedPacket(packet);
                     }
@@ -204,7 +204,7 @@ namespace MIVOTO.Comm.J1939.Gateway
                             // from every chunk.
                             returnPacket = new ProtocolPacket(ComponentElinkBlockData.Parse(_gatewaySession.DataOut));
                             var dataStatus = ComponentElinkBlockData.Parse(_gatewaySession.DataOut).Status;
-                            if (dataStatus == ComponentElinkBlockData.ComponentCommandStatus.Success || dataStatus == ComponentElinkBlockData.ComponentCommandStatus.Error)
+                            if (dataStatus == ComponentElinkBlockData.ComponentCommandStatus.SUCCESS || dataStatus == ComponentElinkBlockData.ComponentCommandStatus.FAILED)
                             {
                                 isSessionComplete = true;
                             }

@@ -63,7 +63,7 @@ namespace MIVOTO.Core.Data
         /// </summary>
         private void HandleReceive(IProtocolPacket rxPacket)
         {
-            if (rxPacket.Status == PacketStatus.Ok)
+            if (rxPacket.Status == ProtocolPacketStatus.Ok)
             {
                 if (rxPacket.MessageBody is LabVIEWMessageType)
                 {

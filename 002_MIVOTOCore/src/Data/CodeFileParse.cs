@@ -102,15 +102,15 @@ namespace MIVOTO.Core.Data
 
                 try
                 {
-                    // Lines are skipped until the begin marker. After that the flag stays set, so
-                    // the end-marker branch is never reached and reading continues to end of file.
-                    if (code.Contains("BEGIN SERVICE TOOL VARIABLE DECLARATIONS") || startFlagFound)
-                    {
-                        startFlagFound = true;
-                    }
-                    else if (code.Contains("END SERVICE TOOL VARIABLE DECLARATIONS"))
+                    // Lines are skipped until the begin marker, and reading stops at the end marker
+                    // that follows it.
+                    if (startFlagFound && code.Contains("END SERVICE TOOL VARIABLE DECLARATIONS"))
                     {
                         break;
+                    }
+                    else if (code.Contains("BEGIN SERVICE TOOL VARIABLE DECLARATIONS") || startFlagFound)
+                    {
+                        startFlagFound = true;
                     }
                     else
                     {

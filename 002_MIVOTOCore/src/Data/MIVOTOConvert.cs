@@ -386,7 +386,7 @@ namespace MIVOTO.Core.Data
                   byte[] bytesToReplace;
                   // String vectors are zero-filled to VectorLength first, so a shorter new text
                   // clears the old tail.
-                  if (current.Unit.ToLower().Equals("string"))
+                  if (current.Unit != null && current.Unit.ToLower().Equals("string"))
                   {
                      var bytesToFill = new byte[current.VectorLength];
                      System.Array.Clear(bytesToFill, 0, bytesToFill.Length);

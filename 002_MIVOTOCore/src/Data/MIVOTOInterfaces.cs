@@ -22,11 +22,6 @@ namespace MIVOTO.Core.Data
         CompatibilityFile FindCompatibilityFile(string compatibilityNumber, string baseSoftwarePartNumber);
     }
 
-    public interface IFindControllersHandler
-    {
-        FindControllersResponse Execute(List<uint> targetAddresses);
-    }
-
     public interface IGetControllerInfoHandler
     {
         ControllerInformationObject Execute();

@@ -67,7 +67,7 @@ namespace MIVOTO.Core.Data
                };
                _commHandler.SetTargetId(addr);
                DataManagerResponse readResponse = _commHandler.DataManager(mtRead);
-               if (readResponse.MivotoStatus != MIVOTODataLinkException.ExceptionReason.Success)
+               if (readResponse.MivotoStatus != MIVOTOStatusType.DataOK)
                {
                   // Used to determine supported protocol
                   if (readResponse.ErrorInformation != null)
@@ -75,7 +75,7 @@ namespace MIVOTO.Core.Data
                   // Each address gets at most one retry. Any error text from the first failure is
                   // kept even if the retry succeeds.
                   readResponse = _commHandler.DataManager(mtRead); //Sometimes we need to retry.
-                  if (readResponse.MivotoStatus != MIVOTODataLinkException.ExceptionReason.Success)
+                  if (readResponse.MivotoStatus != MIVOTOStatusType.DataOK)
                      continue;
                }
 

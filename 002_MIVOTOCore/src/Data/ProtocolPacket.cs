@@ -1,4 +1,3 @@
-using MIVOTO.Core.Communications;
 using System;
 
 namespace MIVOTO.Core.Data

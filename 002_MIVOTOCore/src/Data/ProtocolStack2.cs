@@ -6,7 +6,6 @@
  */
 using System;
 using System.Collections.Generic;
-using MIVOTO.Core.Logging.Interfaces;
 using NLog;
 
 namespace MIVOTO.Core.Data

@@ -65,7 +65,7 @@ namespace MIVOTO.Core.Extensions
             }
         }
 
-        public static string Strip(this string s, string[] stripItems)
+        public static string Strip(this string s, params string[] stripItems)
         {
             return stripItems.Aggregate(s, (current, x) => current.Replace(x, ""));
         }

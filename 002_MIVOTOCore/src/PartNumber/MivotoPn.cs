@@ -349,9 +349,8 @@ namespace MIVOTO.Core.PartNumber
                 uint prodCode;
                 if (Regex.IsMatch(partNumberString, Pattern))
                 {
-                    // Drops the first character as the letter, but with MissingLetter this drops a
-                    // leading digit.
-                    prodCode = Convert.ToUInt32(splitPN[0].Substring(1));
+                    // The product code is the last four digits, after the letter if there is one.
+                    prodCode = Convert.ToUInt32(splitPN[0].Substring(splitPN[0].Length - 4));
                 }
                 else
                 {

@@ -31,12 +31,12 @@ namespace MIVOTO.Core.PartNumber
             public static Result<VariantType> Create(int value)
             {
                 if (value < 0)
-                    return Result.Fail<VariantType>("Value must not be negative.");
+                    return Result.Failure<VariantType>("Value must not be negative.");
 
                 if (value > 9999)
-                    return Result.Fail<VariantType>("Value cannot be greater than 9999");
+                    return Result.Failure<VariantType>("Value cannot be greater than 9999");
 
-                return Result.Ok(new VariantType(value));
+                return Result.Success(new VariantType(value));
             }
 
             protected override bool EqualsCore(VariantType other)
@@ -80,12 +80,12 @@ namespace MIVOTO.Core.PartNumber
             public static Result<RevisionType> Create(string value)
             {
                 if (string.IsNullOrWhiteSpace(value))
-                    return Result.Fail<RevisionType>("Should not be empty.");
+                    return Result.Failure<RevisionType>("Should not be empty.");
 
                 if (!Regex.IsMatch(value, @"^[A-Za-z]{1}$"))
-                    return Result.Fail<RevisionType>("Revision must contain a alphabetic letter (A-Z).");
+                    return Result.Failure<RevisionType>("Revision must contain a alphabetic letter (A-Z).");
 
-                return Result.Ok(new RevisionType(value.ToUpper()));
+                return Result.Success(new RevisionType(value.ToUpper()));
             }
 
             protected override bool EqualsCore(RevisionType other)
@@ -184,7 +184,7 @@ namespace MIVOTO.Core.PartNumber
 
 
             if (!matches.Success)
-                return Result.Fail<ProductPartNumber>("Not a product part number.");
+                return Result.Failure<ProductPartNumber>("Not a product part number.");
 
 
             // Group 2 matches for either assembly form and group 3 only for the PA form, so
@@ -196,14 +196,14 @@ namespace MIVOTO.Core.PartNumber
             if (!isOldFormatProgrammedAssembly)
             {
                 string revision = matches.Groups[7].Success && matches.Groups[7].Value != "" ? matches.Groups[7].Value : "";
-                return Result.Ok(new ProductPartNumber(hardwarePartNumberWithoutSuffix, revision));
+                return Result.Success(new ProductPartNumber(hardwarePartNumberWithoutSuffix, revision));
             }
 
             // The older form has no revision letter, so A is assigned, e.g. 1234567890PA07 gives
             // variant 7 and revision A.
             if (isCommonProgrammedAssembly)
             {
-                return Result.Ok(new ProductPartNumber(
+                return Result.Success(new ProductPartNumber(
                     hardwarePartNumberWithoutRev: hardwarePartNumberWithoutSuffix,
                     revision: "A",
                     variant: Convert.ToInt32(matches.Groups[4].Value),
@@ -211,7 +211,7 @@ namespace MIVOTO.Core.PartNumber
             }
 
             // Current form, e.g. 1234567890P0012B gives variant 12 and revision B.
-            return Result.Ok(new ProductPartNumber(
+            return Result.Success(new ProductPartNumber(
                 hardwarePartNumberWithoutRev: hardwarePartNumberWithoutSuffix,
                 revision: matches.Groups[6].Value,
                 variant: Convert.ToInt32(matches.Groups[5].Value),
@@ -230,19 +230,19 @@ namespace MIVOTO.Core.PartNumber
             var revisionResult = RevisionType.Create(revision);
 
             if (hardwarePartNumberResult.IsFailure)
-                return Result.Fail<ProductPartNumber>($"{nameof(hardwarePartNumber)}: {hardwarePartNumberResult.Error}");
+                return Result.Failure<ProductPartNumber>($"{nameof(hardwarePartNumber)}: {hardwarePartNumberResult.Error}");
 
             if (hardwarePartNumberResult.Value.Type != ProductPartNumber.PartNumberType.Hardware)
-                return Result.Fail<ProductPartNumber>("Not a hardware part number.");
+                return Result.Failure<ProductPartNumber>("Not a hardware part number.");
 
             if (variantResult.IsFailure)
-                return Result.Fail<ProductPartNumber>($"{variantResult.Error}");
+                return Result.Failure<ProductPartNumber>($"{variantResult.Error}");
 
             if (revisionResult.IsFailure)
-                return Result.Fail<ProductPartNumber>($"{revisionResult.Error}");
+                return Result.Failure<ProductPartNumber>($"{revisionResult.Error}");
 
 
-            return Result.Ok(new ProductPartNumber(
+            return Result.Success(new ProductPartNumber(
                 hardwarePartNumberWithoutRev: hardwarePartNumberResult.Value.PartNumberWithoutRevision,
                 revision: revisionResult.Value,
                 variant: variantResult.Value,
@@ -257,7 +257,7 @@ namespace MIVOTO.Core.PartNumber
         public Result<ProductPartNumber> IncrementRevision()
         {
             if (this.Type != PartNumberType.ProgrammedAssembly)
-                return Result.Fail<ProductPartNumber>("Only Programmed Assemblies can increment revisions.");
+                return Result.Failure<ProductPartNumber>("Only Programmed Assemblies can increment revisions.");
 
             return CreatePAPartNumber(hardwarePartNumber: this.HardwarePartNumberWithoutRev,
                                       variant: this.Variant,
@@ -271,7 +271,7 @@ namespace MIVOTO.Core.PartNumber
         public Result<ProductPartNumber> IncrementVariant()
         {
             if (this.Type != PartNumberType.ProgrammedAssembly)
-                return Result.Fail<ProductPartNumber>("Only Programmed Assemblies can increment variants.");
+                return Result.Failure<ProductPartNumber>("Only Programmed Assemblies can increment variants.");
 
             return CreatePAPartNumber(hardwarePartNumber: this.HardwarePartNumberWithoutRev,
                                       variant: this.Variant + 1,

@@ -119,7 +119,7 @@ namespace MIVOTO.Core.PartNumber
         }
 
         /// <summary>
-        /// Writes EXA when IsExa is set, and D8 pads to at least eight digits, e.g. prefixed 12345
+        /// Writes EXA and eight digits when IsExa is set, else ten digits, e.g. prefixed 12345
         /// gives EXA00012345. The suffix is appended only after PartNumberWithoutSuffix has been
         /// captured.
         /// </summary>
@@ -130,7 +130,7 @@ namespace MIVOTO.Core.PartNumber
             if (IsExa)
                 stringBuilder.Append("EXA");
 
-            stringBuilder.AppendFormat("{0:D8}", PartNumber);
+            stringBuilder.AppendFormat(IsExa ? "{0:D8}" : "{0:D10}", PartNumber);
             PartNumberWithoutSuffix = stringBuilder.ToString();
 
             if (!string.IsNullOrEmpty(Suffix))

@@ -273,7 +273,7 @@ namespace MIVOTO.J1939.MAP
         /// <param name="errorText">The error text.</param>
         private void Done(string errorText)
         {
-            _mapSession.State = MAPState.Complete;
+            _mapSession.State = MAPState.Done;
             if (!string.IsNullOrEmpty(errorText))
             {
                 _mapSession.ErrorInformation = errorText;
@@ -346,27 +346,27 @@ namespace MIVOTO.J1939.MAP
         private void ProcessDM15Msg(J1939RxMsgType rxMsg)
         {
             MAResponseUnbundle(rxMsg);
-            // A NotAccepted status is the proceed reply. A seed of 0xFFFF means the device is
+            // A Proceed status with a seed of 0xFFFF means the device is
             // already unlocked; any other seed has to be answered with a computed key.
-            if (_mapSession.Status == MAPStatus.NotAccepted && _mapSession.SeedKey == 0xffff)
+            if (_mapSession.Status == MAPStatus.Proceed && _mapSession.SeedKey == 0xffff)
             {
                 DM15ProcessUnlockedProceed();
             }
-            else if (_mapSession.Status == MAPStatus.NotAccepted && _mapSession.SeedKey != 0xffff)
+            else if (_mapSession.Status == MAPStatus.Proceed && _mapSession.SeedKey != 0xffff)
             {
                 DM15ProcessLockedProceed();
             }
             else if (_mapSession.Status == MAPStatus.Busy)
             {
-                if (_mapSession.Error == MAPError.DeviceLocked && _mapSession.Command == MAPCommand.MapJobRead && _retryCount > 0)
+                if (_mapSession.Error == MAPError.DeviceLocked && _mapSession.Command == MAPCommand.Read && _retryCount > 0)
                 {
                     DM15ProcessUnlockedProceed();
                 }
-                else if (_mapSession.Error == MAPError.DeviceAlreadyLock && _mapSession.Command == MAPCommand.MapJobWrite && _retryCount > 0)
+                else if (_mapSession.Error == MAPError.DeviceAlreadyLock && _mapSession.Command == MAPCommand.Write && _retryCount > 0)
                 {
                     DM15ProcessUnlockedProceed();
                 }
-                else if (_mapSession.Error == MAPError.UnlockedPRoceedOnCheckSumDFail && _mapSession.Command == MAPCommand.MapJobRead && _retryCount > 0)
+                else if (_mapSession.Error == MAPError.UnlockedPRoceedOnCheckSumDFail && _mapSession.Command == MAPCommand.Read && _retryCount > 0)
                 {
                     // Waits longer than the 1250 ms DM16 window so a late DM16 from the previous
                     // attempt cannot be taken as the reply to the retry.
@@ -401,7 +401,7 @@ namespace MIVOTO.J1939.MAP
                     Done("OperationFailed: " + _mapSession.Error);
                 }
             }
-            else if (_mapSession.Status == MAPStatus.Completed)
+            else if (_mapSession.Status == MAPStatus.OperationCompleted)
             {
                 Done("");
             }
@@ -431,19 +431,19 @@ namespace MIVOTO.J1939.MAP
         /// </summary>
         private void DM15ProcessUnlockedProceed()
         {
-            if (_mapSession.Command == MAPCommand.MapJobRead)
+            if (_mapSession.Command == MAPCommand.Read)
             {
                 _mapSession.State = MAPState.Read;
                 // Read: the ECU is expected to send a DM16 with the data within 1250 ms.
                 StartTimer(1250); // give ECM a chance to read data
                 _isWaitingForDM16 = true;
             }
-            else if (_mapSession.Command == MAPCommand.MapJobWrite)
+            else if (_mapSession.Command == MAPCommand.Write)
             {
                 _mapSession.State = MAPState.Proceed;
                 SendDM16();
             }
-            else if (_mapSession.Command == MAPCommand.TriggerBootLoader)
+            else if (_mapSession.Command == MAPCommand.BootLoad)
             {
                 Done("");
             }
@@ -539,7 +539,7 @@ namespace MIVOTO.J1939.MAP
         {
             var txMsg = DM14Bundle(_mapSession);
             var timeout = WaitForMATimeout;
-            if (_mapSession.Command == MAPCommand.TriggerBootLoader)
+            if (_mapSession.Command == MAPCommand.BootLoad)
             {
                 // The boot-loader trigger gets 750 ms for its DM15 instead of 500 ms.
                 timeout = DM15TimeoutMsBootLoad;
@@ -580,7 +580,7 @@ namespace MIVOTO.J1939.MAP
 
             byte spaceStatus = 0;
 
-            if(currentSession.Command == MAPCommand.Complete)
+            if(currentSession.Command == MAPCommand.OperationCompleted)
             {
                 currentSession.SeedKey = 0xff;
             }

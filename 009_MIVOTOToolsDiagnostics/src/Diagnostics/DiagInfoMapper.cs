@@ -16,7 +16,7 @@ namespace MIVOTO.Tools.Diagnostics.Diagnostics
         private const int Green = -16711936;
         private const int DarkGray = -12303292;
         private const int DarkRed = -65536;
-        private const int Black = -1;
+        private const int Black = -16777216;
 
         private enum DiagColor
         {
@@ -77,11 +77,11 @@ namespace MIVOTO.Tools.Diagnostics.Diagnostics
             var colorInfo = new DiagnosticColorInfo(0, 0);
             if (diagDetailInfo != null)
             {
-                var active = activeStatus == StatusCode.StatusEnum.ACTIVE && diagDetailInfo.Active != CPVisibility.Hidden;
-                var prevActive = activeStatus == StatusCode.StatusEnum.PREVIOUSACTIVE && diagDetailInfo.PreviousActive != CPVisibility.Hidden;
-                var previousPending = activeStatus == StatusCode.StatusEnum.PREVIOUSPENDING && diagDetailInfo.PreviousPending != CPVisibility.Hidden;
-                var pending = activeStatus == StatusCode.StatusEnum.PENDING && diagDetailInfo.Pending != CPVisibility.Hidden;
-                var history = activeStatus == StatusCode.StatusEnum.HISTORY && diagDetailInfo.History != CPVisibility.Hidden;
+                var active = activeStatus == StatusCode.StatusEnum.Active && diagDetailInfo.Active != CPDiagnosticVisibility.NotVisible;
+                var prevActive = activeStatus == StatusCode.StatusEnum.Inactive && diagDetailInfo.PreviousActive != CPDiagnosticVisibility.NotVisible;
+                var previousPending = activeStatus == StatusCode.StatusEnum.InactivePending && diagDetailInfo.PreviousPending != CPDiagnosticVisibility.NotVisible;
+                var pending = activeStatus == StatusCode.StatusEnum.ActivePending && diagDetailInfo.Pending != CPDiagnosticVisibility.NotVisible;
+                var history = activeStatus == StatusCode.StatusEnum.History && diagDetailInfo.History != CPDiagnosticVisibility.NotVisible;
                 // Status records have no reconfirm state, so this flag is always false on this
                 // path.
                 var reconfirm = false;
@@ -169,13 +169,13 @@ namespace MIVOTO.Tools.Diagnostics.Diagnostics
             var colorInfo = new DiagnosticColorInfo(0, 0);
             if (diagDetailInfo != null)
             {
-                var active = state == State.StateEnum.ACTIVE && diagDetailInfo.Active != CPVisibility.Hidden;
-                var prevActive = state == State.StateEnum.PREVIOUSACTIVE && diagDetailInfo.PreviousActive != CPVisibility.Hidden;
-                var previousPending = state == State.StateEnum.PREVIOUSPENDING && diagDetailInfo.PreviousPending != CPVisibility.Hidden;
-                var pending = state == State.StateEnum.PENDING && diagDetailInfo.Pending != CPVisibility.Hidden;
-                var history = state == State.StateEnum.HISTORY && diagDetailInfo.History != CPVisibility.Hidden;
+                var active = state == State.StateEnum.Active && diagDetailInfo.Active != CPDiagnosticVisibility.NotVisible;
+                var prevActive = state == State.StateEnum.PreviousActive && diagDetailInfo.PreviousActive != CPDiagnosticVisibility.NotVisible;
+                var previousPending = state == State.StateEnum.PreviousPending && diagDetailInfo.PreviousPending != CPDiagnosticVisibility.NotVisible;
+                var pending = state == State.StateEnum.Pending && diagDetailInfo.Pending != CPDiagnosticVisibility.NotVisible;
+                var history = state == State.StateEnum.History && diagDetailInfo.History != CPDiagnosticVisibility.NotVisible;
                 // Unlike the Diagnostic path, this path can produce the reconfirm-active state.
-                var reconfirm = state == State.StateEnum.RECONFIRMACTIVE && diagDetailInfo.Reconfirm != CPVisibility.Hidden;
+                var reconfirm = state == State.StateEnum.ReconfirmingActive && diagDetailInfo.Reconfirm != CPDiagnosticVisibility.NotVisible;
 
                 visible = active || prevActive || pending || previousPending || history || reconfirm;
                 // Colour is chosen whenever the state is visible, without checking IsUserVisible.

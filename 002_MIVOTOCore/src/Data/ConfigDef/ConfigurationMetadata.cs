@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
-using MIVOTO.Core.Data.Common;
 
 namespace MIVOTO.Core.Data.ConfigDef
 {
@@ -35,7 +34,7 @@ namespace MIVOTO.Core.Data.ConfigDef
 
         public void Save(string filePath)
         {
-            XmlUtility.SaveAsXml(filePath, XmlUtility.GetXElementFromSerialization(this));
+            XmlUtility.SaveAsXml(filePath, XmlUtility.GetXElementFromSerialization<ConfigurationMetadata>(this));
         }
 
         /// <summary>

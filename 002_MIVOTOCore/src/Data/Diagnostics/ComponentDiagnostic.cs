@@ -91,7 +91,7 @@ namespace MIVOTO.Core.Data.Diagnostics
                 Source = lv_source_t.LV_SRC_MIN,                
             };
             var rsp = comm.DataManager(request);
-            if (rsp.MivotoStatus != PacketStatus.Ok)
+            if (rsp.MivotoStatus != MIVOTOStatusType.DataOK)
             {
                 return null;
             }

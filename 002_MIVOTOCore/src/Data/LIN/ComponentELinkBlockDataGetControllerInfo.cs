@@ -22,7 +22,7 @@ namespace MIVOTO.Core.Data.LIN
             };
             var dResponse = _comm.DataManager(session);
 
-            if (dResponse.MivotoStatus == MIVOTOStatus.MIVOTO_STATUS_SUCCESS)
+            if (dResponse.MivotoStatus == MIVOTOStatusType.DataOK)
             {
                 eObj.ParseInfoBlock(dResponse.Data);
                 return eObj;

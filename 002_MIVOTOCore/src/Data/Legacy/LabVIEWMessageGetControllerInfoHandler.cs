@@ -25,7 +25,7 @@ namespace MIVOTO.Core.Data.Legacy
                     {
                         req.Command = eleInfo.LabViewCommand.ToLabVIEWCmdType();
                         var dResponse = _comm.DataManager(req);
-                        if (dResponse.MivotoStatus == MIVOTOStatus.MIVOTO_STATUS_SUCCESS)
+                        if (dResponse.MivotoStatus == MIVOTOStatusType.DataOK)
                         {
                             eleInfo.Value = eleInfo.ValueToString(System.BitConverter.ToUInt32(dResponse.Data, 0));
                             eleInfo.IsValid = true;

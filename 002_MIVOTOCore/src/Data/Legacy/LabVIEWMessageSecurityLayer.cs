@@ -44,7 +44,7 @@ namespace MIVOTO.Core.Data.Legacy
 
         private void HandleReceive(IProtocolPacket rxPacket)
         {
-            if (rxPacket.Status == PacketStatus.Ok)
+            if (rxPacket.Status == ProtocolPacketStatus.Ok)
             {
                 // Only already-typed legacy bodies reach the handler from here.
                 if (rxPacket.MessageBody is LabVIEWMessageType)

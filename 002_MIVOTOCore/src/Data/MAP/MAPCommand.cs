@@ -12,5 +12,12 @@ namespace MIVOTO.Core.Data.MAP {
         OperationFailed = 5,
         BootLoad = 6,
         EdcpGeneration = 7,
+
+        /// <summary>
+        /// The 3-bit command field has no code of its own left for these two, so they go on the
+        /// wire as Erase and EdcpGeneration.
+        /// </summary>
+        UnMapJobWrite = Erase,
+        Configure = EdcpGeneration,
     }
 }

@@ -90,5 +90,17 @@ namespace MIVOTO.Core.Data.MAP {
         /// </summary>
         Reserved = 0xFFFFFE,
         NoErrorIndicated = 0xFFFFFF,
+
+        /// <summary>
+        /// Manufacturer busy codes, placed below Reserved in the 24-bit range.
+        /// </summary>
+        DeviceLocked = 0xFFFF00,
+        DeviceAlreadyLock = 0xFFFF01,
+        UnlockedPRoceedOnCheckSumDFail = 0xFFFF02,
+
+        /// <summary>
+        /// Never on the wire: stands for a received code that no member defines.
+        /// </summary>
+        NACK = 0x1000000,
     }
 }

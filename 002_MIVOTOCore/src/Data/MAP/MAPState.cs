@@ -1,6 +1,6 @@
 namespace MIVOTO.Core.Data.MAP {
     /// <summary>
-    /// Values are implicit, running from Init at zero to Done at five.
+    /// Values are implicit, running from Init at zero to Proceed at seven.
     /// </summary>
     public enum MAPState {
         Init,
@@ -8,6 +8,8 @@ namespace MIVOTO.Core.Data.MAP {
         WaitForMAResponse,
         ProcessMA,
         SendKey,
-        Done
+        Done,
+        Read,
+        Proceed
     }
 }

@@ -8,6 +8,11 @@ namespace MIVOTO.Core.Data.MAP {
         Busy = 1,
         OperationCompleted = 4,
         OperationFailed = 5,
-        ErrorUnknown = 500
+        ErrorUnknown = 500,
+
+        /// <summary>
+        /// Never on the wire: set when a session ends with an error text.
+        /// </summary>
+        Timeout = 501
     }
 }

@@ -176,20 +176,18 @@ namespace MIVOTO.Core.Data.Calibrate.Calibration
         {
             var arrParameters = Parameters.Where(x => x.Name.Contains("[")).ToList();
             if (!arrParameters.Any()) return;
-            var singleParamSplit = arrParameters.First().Name.Split(new[] { "[", "]" }, StringSplitOptions.None);
-            var nameBase = singleParamSplit[0];
 
-            // Only the first array's base name sets the minimum; other arrays are shifted by the
-            // same rule.
-            var min = Parameters.Where(n => n.Name.StartsWith(nameBase + "["))
-                        .Select(n => new { name = n, index = int.Parse(n.Name.Split(new[] { "[", "]" }, StringSplitOptions.None)[1]) })
-                        .Min(x => x.index);
-
-            if (min == 0) return;//min could be 1
-            
-            foreach(var param in arrParameters)
+            // Each array is shifted only when its own lowest index is not 0.
+            foreach (var array in arrParameters.GroupBy(n => n.Name.Split('[')[0]))
             {
-                param.Name = NormalizeNameAndIndex(param.Name);
+                var min = array.Min(n => int.Parse(n.Name.Split(new[] { "[", "]" }, StringSplitOptions.None)[1]));
+
+                if (min == 0) continue;//min could be 1
+
+                foreach(var param in array)
+                {
+                    param.Name = NormalizeNameAndIndex(param.Name);
+                }
             }
         }
 

@@ -105,7 +105,7 @@ namespace MIVOTO.Core.Data.Calibrate.Calibration
             }
             if (pPartNumber.NumberType != PartNumberType.K)
             {
-                throw new ArgumentOutOfRangeException(nameof(partNumber), "Was expecting an A part number.");
+                throw new ArgumentOutOfRangeException(nameof(partNumber), "Was expecting a K part number.");
             }
 
             if (baseSoftware == null)

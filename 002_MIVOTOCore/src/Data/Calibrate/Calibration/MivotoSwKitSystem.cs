@@ -20,7 +20,7 @@ namespace MIVOTO.Core.Data.Calibrate.Calibration
         /// <summary>
         /// Rebuilt by serializing this object on every access.
         /// </summary>
-        public XElement RawXML => XmlUtility.GetXElementFromSerialization(this);
+        public XElement RawXML => XmlUtility.GetXElementFromSerialization<MivotoSwKitSystem>(this);
 
         private List<IngredientExt> _recipeIngredients = new List<IngredientExt>();
 
