@@ -29,6 +29,10 @@ namespace MIVOTO.Core
 			AccessLevel,
 			FactoryAccessRequired,
 			ControllerSerialNumber,
+			CommunicationError,
+			RequestedFailed,
+			DataWriteFailure,
+			AddressInUse,
 		}
 
 		/// <summary>

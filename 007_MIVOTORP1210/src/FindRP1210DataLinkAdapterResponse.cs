@@ -13,7 +13,7 @@ namespace MIVOTO.RP1210
         /// <summary>
         /// Stays Unknown until a caller sets it.
         /// </summary>
-        public MIVOTOProtocolType ProtocolType { get; set; } = MIVOTOProtocolType.Unknown;
+        public MIVOTOProtocolType ProtocolType { get; set; } = MIVOTOProtocolType.UNKNOWN;
         public string DllPath { get; set; }
 
         private string _manufacturer = string.Empty;

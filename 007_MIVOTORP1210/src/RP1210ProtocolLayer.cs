@@ -24,7 +24,7 @@ namespace MIVOTO.RP1210
 
     using ThreadPriority = System.Threading.ThreadPriority;
 
-    public class RP1210ProtocolLayer : ProtocolLayer
+    public class RP1210ProtocolLayer : ProtocolLayer, IPhysicalLayer
     {
         /// <summary>
         /// Milliseconds used twice: as the limit for auto-baud detection in Initialize, and as how

@@ -9,7 +9,7 @@ namespace MIVOTO.Core.Data
     /// </summary>
     public interface IEMPCommunication : IDisposable
     {
-        InitStatus Initilize();
+        MIVOTO.Core.InitStatus Initilize();
         void RefreshStack();
         CloseStatus Close();
 

@@ -32,9 +32,9 @@ namespace MIVOTO.J1939.DM
             /* get all of the DTC's if this is a multi packet DM1 message */
             if (data.Count - 2 > 4) //The 2 is for the lamp status
             {
-                // The loop stops 2 bytes before the end, so trailing bytes beyond the last full
-                // DTC are skipped.
-                for (int x = 2; x < data.Count - 2; x += 4)
+                // Only whole 4-byte DTCs are read, so trailing bytes beyond the last full DTC are
+                // skipped.
+                for (int x = 2; x + 4 <= data.Count; x += 4)
                 {
                     retVal.TroubleCodes.Add(DTC.Parse(data.Skip(x).Take(4).ToArray()));
                 }

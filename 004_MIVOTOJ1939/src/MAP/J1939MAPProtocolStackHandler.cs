@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Linq;
 using System.Threading;
 
 using MIVOTO.Core.Data;
@@ -488,7 +489,8 @@ namespace MIVOTO.J1939.MAP
             // only accept DM16 if we were expecting one...
             if (_mapSession.State == MAPState.Read)
             {
-                _mapSession.Data = rxMsg.MsgData;
+                // Byte 0 of a DM16 is its count byte; the data follows it.
+                _mapSession.Data = rxMsg.MsgData.Skip(1).ToArray();
                 _mapSession.State = MAPState.Proceed;
                 // After the data arrives, a closing DM15 is expected within the normal 500 ms.
                 StartTimer(WaitForMATimeout);

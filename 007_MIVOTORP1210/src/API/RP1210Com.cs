@@ -1,6 +1,5 @@
 using MIVOTO.Core;
 using MIVOTO.Core.Data.J1939;
-using MIVOTO.Core.utility;
 
 namespace MIVOTO.RP1210.API
 {

@@ -20,7 +20,7 @@ namespace MIVOTO.RP1210.Contracts.Messages
             _dllPath = string.Empty;
             _timeStampWeight = 1000;
             _clientId = -1;
-            ProtocolType = MIVOTOProtocolType.MIVOTO_J1939_250;
+            ProtocolType = MIVOTOProtocolType.J1939_MAP;
             IsEchoEnabled = false;
         }
 
@@ -33,7 +33,7 @@ namespace MIVOTO.RP1210.Contracts.Messages
             _timeStampWeight = timeStampWeight;
             _dllPath = dllPath;
             _clientId = clientId;
-            ProtocolType = MIVOTOProtocolType.MIVOTO_J1939_250;
+            ProtocolType = MIVOTOProtocolType.J1939_MAP;
             IsEchoEnabled = false;
         }
 
@@ -45,7 +45,7 @@ namespace MIVOTO.RP1210.Contracts.Messages
         {
             _timeStampWeight = timeStampWeight;
             _dllPath = dllPath;
-            ProtocolType = MIVOTOProtocolType.MIVOTO_J1939_250;
+            ProtocolType = MIVOTOProtocolType.J1939_MAP;
             IsEchoEnabled = false;
         }
 

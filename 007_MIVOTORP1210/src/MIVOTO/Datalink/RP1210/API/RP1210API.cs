@@ -21,7 +21,7 @@ namespace MIVOTO.Datalink.RP1210.API
         /// Signatures for the driver exports, bound at run time through GetDelegate. Parameter
         /// order and widths must match the exported functions, or the call corrupts the stack.
         /// </summary>
-        internal delegate short RP1210ClientConnect(Int32 hWndClient, short nDeviceId, string fpchProtocol, long lSendBuffer, long lReceiveBuffer, short nIsAppPacketizingIncomingMsgs);
+        internal delegate short RP1210ClientConnect(Int32 hWndClient, short nDeviceId, string fpchProtocol, Int32 lSendBuffer, Int32 lReceiveBuffer, short nIsAppPacketizingIncomingMsgs);
         internal delegate short RP1210ClientDisconnect(short nDeviceId);
         internal delegate short RP1210GetErrorMsg(short errorCode, StringBuilder description);
         internal delegate short RP1210GetHardwareStatus(short nClientId, IntPtr fpchClientInfo, short nInfoSize, short nBlockOnSend);
@@ -213,9 +213,8 @@ namespace MIVOTO.Datalink.RP1210.API
         /// </summary>
         public static short ProtectJ1939Address(short clientId, string dllPath, byte address)
         {
-            // The ten-byte length passed is larger than the eight-byte array. The driver may read
-            // two bytes past the pinned buffer.
-            var status = SendCommand(clientId, dllPath, Rp1210Commands.ProtectJ1939Address, new byte[] { address, 0xed, 0x5f, 0x84, 0x17, 0x00, 0x81, 0x00 }, 10);
+            // Ten bytes: the address, the tool's eight-byte NAME and the blocking flag.
+            var status = SendCommand(clientId, dllPath, Rp1210Commands.ProtectJ1939Address, new byte[] { address, 0xed, 0x5f, 0x84, 0x17, 0x00, 0x81, 0x00, 0x00, 0x00 }, 10);
             if (status > 127)
             {
                 var errString = GenerateErrorString(dllPath, status);
@@ -609,7 +608,7 @@ namespace MIVOTO.Datalink.RP1210.API
             return (returnVal == 0);
         }
 
-        private static short SendCommand(short clientId, string dllPath, Rp1210Commands commandType, byte[] commandData)
+        internal static short SendCommand(short clientId, string dllPath, Rp1210Commands commandType, byte[] commandData)
         {
             try
             {

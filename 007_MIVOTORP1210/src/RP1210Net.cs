@@ -1,0 +1,200 @@
+using System;
+using System.Text;
+using MIVOTO.Core.Data.J1939;
+using MIVOTO.RP1210.API;
+using Driver = MIVOTO.Datalink.RP1210.API;
+
+namespace MIVOTO.RP1210
+{
+    /// <summary>
+    /// IRP1210Net over the desktop driver calls of RP1210API, with the preference's DLL and
+    /// device id. A driver error comes back as Status Error with its text; nothing throws.
+    /// </summary>
+    public class RP1210Net : IRP1210Net
+    {
+        private const int TimestampWeight = 1000;
+
+        private short _clientId;
+
+        public RP1210Net(RP1210Preference preference)
+        {
+            Preference = preference;
+        }
+
+        public RP1210Preference Preference { get; }
+
+        public bool EchoEnabled { get; private set; }
+
+        public bool IsConnected { get; set; }
+
+        public short ClearRxBuffer()
+        {
+            return Driver.RP1210API.ClearRxBuffer(_clientId, Preference.Dll);
+        }
+
+        public RP1210NetReturn ClientConnect()
+        {
+            var ret = Call(() => Driver.RP1210API.ClientConnect(Preference.Dll, Preference.DeviceId));
+            if (ret.Status == RPStatus.Ok)
+            {
+                _clientId = ret.ReturnCode;
+                IsConnected = true;
+            }
+            return ret;
+        }
+
+        public RP1210NetReturn ClientDisconnect()
+        {
+            IsConnected = false;
+            return Call(() => Driver.RP1210API.ClientDisconnect(_clientId, Preference.Dll));
+        }
+
+        public void Dispose()
+        {
+            Driver.RP1210API.Dispose(Preference.Dll);
+        }
+
+        public RP1210NetReturn EnableEcho(bool echo)
+        {
+            var ret = Call(() => Driver.RP1210API.EnableEcho(_clientId, Preference.Dll, echo));
+            if (ret.Status == RPStatus.Ok)
+            {
+                EchoEnabled = echo;
+            }
+            return ret;
+        }
+
+        public RP1210NetReturn FlushRxTxBuffer()
+        {
+            return Command(Rp1210Commands.FlushRxTxBuffer, new byte[0]);
+        }
+
+        public RP1210HardwareStatusInfo GetHardwareStatus()
+        {
+            var info = Driver.RP1210API.GetHardwareStatus(_clientId, Preference.Dll);
+            return new RP1210HardwareStatusInfo
+            {
+                HardwareLocated = info.HardwareLocated,
+                HardwareInternal = info.HardwareInternal,
+                HardwareExternal = info.HardwareExternal,
+                HardwareNumberOfClients = info.HardwareNumberOfClients,
+                J1939Activated = info.J1939Activated,
+                J1939TrafficDetected = info.J1939TrafficDetected,
+                J1939BusOff = info.J1939BusOff,
+                J1939NumberOfClients = info.J1939NumberOfClients
+            };
+        }
+
+        public RP1210NetReturn GetProtocolConnectionSpeed()
+        {
+            var speed = new byte[17];
+            var ret = Command(Rp1210Commands.GetProtocolConnectionSpeed, speed);
+            ret.CommandDataReturn = Encoding.ASCII.GetString(speed).TrimEnd('\0');
+            return ret;
+        }
+
+        public RP1210NetReturnRx J1939MsgRx()
+        {
+            return Receive(() => Driver.RP1210API.J1939MsgRx(_clientId, Preference.Dll, EchoEnabled, TimestampWeight));
+        }
+
+        public RP1210NetReturnRx J1939MsgRxNonBlocking()
+        {
+            return Receive(() => Driver.RP1210API.J1939MsgRxNonBlocking(_clientId, Preference.Dll, EchoEnabled, TimestampWeight));
+        }
+
+        public RP1210NetReturn J1939MsgTx(J1939TxMsgType txMsg)
+        {
+            return Call(() => Driver.RP1210API.J1939MsgTx(_clientId, Preference.Dll, txMsg));
+        }
+
+        public RP1210NetReturn ProtectJ1939Address(byte address)
+        {
+            return Call(() => Driver.RP1210API.ProtectJ1939Address(_clientId, Preference.Dll, address));
+        }
+
+        public string ReadVersion()
+        {
+            Driver.RP1210API.ReadVersion(Preference.Dll);
+            return string.Empty;
+        }
+
+        public RP1210NetReturn ReleaseJ1939Address(byte address)
+        {
+            return Command(Rp1210Commands.ReleaseJ1939Address, new[] { address });
+        }
+
+        public RP1210NetReturn SetAllFilterStatesToDiscard()
+        {
+            return Command(Rp1210Commands.SetAllFilterStatesToDiscard, new byte[0]);
+        }
+
+        public RP1210NetReturn SetAllFilterStatesToPass()
+        {
+            return Call(() => Driver.RP1210API.SetAllFilterStatesToPass(_clientId, Preference.Dll));
+        }
+
+        public RP1210NetReturn SetBlockTimeout(ushort millisecondTimeout)
+        {
+            return Command(Rp1210Commands.SetBlockingTimeout, BitConverter.GetBytes(millisecondTimeout));
+        }
+
+        public RP1210NetReturn SetJ1939BaudRate(Rp1210BaudChangeMode mode, Rp1210Baud baud)
+        {
+            return Command(Rp1210Commands.Set1939BaudRate, new[] { (byte)mode, (byte)baud });
+        }
+
+        public RP1210NetReturn SetMessageFilteringForJ1939PGN(uint pgn)
+        {
+            // Filter flags: 0x01 compares the PGN, 0x04 the source address.
+            return Command(Rp1210Commands.SetMessageFilteringForJ1939, new byte[] { 0x01, (byte)pgn, (byte)(pgn >> 8), (byte)(pgn >> 16), 0, 0, 0 });
+        }
+
+        public RP1210NetReturn SetMessageFilteringForJ1939PGN(uint pgn, byte source)
+        {
+            return Command(Rp1210Commands.SetMessageFilteringForJ1939, new byte[] { 0x05, (byte)pgn, (byte)(pgn >> 8), (byte)(pgn >> 16), 0, source, 0 });
+        }
+
+        public RP1210NetReturn SetMessageFilteringForJ1939SourceAddress(byte sourceAddress)
+        {
+            return Call(() => Driver.RP1210API.SetMessageFilteringForJ1939_SourceAddress(_clientId, Preference.Dll, sourceAddress));
+        }
+
+        public RP1210NetReturn SetMessageReceive(bool isEnabled)
+        {
+            return Command(Rp1210Commands.SetMessageReceive, new[] { (byte)(isEnabled ? 1 : 0) });
+        }
+
+        private RP1210NetReturn Command(Rp1210Commands command, byte[] data)
+        {
+            return Call(() => Driver.RP1210API.SendCommand(_clientId, Preference.Dll, (Driver.Rp1210Commands)command, data));
+        }
+
+        private static RP1210NetReturn Call(Func<short> driverCall)
+        {
+            try
+            {
+                return new RP1210NetReturn { ReturnCode = driverCall(), Status = RPStatus.Ok };
+            }
+            catch (Exception e)
+            {
+                return new RP1210NetReturn { Status = RPStatus.Error, ErrorString = (e.InnerException ?? e).Message };
+            }
+        }
+
+        private static RP1210NetReturnRx Receive(Func<J1939RxMsgType> driverCall)
+        {
+            try
+            {
+                var msg = driverCall();
+                // A blank message (no source, no id) means nothing was waiting.
+                var isMessage = msg.MsgSource != 0xFF || msg.MsgID != 0;
+                return new RP1210NetReturnRx { Status = RPStatus.Ok, ReturnCode = (short)(isMessage ? msg.MsgData.Length + 10 : 0), RxMessage = isMessage ? msg : null };
+            }
+            catch (Exception e)
+            {
+                return new RP1210NetReturnRx { Status = RPStatus.Error, ErrorString = e.Message };
+            }
+        }
+    }
+}
