@@ -127,9 +127,7 @@ namespace MIVOTO.Datalink.RP1210.API
         private static void TryLoadLibrary(string dllPath)
         {
             _dllLibPtr = LoadLibrary(dllPath);
-            // ToInt32 on the handle can overflow in a 64-bit process if the address does not fit
-            // in 32 bits.
-            if (((IntPtr)_dllLibPtr).ToInt32() == 0)
+            if (_dllLibPtr == IntPtr.Zero)
             {
                 throw new Win32Exception(Marshal.GetLastWin32Error());
             }

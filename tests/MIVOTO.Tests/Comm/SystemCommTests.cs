@@ -1,0 +1,94 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using MIVOTO.Comm.J1939;
+using MIVOTO.Core;
+using MIVOTO.Core.Data;
+using MIVOTO.Core.Data.MAP;
+using MIVOTO.RP1210.API;
+using MIVOTO.Tests.Core;
+using Xunit;
+
+namespace MIVOTO.Tests.Comm
+{
+    [Collection("Bus")]
+    public class SystemCommTests
+    {
+        private static DataManagerResponse Read(SystemComm comm, byte space, uint obj)
+        {
+            return comm.DataManager(new MAPSession { Command = MAPCommand.Read, IsSpacialAddress = true, PointerExtSpace = space, PointerObject = obj });
+        }
+
+        [Fact]
+        public void IniFilesListTheStandInDriver()
+        {
+            Environment.SetEnvironmentVariable("SystemRoot", Bus.StubFolder);
+
+            var infos = RP1210INI.GetJ1939Information().ToList();
+
+            Assert.Equal(new[] { "rp1210:1", "rp1210:2" }, infos.Select(x => x.PreferenceValueString));
+        }
+
+        [Fact]
+        public void FindsControllersAndReadsInfoAndMemory()
+        {
+            using (var comm = Bus.Desktop())
+            {
+                Assert.True(comm.Initilize().IsOk);
+
+                var found = new FindControllersOnJ1939(comm, comm.ReceiveQueue).FindControllers(null);
+
+                Assert.Equal(new[] { 0x4B, 0x4C }, found.Controllers.Select(x => (int)x.Address).OrderBy(x => x));
+                Assert.All(found.Controllers, x => Assert.Equal(ControllerFunction.TMC, x.Function));
+                Assert.Single(new FindControllersOnJ1939(comm, comm.ReceiveQueue).FindControllers(new List<uint> { 0x4C }).Controllers);
+
+                comm.SetTargetId(0x4B);
+                var info = comm.GetControllerInfo();
+                Assert.Same(info, comm.ControllerInfo);
+                Assert.Equal("A1000D09", info.CompatibilityNumber);
+                Assert.Equal("B1200-00345-002", info.SoftwarePartNumber.ToString());
+                Assert.Equal("C1300-00100-003", info.ConfigurationPartNumber.ToString());
+
+                var section = Read(comm, 0x8A, 0x80);
+                Assert.Equal(MIVOTOStatusType.DataOK, section.MivotoStatus);
+                Assert.Equal(CompatibilityTests.SectionD(), section.Data);
+
+                var unknown = Read(comm, 0x8A, 0x70);
+                Assert.Equal(MIVOTOStatusType.DataBAD, unknown.MivotoStatus);
+                Assert.Equal("OperationFailed: AddressingError_RequireMemoryExceededAvailableMemory", unknown.ErrorInformation);
+                comm.Close();
+            }
+        }
+
+        [Fact]
+        public void LockedWriteUnlocksWithTheKeyAndChangesMemory()
+        {
+            using (var comm = Bus.Desktop())
+            {
+                Assert.True(comm.Initilize().IsOk);
+                comm.SetTargetId(0x4C);
+                var section = CompatibilityTests.Load()["D"];
+                var before = Read(comm, 0x8A, 0x80).Data;
+
+                var write = (MAPSession)MAPUtilities.GetWriteSession(section, new List<MIVOTOConvertDataChange> { new MIVOTOConvertDataChange("D_Diag_DTC[0]", "9") }, before);
+                Assert.Equal(MIVOTOStatusType.DataOK, comm.DataManager(write).MivotoStatus);
+
+                var after = new MIVOTOConvert(true).DecodeByteArray(Read(comm, 0x8A, 0x80).Data, section);
+                Assert.Equal("9", after["D_Diag_DTC[0]"].ValueAsString);
+                comm.Close();
+            }
+        }
+
+        [Fact]
+        public void AdapterThatDoesNotAnswerFailsInitialization()
+        {
+            using (var comm = Bus.Desktop(2))
+            {
+                var status = comm.Initilize();
+
+                Assert.False(status.IsOk);
+                Assert.Contains("Error connecting", status.ErrorInfo);
+            }
+        }
+    }
+}
