@@ -111,7 +111,7 @@ namespace MIVOTO.Data.History {
                 uint hours = 0, minutes = 0, seconds = 0;
                 while (true) {
                     var message = new Legacy.LabVIEWMessageType {
-                        Action = Enums.lv_action_t.lv_action_READ,
+                        Action = Enums.lv_action_t.LV_READ,
                         Command = Enums.lv_cmd_t.lv_Get_Hot_Time,
                         Source = (Enums.lv_source_t)j,
                         Data = { u32 = (uint)i }
@@ -120,7 +120,7 @@ namespace MIVOTO.Data.History {
                     // Requests use index 0, 1 and 2 for hours, minutes and seconds; the loop stops
                     // at the fourth request or on the first error, so a failed read leaves later
                     // parts at zero.
-                    if (response.MivotoStatus == core.MIVOTOStatusType.STAT_ERROR || i == 3) {
+                    if (response.MivotoStatus == core.MIVOTOStatusType.DataBAD || i == 3) {
                         break;
                     }
                     switch (i++) {
@@ -164,12 +164,12 @@ namespace MIVOTO.Data.History {
                     Enums.lv_cmd_t command = (Enums.lv_cmd_t)Enum.Parse(typeof(Enums.lv_cmd_t), variable.VariableNameRaw);
 
                     var message = new Legacy.LabVIEWMessageType {
-                        Action = Enums.lv_action_t.lv_action_READ,
+                        Action = Enums.lv_action_t.LV_READ,
                         Command = command,
                         Source = Enums.lv_source_t.lv_source_FIRMWARE
                     };
                     core.DataManagerResponse response = _comm.DataManager(message);
-                    if (response.MivotoStatus == core.MIVOTOStatusType.STAT_OK) {
+                    if (response.MivotoStatus == core.MIVOTOStatusType.DataOK) {
                         // LabVIEWType 1 reads the payload as a float; any other type reads it as
                         // uint32 and widens it to float, so values above 2^24 lose precision.
                         dynamic data = variable.LabVIEWType == 1

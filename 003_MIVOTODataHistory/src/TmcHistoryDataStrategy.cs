@@ -209,7 +209,7 @@ namespace MIVOTO.Data.History
 				{
 					var session = MAPUtilities.GetReadSession(sec);
 					var result = _comm.DataManager(session);
-					if (result.MivotoStatus == MIVOTOStatusType.OK)
+					if (result.MivotoStatus == MIVOTOStatusType.DataOK)
 					{
 						var conv = new MIVOTOConvert(true);
 						_allData.Add(sec.SectionName, conv.DecodeByteArray(result.Data, sec));
@@ -231,7 +231,7 @@ namespace MIVOTO.Data.History
 			//setup map session
 			var session = new MAPSession
 			{
-				Command = MAPCommand.ReadAppRam,
+				Command = MAPCommand.Read,
 				IsSpacialAddress = true,
 				PointerExtSpace = 0x91,
 				PointerObject = 0x80,
@@ -240,7 +240,7 @@ namespace MIVOTO.Data.History
 
 			//read the data
 			var result = _comm.DataManager(session);
-			if (result.MivotoStatus == MIVOTOStatusType.OK)
+			if (result.MivotoStatus == MIVOTOStatusType.DataOK)
 			{
 				_nvmLogData = result.Data;
 			}

@@ -65,7 +65,7 @@ namespace MIVOTO.Mobile.Comm {
 				// Initilize is blocking, so it runs on its own task and is awaited with a 15000 ms
 				// limit; on timeout the task may keep running in the background while the session
 				// is released here.
-				var task = new Task<InitStatus>(() => {
+				var task = new Task<MIVOTO.Core.InitStatus>(() => {
 					return _systemComm.Initilize();
 				});
 
@@ -230,7 +230,7 @@ namespace MIVOTO.Mobile.Comm {
 
 				var snapData = snapshot.ExecuteSnapshot(progress);
 
-				var path = _storageHelper.SaveHistoryToInternalStorage(snapData, snapshot.GetFileName(), false);
+				var path = _storageHelper.SaveHistoryToInternalStorage<SnapshotData>(snapData, snapshot.GetFileName(), false);
 
 				// The captured time is parsed with en-US rules regardless of device culture, then
 				// written as round-trip "o" text, for example 2024-01-05T10:30:00.0000000.
@@ -244,7 +244,7 @@ namespace MIVOTO.Mobile.Comm {
 
 				// Metadata sits beside the data file as "<path>.meta"; IsUploaded starts false so
 				// a later upload step can pick it up.
-				_storageHelper.SaveHistoryToInternalStorage(histData, path + ".meta", true);
+				_storageHelper.SaveHistoryToInternalStorage<HistoryDataMeta>(histData, path + ".meta", true);
 
 				return new HistoryDownloadResult(true, path);
 			} catch(Exception ex) {
@@ -272,7 +272,7 @@ namespace MIVOTO.Mobile.Comm {
 
                 var drsp = _systemComm.DataManager(mapSession);
 
-                if(drsp.MivotoStatus == MIVOTOStatusType.Ok) {
+                if(drsp.MivotoStatus == MIVOTOStatusType.DataOK) {
                     id = BitConverter.ToInt32(drsp.Data, 0);
                 }
 
@@ -296,13 +296,13 @@ namespace MIVOTO.Mobile.Comm {
 
 				var drsp = _systemComm.DataManager(mapSession);
 
-				if(drsp.MivotoStatus == MIVOTOStatusType.Ok) {
+				if(drsp.MivotoStatus == MIVOTOStatusType.DataOK) {
 					//Read Diagnostics
 					var section = _controllerInfo.CompatibilityFile["D"];
 
 					var diagData = new MIVOTOConvert(true).DecodeByteArray(drsp.Data, section);
 
-					_diagnostics.DiagCollection = DiagnosticCollection.Parse(typeof(DiagnosticCollection), diagData, section);
+					_diagnostics.DiagCollection = DiagnosticCollection.Parse(diagData, section);
 
 					// Get hours only
 					if (((MIVOTOConvertReturnDictionary)diagData).TryGetValue("D_Sw_Time_Hours", out MIVOTOConvertReturn resp)) {
@@ -341,7 +341,7 @@ namespace MIVOTO.Mobile.Comm {
 				session.DataLength = 8;
 				var by = _systemComm.DataManager(session);
 
-				status = by.MivotoStatus == MIVOTOStatusType.Ok;
+				status = by.MivotoStatus == MIVOTOStatusType.DataOK;
 			});
 
 			return status;

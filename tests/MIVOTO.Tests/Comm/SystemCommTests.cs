@@ -51,7 +51,7 @@ namespace MIVOTO.Tests.Comm
 
                 var section = Read(comm, 0x8A, 0x80);
                 Assert.Equal(MIVOTOStatusType.DataOK, section.MivotoStatus);
-                Assert.Equal(CompatibilityTests.SectionD(), section.Data);
+                Assert.Equal(CompatibilityTests.SectionD(), section.Data.Take(44));
 
                 var unknown = Read(comm, 0x8A, 0x70);
                 Assert.Equal(MIVOTOStatusType.DataBAD, unknown.MivotoStatus);

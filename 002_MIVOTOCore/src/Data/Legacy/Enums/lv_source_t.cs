@@ -12,6 +12,12 @@ namespace MIVOTO.Core.Data.Legacy.Enums {
         LV_SRC_VALVE = 100,
         LV_MOTOR_A = 150,
         LV_MOTOR_B = 151,
-        LV_SRC_MAX = 152
+        LV_SRC_MAX = 152,
+
+        /// <summary>
+        /// Source of a request for a firmware variable; no value is documented, so it takes the
+        /// first free one above LV_SRC_CSC.
+        /// </summary>
+        lv_source_FIRMWARE = 3
     }
 }

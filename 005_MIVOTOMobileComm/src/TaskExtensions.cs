@@ -5,7 +5,7 @@
 using System;
 using System.Threading.Tasks;
 
-namespace FendeVan
+namespace MIVOTO.Mobile.Comm
 {
     public static class TaskExtensions
     {
