@@ -6,6 +6,7 @@
 using Android.App;
 using Android.Support.V7.App;
 using MIVOTO.Tools.Diagnostics;
+using Diagnostics = MIVOTO.Tools.Diagnostics.Diagnostics;
 using FendeVan.Fragments;
 using Newtonsoft.Json;
 using Android.OS;

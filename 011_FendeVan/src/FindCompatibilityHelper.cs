@@ -12,7 +12,6 @@ using System.Xml.Linq;
 using System.Xml.Serialization;
 using Android.App;
 using MIVOTO.Core.Data;
-using FendeVan.Resources;
 
 namespace FendeVan
 {

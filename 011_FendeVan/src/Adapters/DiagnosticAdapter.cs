@@ -10,6 +10,7 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using MIVOTO.Tools.Diagnostics;
+using Diagnostics = MIVOTO.Tools.Diagnostics.Diagnostics;
 using AndroidColor = Android.Graphics.Color;
 
 namespace FendeVan.Adapters

@@ -7,7 +7,7 @@ using Android.Support.V7.Widget;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using static MIVOTO.Tools.Diagnostics.Diagnostics;
+using MIVOTO.Tools.Diagnostics.Diagnostics;
 using Java.Lang;
 using Android.Support.V4.View;
 using Android.Support.Design.Widget;

@@ -8,7 +8,6 @@ using Android.Widget;
 using MIVOTO.Tools.Diagnostics.Diagnostics;
 using MIVOTO.Tools.Diagnostics.DiagGauge;
 using FendeVan.Adapters;
-using FendeVan.Comms.Hardware;
 using Java.Text;
 using Newtonsoft.Json;
 using SkiaSharp;

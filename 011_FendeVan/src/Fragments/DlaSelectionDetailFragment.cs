@@ -15,8 +15,6 @@ using MIVOTO.Mobile.Comm;
 using MIVOTO.Mobile.Comm.RP1210;
 using EMPocket2._0.Droid;
 using FendeVan.Adapters;
-using FendeVan.Commons;
-using FendeVan.Comms.RP1210;
 using Android.Preferences;
 using Android.Util;
 

@@ -4,10 +4,8 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using EMPocket2._0.Droid;
 using FendeVan.Adapters;
-using FendeVan.Commons;
 using R = EMPocket2._0.Droid.Resource;
 using System;
-using FendeVan.Comms.Hardware;
 
 namespace FendeVan.Fragments
 {

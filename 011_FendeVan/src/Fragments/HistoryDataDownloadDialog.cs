@@ -1,7 +1,6 @@
 using Android.App;
 using Android.OS;
 using EMPocket2._0.Droid;
-using FendeVan.Comms.Hardware;
 using Newtonsoft.Json;
 using System;
 using System.Threading;

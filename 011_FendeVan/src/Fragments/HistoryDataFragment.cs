@@ -273,7 +273,7 @@ namespace FendeVan.Fragments
                 },
             };
 
-            FileVaultResult result = await new UploadHelper(fileVaultBaseUrl).UploadFiles(uploadDatas);
+            FileVaultResult result = await new UploadHelper(fileVaultBaseUrl, loggerWrapper).UploadFiles(uploadDatas);
 
             Progress.Instance.DismissProgress(Activity);
             if (result.IsSuccessful)
