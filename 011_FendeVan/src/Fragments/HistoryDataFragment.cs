@@ -253,7 +253,7 @@ namespace FendeVan.Fragments
         private async Task UploadHistory(HistoryDataMeta metaItem)
         {
             Progress.Instance.SetProgress("Uploading Data to MIVOTO", Activity);
-            var fileVaultBaseUrl = "https://files.example/AdvFileVault/api/Uploads/";
+            var fileVaultBaseUrl = Android.Preferences.PreferenceManager.GetDefaultSharedPreferences(Activity).GetString("pref_fileVaultUrl", "https://files.example/AdvFileVault/api/Uploads/");
             var loggerWrapper = new AndroidLoggerWrapper<UploadHelper>();
             // The data file and its metadata file go up together, told apart by the "file" and
             // "metadatafile" tags.
@@ -328,7 +328,7 @@ namespace FendeVan.Fragments
                     dlg.SetTitle("Error Getting History");
                     dlg.SetMessage(historyRepsonse.Error);
                     dlg.SetCancelable(false);
-                    dlg.SetButton(0, "OK", delegate
+                    dlg.SetButton((int)DialogButtonType.Positive, "OK", delegate
                     {
                         return;
                     });
