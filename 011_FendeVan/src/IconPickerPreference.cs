@@ -83,7 +83,7 @@ namespace FendeVan
                 {
                     if (icon.IsChecked)
                     {
-                        _preferences.Edit().PutString("AdapterKey", icon.File);
+                        _preferences.Edit().PutString("AdapterKey", icon.File).Commit();
 
                         this.PersistString(index.ToString());
 

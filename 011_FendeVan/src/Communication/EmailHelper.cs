@@ -60,7 +60,7 @@ namespace FendeVan.Communication
             sendArchiveIntent.PutExtra(Intent.ExtraStream, bodyUri);
             // Lets the receiving app read the content URI of the attachment.
             sendArchiveIntent.AddFlags(ActivityFlags.GrantReadUriPermission);
-            sendArchiveIntent.SetType("message/rfc882");
+            sendArchiveIntent.SetType("message/rfc822");
 
             try
             {

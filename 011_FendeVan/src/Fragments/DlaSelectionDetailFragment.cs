@@ -117,8 +117,6 @@ namespace FendeVan.Fragments
         /// </summary>
         private async Task<DLAInfo> FindDevicesAsync(int optionValue)
         {
-            var timedOut = false;
-
             var dla = new DLA(new Rp1210Api(Activity));
             var task = new Task<DLAInfo>(() => dla.FindDevices(optionValue.ToString()));
             try
@@ -128,14 +126,14 @@ namespace FendeVan.Fragments
             }
             catch (TimeoutException)
             {
-                timedOut = true;
+                // Discovery goes on; what it finds decides below.
             }
 
            
 
             // After a timeout, task.Result blocks until discovery actually finishes, so the method
-            // can still take longer than 10 seconds.
-            if (!task.Result.DLAs.Any() || timedOut)
+            // can still take longer than 10 seconds. Only devices that answer are listed.
+            if (!task.Result.DLAs.Any(x => x.Available))
             {
                 var sb = new System.Text.StringBuilder();
                 sb.AppendLine("Bluetooth: Make sure the adapter is listed in your list of available Bluetooth devices.");

@@ -129,7 +129,7 @@ namespace FendeVan.Fragments
 							// Keeps only entries whose Function matches the Controller component
 							// type, compared as ints.
 							var controllers = status.Controllers.Where((x) => (int)x.Function == (int)MivotoComponentType.Controller).ToList();
-							var selectedController = controllers.First();
+							var selectedController = controllers.FirstOrDefault();
 							if (controllers.Count() > 1)
 							{
 								// Labels are the addresses as two-digit uppercase hex, e.g. 17
