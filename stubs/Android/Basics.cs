@@ -24,6 +24,14 @@ namespace Android
             public const int IcMenuRevert = 17301560;
         }
     }
+    /// <summary>The permission names that the app asks for.</summary>
+    public sealed class Manifest
+    {
+        public sealed class Permission
+        {
+            public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
+        }
+    }
 }
 
 namespace Android.Runtime

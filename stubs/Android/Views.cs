@@ -319,8 +319,11 @@ namespace Android.Widget
 
         public event EventHandler<AfterTextChangedEventArgs> AfterTextChanged;
 
+        internal Android.Graphics.Color? TextColor;
+
         public void SetTextColor(Android.Graphics.Color color)
         {
+            TextColor = color;
         }
 
         public void SetError(string error, Drawable icon)

@@ -552,6 +552,16 @@ namespace AndroidHost
                     break;
             }
 
+            if ((view as TextView)?.TextColor is Android.Graphics.Color text)
+            {
+                line.Append($" color=#{text.Argb:X8}");
+            }
+
+            if (view.Background is Android.Graphics.Color back)
+            {
+                line.Append($" background=#{back.Argb:X8}");
+            }
+
             if (!view.Enabled)
             {
                 line.Append(" (disabled)");

@@ -7,7 +7,7 @@ using MIVOTO.Mobile.Location;
 namespace FendeVan.Adapters
 {
     /// <summary>
-    /// Exposes row tap, long press and call-button press as events; the host subscribes to these
+    /// Exposes row tap, long press and call- and e-mail-button presses as events; the host subscribes to these
     /// rather than to the views.
     /// </summary>
     class TechServiceContactAdapter : RecyclerView.Adapter
@@ -52,9 +52,6 @@ namespace FendeVan.Adapters
         /// </summary>
         void OnClick(TechServiceContactAdapterClickEventArgs args) => ItemClick?.Invoke(this, args);
         void OnLongClick(TechServiceContactAdapterClickEventArgs args) => ItemLongClick?.Invoke(this, args);
-        /// <summary>
-        /// Nothing in the holder calls emailClick, so EmailButtonClick is never raised from a row.
-        /// </summary>
         void EmailClick(TechServiceContactAdapterClickEventArgs args) => EmailButtonClick?.Invoke(this, args);
         void CallClick(TechServiceContactAdapterClickEventArgs args) => CallButtonClick?.Invoke(this, args);
     }
@@ -64,6 +61,7 @@ namespace FendeVan.Adapters
         public TextView Region { get; set; }
         public TextView Name { get; set; }
         public Button CallButton { get; set; }
+        public Button EmailButton { get; set; }
 
         public TechServiceContactAdapterViewHolder(View itemView, Action<TechServiceContactAdapterClickEventArgs> clickListener,
                             Action<TechServiceContactAdapterClickEventArgs> longClickListener, Action<TechServiceContactAdapterClickEventArgs> callClick,
@@ -72,11 +70,13 @@ namespace FendeVan.Adapters
             Region = itemView.FindViewById<TextView>(Resource.Id.techServiceContact_Region);
             Name = itemView.FindViewById<TextView>(Resource.Id.techServiceContact_Name);
             CallButton = itemView.FindViewById<Button>(Resource.Id.techContact_Call_Btn);
+            EmailButton = itemView.FindViewById<Button>(Resource.Id.techContact_Email_Btn);
             // Position can be -1 (NoPosition) if the tap lands while the row is being removed or
             // rebound; handlers should check before indexing Items.
             itemView.Click += (sender, e) => clickListener(new TechServiceContactAdapterClickEventArgs { View = itemView, Position = base.AdapterPosition });
             itemView.LongClick += (sender, e) => longClickListener(new TechServiceContactAdapterClickEventArgs { View = itemView, Position = base.AdapterPosition });
             CallButton.Click += (sender, e) => callClick(new TechServiceContactAdapterClickEventArgs { View = itemView, Position = base.AdapterPosition });
+            EmailButton.Click += (sender, e) => emailClick(new TechServiceContactAdapterClickEventArgs { View = itemView, Position = base.AdapterPosition });
         }
     }
 

@@ -186,10 +186,9 @@ namespace FendeVan.Fragments
         /// </summary>
         private string FormatTS(TimeSpan ts)
         {
-            // The plural test uses the unrounded value, so 1.5 s shows as "1 seconds".
             string tsDisplay = string.Format("{0}{1}",
                     (int)ts.TotalSeconds,
-                    ts.TotalSeconds > 1 ? " seconds" : " second");
+                    (int)ts.TotalSeconds > 1 ? " seconds" : " second");
             if (ts.TotalSeconds > 120)
             {
                 int minutes = (int)(ts.TotalSeconds / 60);

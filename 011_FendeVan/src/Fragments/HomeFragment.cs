@@ -64,6 +64,9 @@ namespace FendeVan.Fragments
 			_buttonTechServiceContact = view.FindViewById<Button>(Resource.Id.buttonTechContact);
 			_buttonTechServiceContact.Click += _buttonTechServiceContact_Click;
 
+			_buttonContact = view.FindViewById<Button>(Resource.Id.buttonContact);
+			_buttonContact.Click += ButtonContactClick;
+
             // Created with each view, so Button_Click always finds an adapter helper bound to the
             // current activity.
             _dla = new DLA(new Rp1210Api(Activity));

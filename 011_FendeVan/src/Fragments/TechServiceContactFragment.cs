@@ -78,6 +78,7 @@ namespace FendeVan.Fragments
 			_techContactRecycleView = _view.FindViewById<RecyclerView>(Resource.Id.recyclerView1);
 
 			FillOutCards();
+			RequestPermissions(new[] { Android.Manifest.Permission.AccessCoarseLocation }, 0);
 
 			return _view;
 		}
@@ -94,6 +95,7 @@ namespace FendeVan.Fragments
 			// Held in a field because the click handlers look up contacts by adapter position in
 			// this list.
 			_techServiceContacts = LocationData.GetTechServiceCards(_state);
+			_regionText.Text = _state;
 			if (adapter == null)
 			{
 				adapter = new TechServiceContactAdapter(_techServiceContacts.ToArray());

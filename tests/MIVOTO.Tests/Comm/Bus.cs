@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 using MIVOTO.Comm.J1939;
 using MIVOTO.RP1210;
 using MIVOTO.RP1210.API;
@@ -25,6 +26,29 @@ namespace MIVOTO.Tests.Comm
                 }
                 return Path.Combine(dir.FullName, "stubs", "rp1210");
             }
+        }
+
+        [DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
+
+        /// <summary>
+        /// Sets a variable that the native stand-in reads (it does not see .NET's copy).
+        /// </summary>
+        public static void SetNative(string name, string value)
+        {
+            setenv(name, value, 1);
+        }
+
+        /// <summary>
+        /// Points the stand-in at a new copy of a bus file (the default one unless given), so the
+        /// next connection starts from its memory as written. The native code reads the variable
+        /// itself, so it is set in the process environment.
+        /// </summary>
+        public static void Fresh(string text = null)
+        {
+            var path = Path.Combine(Path.GetTempPath(), "bus-" + Guid.NewGuid().ToString("N") + ".txt");
+            File.WriteAllText(path, text ?? File.ReadAllText(Path.Combine(StubFolder, "bus.txt")));
+            SetNative("RP1210_BUS", path);
         }
 
         public static SystemComm Desktop(short deviceId = 1)
