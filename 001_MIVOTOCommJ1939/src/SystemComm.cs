@@ -1,7 +1,11 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using MIVOTO.Comm.J1939.Gateway;
 using MIVOTO.Core;
 using MIVOTO.Core.Comm.Support;
 using MIVOTO.Core.Data;
+using MIVOTO.Core.Data.LIN;
 using MIVOTO.Core.Data.Legacy;
 using MIVOTO.Core.Data.MAP;
 using MIVOTO.J1939.MAP;
@@ -14,7 +18,9 @@ namespace MIVOTO.Comm.J1939
     /// <summary>
     /// The connection to controllers on a J1939 bus. It is itself the top of its stack, a layer
     /// with no sink, so the support classes and callers read replies from its ReceiveQueue:
-    /// this, then J1939 MAP, then the RP1210 adapter.
+    /// this, then J1939 MAP, then the RP1210 adapter. For LIN components behind a gateway the
+    /// stack is this, the LabVIEW or block-data security layer, the gateway security layer, the
+    /// gateway layer, then the RP1210 adapter.
     /// </summary>
     public class SystemComm : ProtocolLayer, IEMPCommunication
     {
@@ -23,6 +29,12 @@ namespace MIVOTO.Comm.J1939
         /// </summary>
         private const int MapSessionTimeout = 10000;
 
+        private static readonly MIVOTOProtocolType[] LinProtocols =
+        {
+            MIVOTOProtocolType.MIVOTO_LIN, MIVOTOProtocolType.MIVOTO_LIN_SYSTEM, MIVOTOProtocolType.MIVOTO_LIN_COMP_VIA_GATEWAY_CH1,
+            MIVOTOProtocolType.MIVOTO_LIN_COMP_VIA_GATEWAY_CH2, MIVOTOProtocolType.MIVOTO_LIN_BLOCKDATA
+        };
+
         private static readonly ILogger Log = LogManager.GetCurrentClassLogger();
 
         private readonly object _dataManagerLock = new object();
@@ -30,7 +42,13 @@ namespace MIVOTO.Comm.J1939
         private readonly ICompatibilityFileHelper _compatHelper;
         private readonly ProtocolStack2 _stack = new ProtocolStack2();
         private RP1210ProtocolLayer _physicalLayer;
-        private J1939MAPProtocolLayer _mapLayer;
+        /// <summary>
+        /// The layers between this and the adapter, top first; replaced ones are kept until
+        /// Dispose, since the adapter's receiver may still be handing them a frame.
+        /// </summary>
+        private ProtocolLayer[] _layers = new ProtocolLayer[0];
+        private readonly List<ProtocolLayer> _builtLayers = new List<ProtocolLayer>();
+        private byte _gatewayId;
         private LegacySupport _legacySupport;
         private BlockDataSupport _blockDataSupport;
         private ReflashSupport _reflashSupport;
@@ -48,7 +66,16 @@ namespace MIVOTO.Comm.J1939
         public uint ToolID { get; private set; }
         public bool IsNI { get; set; }
         public bool UseFirstFoundController { get; set; }
-        public MIVOTOProtocolType Protocol => MIVOTOProtocolType.J1939_MAP;
+        /// <summary>
+        /// The protocol of the stack in use: set by RefreshStack from the compatibility file of
+        /// ControllerInfo, J1939 MAP until then.
+        /// </summary>
+        public MIVOTOProtocolType Protocol { get; private set; } = MIVOTOProtocolType.J1939_MAP;
+        /// <summary>
+        /// The access that the LabVIEW and block-data security layers unlock with (level-2 locks
+        /// need Factory); RefreshStack hands it to them.
+        /// </summary>
+        public AccessInfo AccessInfo { get; set; } = new AccessInfo();
         public IPhysicalLayer PhysicalLayer => _physicalLayer;
         public ControllerInformationObject ControllerInfo { get; private set; }
 
@@ -68,20 +95,59 @@ namespace MIVOTO.Comm.J1939
         }
 
         /// <summary>
-        /// Builds the stack from the bottom up, once.
+        /// Builds the stack for the protocol that the compatibility file of ControllerInfo lists:
+        /// a LIN protocol there (the first one counts) gives the LIN stack, to the gateway that is
+        /// the target when it is first built (later targets are the components behind that
+        /// gateway: their address, plus 200 on link 2); a list without one gives J1939 MAP; no
+        /// file keeps the protocol. The block-data security layer replaces the LabVIEW one after
+        /// SetSupportsBlockData(true) or for MIVOTO_LIN_BLOCKDATA.
         /// </summary>
         public void RefreshStack()
         {
-            if (_physicalLayer != null) return;
-            _physicalLayer = new RP1210ProtocolLayer((byte)ToolID, (byte)TargetID, _rp1210Net, _rp1210Net.Preference);
-            _mapLayer = new J1939MAPProtocolLayer();
-            _stack.AddProtocolLayer(_physicalLayer, ProtocolPosition.TOP, null);
-            _stack.AddProtocolLayer(_mapLayer, ProtocolPosition.TOP, null);
-            _stack.AddProtocolLayer(this, ProtocolPosition.TOP, null);
-            _legacySupport = new LegacySupport((byte)ToolID, TargetID, this);
-            _blockDataSupport = new BlockDataSupport((byte)ToolID, TargetID, this);
-            _reflashSupport = new ReflashSupport(TargetID, this);
-            _reflashSupport.SetSourceId((byte)ToolID);
+            if (_physicalLayer == null)
+            {
+                _physicalLayer = new RP1210ProtocolLayer((byte)ToolID, (byte)TargetID, _rp1210Net, _rp1210Net.Preference);
+                _stack.AddProtocolLayer(_physicalLayer, ProtocolPosition.TOP, null);
+                _stack.AddProtocolLayer(this, ProtocolPosition.TOP, null);
+                _legacySupport = new LegacySupport((byte)ToolID, TargetID, this);
+                _blockDataSupport = new BlockDataSupport((byte)ToolID, TargetID, this);
+                _reflashSupport = new ReflashSupport(TargetID, this);
+                _reflashSupport.SetSourceId((byte)ToolID);
+            }
+
+            var protocols = ControllerInfo?.CompatibilityFile?.SoftwareInfo?.CommProtocolList;
+            if (protocols != null && protocols.Count > 0)
+            {
+                Protocol = protocols.Where(LinProtocols.Contains).DefaultIfEmpty(MIVOTOProtocolType.J1939_MAP).First();
+            }
+
+            if (Protocol == MIVOTOProtocolType.J1939_MAP)
+            {
+                UseLayers(new J1939MAPProtocolLayer());
+                return;
+            }
+            if (!(_layers.LastOrDefault() is MIVOTOLinkGatewayLayer))
+            {
+                _gatewayId = (byte)TargetID;
+            }
+            var security = _supportsBlockData || Protocol == MIVOTOProtocolType.MIVOTO_LIN_BLOCKDATA
+                ? (ProtocolLayer)new BlockDataMessageSecurityLayer(AccessInfo)
+                : new LabVIEWMessageSecurityLayer(AccessInfo);
+            UseLayers(security, new GatewaySecurityLayer(), new MIVOTOLinkGatewayLayer(_gatewayId, (byte)ToolID));
+        }
+
+        private void UseLayers(params ProtocolLayer[] layers)
+        {
+            foreach (var layer in _layers)
+            {
+                _stack.RemoveProtocolLayer(layer);
+            }
+            foreach (var layer in layers.Reverse())
+            {
+                _stack.AddProtocolLayer(layer, ProtocolPosition.BELOW, this);
+            }
+            _layers = layers;
+            _builtLayers.AddRange(layers);
         }
 
         public CloseStatus Close()
@@ -97,6 +163,9 @@ namespace MIVOTO.Comm.J1939
             }
         }
 
+        /// <summary>
+        /// Takes effect at the next RefreshStack.
+        /// </summary>
         public void SetSupportsBlockData(bool doesSupportBlockData)
         {
             _supportsBlockData = doesSupportBlockData;
@@ -143,9 +212,16 @@ namespace MIVOTO.Comm.J1939
             }
         }
 
+        /// <summary>
+        /// Over MAP, or from a LIN component over block data (HeaderRead) or LabVIEW, as the stack
+        /// in use speaks.
+        /// </summary>
         public ControllerInformationObject GetControllerInfo()
         {
-            ControllerInfo = new GetControllerInfoContext(new MAPGetControllerInfoHandler(this)).Execute();
+            var handler = Protocol == MIVOTOProtocolType.J1939_MAP ? new MAPGetControllerInfoHandler(this)
+                : _layers[0] is BlockDataMessageSecurityLayer ? new ComponentELinkBlockDataGetControllerInfo(this)
+                : (IGetControllerInfoHandler)new LabVIEWMessageGetControllerInfoHandler(this);
+            ControllerInfo = new GetControllerInfoContext(handler).Execute();
             return ControllerInfo;
         }
 
@@ -185,7 +261,7 @@ namespace MIVOTO.Comm.J1939
         {
             if (isSafeToDisposeManagedCode && !IsDisposed)
             {
-                _mapLayer?.Dispose();
+                _builtLayers.ForEach(x => x.Dispose());
                 _physicalLayer?.Dispose();
             }
             base.Dispose(isSafeToDisposeManagedCode);

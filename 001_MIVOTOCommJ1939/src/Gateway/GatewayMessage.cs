@@ -103,9 +103,10 @@ namespace MIVOTO.Comm.J1939.Gateway
                     break;
                 case GatewayCommand.TopologyResponse:
                     retVal.NumberOfDevices = (ushort) ((dataBytes[5] << 8) | (dataBytes[4]));
-                    if (dataBytes.Length == retVal.NumberOfBytes + 8)
+                    // One payload byte per device.
+                    if (dataBytes.Length == retVal.NumberOfDevices + 8)
                     {
-                        retVal.Data = dataBytes.Skip(8).Take(retVal.NumberOfBytes).ToArray();
+                        retVal.Data = dataBytes.Skip(8).Take(retVal.NumberOfDevices).ToArray();
                     }
                     break;
                 case GatewayCommand.Seed:

@@ -288,15 +288,15 @@ namespace MIVOTO.Core.Data
         }
 
         /// <summary>
-        /// Queues _finalRsp as a new packet and restores the starting state and retry count, ready
-        /// for the next request.
+        /// Restores the starting state and retry count, ready for the next request, then queues
+        /// _finalRsp as a new packet.
         /// </summary>
         private void Finished()
         { 
             var packet = new ProtocolPacket(_finalRsp);
-            _protocolLayer.UpperLayer?.ReceiveQueue.Add(packet);
             _readWriteState = BlockDataState.OriginalReadWrite;
             _retryCount = 2;
+            _protocolLayer.UpperLayer?.ReceiveQueue.Add(packet);
         }
 
         private void OriginalReadWrite(IProtocolPacket packet)

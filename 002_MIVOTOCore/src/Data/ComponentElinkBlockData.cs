@@ -251,9 +251,9 @@ namespace MIVOTO.Core.Data
 				// Read or write request, need to possibly split into multiple messages
 
 				var totalDataLength = ReadWriteLength;
-				// One more chunk than the whole-512 count. For example, a length of 1000 gives 2
-				// chunks and a length of 1024 gives 3.
-				var loops = (totalDataLength / 512) + 1;
+				// One chunk per started 512 bytes, and one for a length of 0. For example, a length
+				// of 1000 or 1024 gives 2 chunks.
+				var loops = Math.Max(1, (totalDataLength + 511) / 512);
 				const int packetMaxSize = 512;
 
 				for (var i = 0; i < loops; i++)

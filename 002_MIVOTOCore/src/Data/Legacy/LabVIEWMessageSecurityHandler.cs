@@ -265,15 +265,15 @@ namespace MIVOTO.Core.Data.Legacy
         }
 
         /// <summary>
-        /// Wraps _finalRsp in a new packet. The reset comes after sending so the next message
-        /// starts from OriginalReadWrite.
+        /// Wraps _finalRsp in a new packet. The reset comes before sending, so a next message sent
+        /// as soon as the reply arrives starts from OriginalReadWrite.
         /// </summary>
         private void Finished()
         {
-            // Send back a response and reset state machine
+            // Reset state machine and send back a response
             var packet = new ProtocolPacket(_finalRsp);
-            SendToUpperLayer(packet);
             ResetStateMachine();
+            SendToUpperLayer(packet);
         }
 
 

@@ -1,0 +1,205 @@
+using System.Linq;
+using MIVOTO.Comm.J1939;
+using MIVOTO.Comm.J1939.Gateway;
+using MIVOTO.Core;
+using MIVOTO.Core.Data;
+using MIVOTO.Core.Data.Diagnostics;
+using MIVOTO.Core.Data.Legacy;
+using MIVOTO.Core.Data.Legacy.Enums;
+using MIVOTO.Data.History;
+using Xunit;
+using static MIVOTO.Tests.Lin.LinBus;
+
+namespace MIVOTO.Tests.Lin
+{
+    [Collection("Bus")]
+    public class GatewayTests
+    {
+        [Fact]
+        public void FindsBothComponentsBehindTheGateway()
+        {
+            using (var comm = Open())
+            {
+                var gateway = Assert.Single(new FindControllersOnJ1939(comm, comm.ReceiveQueue).FindControllers(null).Controllers);
+                comm.SetTargetId(gateway.Address);
+                comm.GetControllerInfo().CompatibilityFile = Compat.FindCompatibilityFile(comm.ControllerInfo.CompatibilityNumber);
+                comm.RefreshStack();
+                Assert.Equal(MIVOTOProtocolType.MIVOTO_LIN_COMP_VIA_GATEWAY_CH1, comm.Protocol);
+
+                var found = new MIVOTOLinkGatewayFindControllers(comm, new MIVOTOLinkFindControllers(comm)).Execute(null).Controllers.ToList();
+
+                Assert.Equal(new[] { 2, 4 }, found.Select(x => (int)x.Address));
+                Assert.Equal(new[] { "B1200-00400-001", "B1200-00401-003" }, found.Select(x => x.BaseSoftwarePN.ToString()));
+                Assert.All(found, x => Assert.True(x.SupportsBlockData));
+            }
+        }
+
+        [Fact]
+        public void ReadsControllerInfoOverLabVIEWAndOverBlockData()
+        {
+            foreach (var blockData in new[] { false, true })
+            {
+                using (var comm = Connect(blockData))
+                {
+                    var infos = new uint[] { 2, 4 }.Select(x => { comm.SetTargetId(x); return comm.GetControllerInfo(); }).ToList();
+
+                    Assert.Equal(new[] { "A1000F02", "A1000F04" }, infos.Select(x => x.CompatibilityNumber));
+                    Assert.Equal(new[] { "B1200-00400-001", "B1200-00401-003" }, infos.Select(x => x.SoftwarePartNumber.ToString()));
+                    Assert.Equal(new[] { "C1300-00110-001", "C1300-00111-002" }, infos.Select(x => x.ConfigurationPartNumber.ToString()));
+                    Assert.Equal(new[] { "02000201", "02000204" }, infos.Select(x => x.ControllerBoardSerialNumber));
+                    Assert.Equal(blockData ? 512u : 0u, infos[0].PageSize);
+                }
+            }
+        }
+
+        [Fact]
+        public void ReadsComponentDiagnostics()
+        {
+            using (var comm = Connect())
+            {
+                comm.SetTargetId(2);
+                Assert.Equal(new[] { "3 | 18 | True | 4 | 12 | 30 | 117 | 2 | 5", "5 | 8 | False | 1 | 3 | 0 | 42 | 1 | 20" },
+                    ComponentDiagnostic.ReadComponentDiagnostics(comm).Select(x => x.ToString()));
+                comm.SetTargetId(4);
+                Assert.Equal(new[] { "2 | 7 | True | 2 | 40 | 10 | 9 | 39 | 0" },
+                    ComponentDiagnostic.ReadComponentDiagnostics(comm).Select(x => x.ToString()));
+            }
+        }
+
+        [Fact]
+        public void HistorySnapshotHoldsTheComponentValues()
+        {
+            using (var comm = Connect())
+            {
+                foreach (var (address, hours, hot, motor, serial, version, faults) in new[] { (2u, 120.5, 5.25, 100.75, 2000201, 1.5, 2), (4u, 200, 10.5, 150.25, 2000204, 2.25, 1) })
+                {
+                    comm.SetTargetId(address);
+                    comm.GetControllerInfo();
+                    var data = new Snapshot(comm, new ComponentHistoryDataStrategy(null, comm), "VIN1", "Yard", "1.0", "0", Compat, "Tablet", "tech", "Here", "")
+                        .ExecuteSnapshot(null);
+
+                    Assert.Equal(new[] { hours, hot, motor }, new[] { "Hours", "HotTime", "MotorRunningTime" }.Select(x => double.Parse(data.CoreData[x].Value)));
+                    var values = Assert.Single(data.AllData).Variables.ToDictionary(x => x.Name, x => x.Value);
+                    Assert.Equal(serial, values["LV_SERIAL_NUMBER"]);
+                    Assert.Equal(version, values["LV_SW_VERSION"]);
+                    Assert.Equal(faults, data.CompDiagnostics.Count);
+                }
+            }
+        }
+
+        [Fact]
+        public void LockedGatewayIsUnlockedWithTheKey()
+        {
+            using (var bus = new Listener())
+            using (var comm = Connect())
+            {
+                comm.SetTargetId(2);
+                Assert.Equal(MIVOTOStatusType.DataOK, comm.DataManager(Read(lv_cmd_t.LV_PART_NUMBER)).MivotoStatus);
+                Assert.Equal(MIVOTOStatusType.DataOK, comm.DataManager(Read(lv_cmd_t.LV_SERIAL_NUMBER)).MivotoStatus);
+
+                Assert.Equal(new[] { GatewayCommand.Seed, GatewayCommand.Unlocked, GatewayCommand.Response, GatewayCommand.Response },
+                    bus.GatewayCommands().Select(x => (GatewayCommand)x));
+            }
+        }
+
+        [Fact]
+        public void LockedComponentIsUnlockedOverLabVIEW()
+        {
+            using (var comm = Connect())
+            {
+                // Component 4: every command, level 1 (seed read, then key).
+                comm.SetTargetId(4);
+                var partNumber = Read(lv_cmd_t.LV_PART_NUMBER);
+                Assert.Equal(lv_action_t.LV_RSP_LOCKED, LvUtilities.UnBundleMessage(Raw(comm, partNumber.ToByteArray())).Action);
+                var read = comm.DataManager(partNumber);
+                Assert.Equal(MIVOTOStatusType.DataOK, read.MivotoStatus);
+                Assert.Equal(0x96006443u, read.DataAsUInt32());
+                Assert.Equal(lv_action_t.LV_RSP_SUCCESS_BLOCK_DATA, LvUtilities.UnBundleMessage(Raw(comm, partNumber.ToByteArray())).Action);
+
+                // Component 2: writes, level 2 (the seed comes with the locked answer), factory only.
+                comm.AccessInfo.AccessLevel = UserLevel.Factory;
+                comm.SetTargetId(2);
+                var write = new LabVIEWMessageType { Action = lv_action_t.LV_WRITE, Command = lv_cmd_t.LV_TOOL_NUMBER, Data = new lv_data_t { u32 = 7 } };
+                Assert.Equal(lv_action_t.LV_RSP_LOCKED2, LvUtilities.UnBundleMessage(Raw(comm, write.ToByteArray())).Action);
+                Assert.Equal(MIVOTOStatusType.DataOK, comm.DataManager(write).MivotoStatus);
+                Assert.Equal(7u, comm.DataManager(Read(lv_cmd_t.LV_TOOL_NUMBER)).DataAsUInt32());
+            }
+        }
+
+        [Fact]
+        public void LockedComponentIsUnlockedOverBlockData()
+        {
+            using (var comm = Connect(blockData: true))
+            {
+                comm.AccessInfo.AccessLevel = UserLevel.Factory;
+                foreach (var (address, status) in new[] { (4u, ComponentElinkBlockData.ComponentCommandStatus.LockedL1), (2u, ComponentElinkBlockData.ComponentCommandStatus.LockedL2) })
+                {
+                    comm.SetTargetId(address);
+                    var page = Enumerable.Range(0, 512).Select(x => (byte)(x * address)).ToArray();
+                    var write = new ComponentElinkBlockData { Command = ComponentElinkBlockData.ComponentCommand.Write, Address = 0x1000, ReadWriteLength = 512, Data = page };
+                    Assert.Equal((byte)status, Raw(comm, write.ToByteArray().Single())[4]);
+
+                    Assert.Equal(MIVOTOStatusType.DataOK, comm.DataManager(write).MivotoStatus);
+                    var read = comm.DataManager(new ComponentElinkBlockData { Command = ComponentElinkBlockData.ComponentCommand.Read, Address = 0x1000, ReadWriteLength = 512 });
+                    Assert.Equal(page, read.Data);
+                }
+
+                var outside = comm.DataManager(new ComponentElinkBlockData { Command = ComponentElinkBlockData.ComponentCommand.Read, Address = 0x2000, ReadWriteLength = 16 });
+                Assert.Equal(MIVOTOStatusType.DataBAD, outside.MivotoStatus);
+                Assert.Equal("INVALID_ADDRESS", outside.ErrorInformation);
+            }
+        }
+
+        [Fact]
+        public void ComponentThatDoesNotAnswerEndsInTimeout()
+        {
+            foreach (var blockData in new[] { false, true })
+            {
+                using (var comm = Connect(blockData))
+                {
+                    comm.SetTargetId(206);
+                    var response = blockData
+                        ? comm.DataManager(new ComponentElinkBlockData { Command = ComponentElinkBlockData.ComponentCommand.HeaderRead })
+                        : comm.DataManager(Read(lv_cmd_t.LV_PART_NUMBER));
+
+                    Assert.Equal(MIVOTOStatusType.DataBAD, response.MivotoStatus);
+                    Assert.StartsWith("No response from item at address 6 on Gateway", response.ErrorInformation);
+                    if (blockData)
+                    {
+                        Assert.Throws<MIVOTODataLinkException>(() => comm.GetControllerInfo());
+                    }
+                }
+            }
+        }
+
+        [Fact]
+        public void FileWithoutALinProtocolBringsBackTheMapStack()
+        {
+            using (var comm = Connect())
+            {
+                comm.SetTargetId(2);
+                var file = comm.GetControllerInfo().CompatibilityFile = Compat.FindCompatibilityFile("A1000F02");
+                file.SoftwareInfo.CommProtocolList.Remove(MIVOTOProtocolType.MIVOTO_LIN_COMP_VIA_GATEWAY_CH1);
+                comm.SetTargetId(Gateway);
+                comm.RefreshStack();
+
+                Assert.Equal(MIVOTOProtocolType.J1939_MAP, comm.Protocol);
+                Assert.Equal("A1000E01", comm.GetControllerInfo().CompatibilityNumber);
+            }
+        }
+
+        [Fact]
+        public void GatewayTopologyListsTheComponentsOfTheAskedLinks()
+        {
+            using (var comm = Connect())
+            {
+                foreach (var (link, components) in new[] { (GatewayDataLink.MIVOTOLink1, new byte[] { 2, 4 }), (GatewayDataLink.MIVOTOLink1and2, new byte[] { 2, 4, 6 }) })
+                {
+                    var topology = comm.DataManager(new ProtocolPacket(new GatewayMessage { Command = GatewayCommand.TopologyRequest, DataLink = link }));
+                    Assert.Equal(MIVOTOStatusType.DataOK, topology.MivotoStatus);
+                    Assert.Equal(components, topology.Data);
+                }
+            }
+        }
+    }
+}
