@@ -1,5 +1,4 @@
 using System;
-using System.Text;
 using MIVOTO.Core.Data.J1939;
 using MIVOTO.RP1210.API;
 using Driver = MIVOTO.Datalink.RP1210.API;
@@ -10,7 +9,7 @@ namespace MIVOTO.RP1210
     /// IRP1210Net over the desktop driver calls of RP1210API, with the preference's DLL and
     /// device id. A driver error comes back as Status Error with its text; nothing throws.
     /// </summary>
-    public class RP1210Net : IRP1210Net
+    public class RP1210Net : RP1210NetBase
     {
         private const int TimestampWeight = 1000;
 
@@ -21,18 +20,12 @@ namespace MIVOTO.RP1210
             Preference = preference;
         }
 
-        public RP1210Preference Preference { get; }
-
-        public bool EchoEnabled { get; private set; }
-
-        public bool IsConnected { get; set; }
-
-        public short ClearRxBuffer()
+        public override short ClearRxBuffer()
         {
             return Driver.RP1210API.ClearRxBuffer(_clientId, Preference.Dll);
         }
 
-        public RP1210NetReturn ClientConnect()
+        public override RP1210NetReturn ClientConnect()
         {
             var ret = Call(() => Driver.RP1210API.ClientConnect(Preference.Dll, Preference.DeviceId));
             if (ret.Status == RPStatus.Ok)
@@ -43,18 +36,18 @@ namespace MIVOTO.RP1210
             return ret;
         }
 
-        public RP1210NetReturn ClientDisconnect()
+        public override RP1210NetReturn ClientDisconnect()
         {
             IsConnected = false;
             return Call(() => Driver.RP1210API.ClientDisconnect(_clientId, Preference.Dll));
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
             Driver.RP1210API.Dispose(Preference.Dll);
         }
 
-        public RP1210NetReturn EnableEcho(bool echo)
+        public override RP1210NetReturn EnableEcho(bool echo)
         {
             var ret = Call(() => Driver.RP1210API.EnableEcho(_clientId, Preference.Dll, echo));
             if (ret.Status == RPStatus.Ok)
@@ -64,12 +57,7 @@ namespace MIVOTO.RP1210
             return ret;
         }
 
-        public RP1210NetReturn FlushRxTxBuffer()
-        {
-            return Command(Rp1210Commands.FlushRxTxBuffer, new byte[0]);
-        }
-
-        public RP1210HardwareStatusInfo GetHardwareStatus()
+        public override RP1210HardwareStatusInfo GetHardwareStatus()
         {
             var info = Driver.RP1210API.GetHardwareStatus(_clientId, Preference.Dll);
             return new RP1210HardwareStatusInfo
@@ -85,87 +73,43 @@ namespace MIVOTO.RP1210
             };
         }
 
-        public RP1210NetReturn GetProtocolConnectionSpeed()
-        {
-            var speed = new byte[17];
-            var ret = Command(Rp1210Commands.GetProtocolConnectionSpeed, speed);
-            ret.CommandDataReturn = Encoding.ASCII.GetString(speed).TrimEnd('\0');
-            return ret;
-        }
-
-        public RP1210NetReturnRx J1939MsgRx()
+        public override RP1210NetReturnRx J1939MsgRx()
         {
             return Receive(() => Driver.RP1210API.J1939MsgRx(_clientId, Preference.Dll, EchoEnabled, TimestampWeight));
         }
 
-        public RP1210NetReturnRx J1939MsgRxNonBlocking()
+        public override RP1210NetReturnRx J1939MsgRxNonBlocking()
         {
             return Receive(() => Driver.RP1210API.J1939MsgRxNonBlocking(_clientId, Preference.Dll, EchoEnabled, TimestampWeight));
         }
 
-        public RP1210NetReturn J1939MsgTx(J1939TxMsgType txMsg)
+        public override RP1210NetReturn J1939MsgTx(J1939TxMsgType txMsg)
         {
             return Call(() => Driver.RP1210API.J1939MsgTx(_clientId, Preference.Dll, txMsg));
         }
 
-        public RP1210NetReturn ProtectJ1939Address(byte address)
+        public override RP1210NetReturn ProtectJ1939Address(byte address)
         {
             return Call(() => Driver.RP1210API.ProtectJ1939Address(_clientId, Preference.Dll, address));
         }
 
-        public string ReadVersion()
+        public override string ReadVersion()
         {
             Driver.RP1210API.ReadVersion(Preference.Dll);
             return string.Empty;
         }
 
-        public RP1210NetReturn ReleaseJ1939Address(byte address)
-        {
-            return Command(Rp1210Commands.ReleaseJ1939Address, new[] { address });
-        }
-
-        public RP1210NetReturn SetAllFilterStatesToDiscard()
-        {
-            return Command(Rp1210Commands.SetAllFilterStatesToDiscard, new byte[0]);
-        }
-
-        public RP1210NetReturn SetAllFilterStatesToPass()
+        public override RP1210NetReturn SetAllFilterStatesToPass()
         {
             return Call(() => Driver.RP1210API.SetAllFilterStatesToPass(_clientId, Preference.Dll));
         }
 
-        public RP1210NetReturn SetBlockTimeout(ushort millisecondTimeout)
-        {
-            return Command(Rp1210Commands.SetBlockingTimeout, BitConverter.GetBytes(millisecondTimeout));
-        }
-
-        public RP1210NetReturn SetJ1939BaudRate(Rp1210BaudChangeMode mode, Rp1210Baud baud)
-        {
-            return Command(Rp1210Commands.Set1939BaudRate, new[] { (byte)mode, (byte)baud });
-        }
-
-        public RP1210NetReturn SetMessageFilteringForJ1939PGN(uint pgn)
-        {
-            // Filter flags: 0x01 compares the PGN, 0x04 the source address.
-            return Command(Rp1210Commands.SetMessageFilteringForJ1939, new byte[] { 0x01, (byte)pgn, (byte)(pgn >> 8), (byte)(pgn >> 16), 0, 0, 0 });
-        }
-
-        public RP1210NetReturn SetMessageFilteringForJ1939PGN(uint pgn, byte source)
-        {
-            return Command(Rp1210Commands.SetMessageFilteringForJ1939, new byte[] { 0x05, (byte)pgn, (byte)(pgn >> 8), (byte)(pgn >> 16), 0, source, 0 });
-        }
-
-        public RP1210NetReturn SetMessageFilteringForJ1939SourceAddress(byte sourceAddress)
+        public override RP1210NetReturn SetMessageFilteringForJ1939SourceAddress(byte sourceAddress)
         {
             return Call(() => Driver.RP1210API.SetMessageFilteringForJ1939_SourceAddress(_clientId, Preference.Dll, sourceAddress));
         }
 
-        public RP1210NetReturn SetMessageReceive(bool isEnabled)
-        {
-            return Command(Rp1210Commands.SetMessageReceive, new[] { (byte)(isEnabled ? 1 : 0) });
-        }
-
-        private RP1210NetReturn Command(Rp1210Commands command, byte[] data)
+        protected override RP1210NetReturn Command(Rp1210Commands command, byte[] data)
         {
             return Call(() => Driver.RP1210API.SendCommand(_clientId, Preference.Dll, (Driver.Rp1210Commands)command, data));
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using MIVOTO.Core.Data.J1939;
+using Driver = MIVOTO.Datalink.RP1210.API;
 using MIVOTO.RP1210.API;
 
 namespace MIVOTO.Mobile.Comm.RP1210
@@ -9,7 +10,7 @@ namespace MIVOTO.Mobile.Comm.RP1210
     /// IRP1210Net over a mobile adapter driver: the same calls and byte layouts as the desktop
     /// driver access, with the device's id and the user's bus settings in the connection string.
     /// </summary>
-    public class RP1210NetMobile : IRP1210Net
+    public class RP1210NetMobile : RP1210NetBase
     {
         /// <summary>
         /// Room for a whole 2048-byte NVM log in one DM16, with its count byte and the frame header.
@@ -31,13 +32,7 @@ namespace MIVOTO.Mobile.Comm.RP1210
             };
         }
 
-        public RP1210Preference Preference { get; }
-
-        public bool EchoEnabled { get; private set; }
-
-        public bool IsConnected { get; set; }
-
-        public short ClearRxBuffer()
+        public override short ClearRxBuffer()
         {
             var buffer = new byte[RxBufferSize];
             short length;
@@ -48,7 +43,7 @@ namespace MIVOTO.Mobile.Comm.RP1210
             return length;
         }
 
-        public RP1210NetReturn ClientConnect()
+        public override RP1210NetReturn ClientConnect()
         {
             var ret = Result(_api.ClientConnect(0, Preference.DeviceId, Preference.ConnectionString, 0, 0, 0));
             if (ret.Status == RPStatus.Ok)
@@ -59,7 +54,7 @@ namespace MIVOTO.Mobile.Comm.RP1210
             return ret;
         }
 
-        public RP1210NetReturn ClientDisconnect()
+        public override RP1210NetReturn ClientDisconnect()
         {
             IsConnected = false;
             var status = _api.ClientDisconnect(_clientId);
@@ -67,11 +62,11 @@ namespace MIVOTO.Mobile.Comm.RP1210
             return Result(status == (short)RPStatus.InvalidClientId ? (short)0 : status);
         }
 
-        public void Dispose()
+        public override void Dispose()
         {
         }
 
-        public RP1210NetReturn EnableEcho(bool echo)
+        public override RP1210NetReturn EnableEcho(bool echo)
         {
             var ret = Command(Rp1210Commands.SetEchoTransmittedMessages, new[] { (byte)(echo ? 1 : 0) });
             if (ret.Status == RPStatus.Ok)
@@ -81,12 +76,7 @@ namespace MIVOTO.Mobile.Comm.RP1210
             return ret;
         }
 
-        public RP1210NetReturn FlushRxTxBuffer()
-        {
-            return Command(Rp1210Commands.FlushRxTxBuffer, new byte[0]);
-        }
-
-        public RP1210HardwareStatusInfo GetHardwareStatus()
+        public override RP1210HardwareStatusInfo GetHardwareStatus()
         {
             var info = new byte[16];
             _api.GetHardwareStatus(_clientId, info, 16, 1);
@@ -103,103 +93,48 @@ namespace MIVOTO.Mobile.Comm.RP1210
             };
         }
 
-        public RP1210NetReturn GetProtocolConnectionSpeed()
-        {
-            var speed = new byte[17];
-            var ret = Command(Rp1210Commands.GetProtocolConnectionSpeed, speed);
-            ret.CommandDataReturn = Encoding.ASCII.GetString(speed).TrimEnd('\0');
-            return ret;
-        }
-
-        public RP1210NetReturnRx J1939MsgRx()
+        public override RP1210NetReturnRx J1939MsgRx()
         {
             return Receive(1);
         }
 
-        public RP1210NetReturnRx J1939MsgRxNonBlocking()
+        public override RP1210NetReturnRx J1939MsgRxNonBlocking()
         {
             return Receive(0);
         }
 
-        /// <summary>
-        /// PGN (3 bytes, low first), priority with 0x80 for a global destination, source,
-        /// destination, then the data.
-        /// </summary>
-        public RP1210NetReturn J1939MsgTx(J1939TxMsgType txMsg)
+        public override RP1210NetReturn J1939MsgTx(J1939TxMsgType txMsg)
         {
-            var frame = new byte[6 + txMsg.MsgData.Length];
-            frame[0] = (byte)txMsg.MsgPgn;
-            frame[1] = (byte)(txMsg.MsgPgn >> 8);
-            frame[2] = (byte)(txMsg.MsgPgn >> 16);
-            frame[3] = (byte)(txMsg.Priority | (txMsg.MsgDestination > 254 ? 0x80 : 0));
-            frame[4] = txMsg.MsgSource;
-            frame[5] = txMsg.MsgDestination;
-            Array.Copy(txMsg.MsgData, 0, frame, 6, txMsg.MsgData.Length);
+            var frame = Driver.RP1210API.J1939TxFrame(txMsg);
             return Result(_api.SendMessage(_clientId, frame, (short)frame.Length, 0, 1));
         }
 
         /// <summary>
         /// The address, the tool's eight-byte NAME and the blocking flag.
         /// </summary>
-        public RP1210NetReturn ProtectJ1939Address(byte address)
+        public override RP1210NetReturn ProtectJ1939Address(byte address)
         {
             return Command(Rp1210Commands.ProtectJ1939Address, new byte[] { address, 0xed, 0x5f, 0x84, 0x17, 0x00, 0x81, 0x00, 0x00, 0x00 });
         }
 
-        public string ReadVersion()
+        public override string ReadVersion()
         {
             var parts = new[] { new byte[256], new byte[256], new byte[256], new byte[256] };
             _api.ReadVersion(parts[0], parts[1], parts[2], parts[3]);
             return Encoding.ASCII.GetString(parts[0]).TrimEnd('\0') + "." + Encoding.ASCII.GetString(parts[1]).TrimEnd('\0');
         }
 
-        public RP1210NetReturn ReleaseJ1939Address(byte address)
-        {
-            return Command(Rp1210Commands.ReleaseJ1939Address, new[] { address });
-        }
-
-        public RP1210NetReturn SetAllFilterStatesToDiscard()
-        {
-            return Command(Rp1210Commands.SetAllFilterStatesToDiscard, new byte[0]);
-        }
-
-        public RP1210NetReturn SetAllFilterStatesToPass()
+        public override RP1210NetReturn SetAllFilterStatesToPass()
         {
             return Command(Rp1210Commands.SetAllFilterStatesToPass, new byte[0]);
         }
 
-        public RP1210NetReturn SetBlockTimeout(ushort millisecondTimeout)
-        {
-            return Command(Rp1210Commands.SetBlockingTimeout, BitConverter.GetBytes(millisecondTimeout));
-        }
-
-        public RP1210NetReturn SetJ1939BaudRate(Rp1210BaudChangeMode mode, Rp1210Baud baud)
-        {
-            return Command(Rp1210Commands.Set1939BaudRate, new[] { (byte)mode, (byte)baud });
-        }
-
-        public RP1210NetReturn SetMessageFilteringForJ1939PGN(uint pgn)
-        {
-            // Filter flags: 0x01 compares the PGN, 0x04 the source address.
-            return Command(Rp1210Commands.SetMessageFilteringForJ1939, new byte[] { 0x01, (byte)pgn, (byte)(pgn >> 8), (byte)(pgn >> 16), 0, 0, 0 });
-        }
-
-        public RP1210NetReturn SetMessageFilteringForJ1939PGN(uint pgn, byte source)
-        {
-            return Command(Rp1210Commands.SetMessageFilteringForJ1939, new byte[] { 0x05, (byte)pgn, (byte)(pgn >> 8), (byte)(pgn >> 16), 0, source, 0 });
-        }
-
-        public RP1210NetReturn SetMessageFilteringForJ1939SourceAddress(byte sourceAddress)
+        public override RP1210NetReturn SetMessageFilteringForJ1939SourceAddress(byte sourceAddress)
         {
             return Command(Rp1210Commands.SetMessageFilteringForJ1939, new byte[] { 0x04, 0, 0, 0, 0, sourceAddress, 0 });
         }
 
-        public RP1210NetReturn SetMessageReceive(bool isEnabled)
-        {
-            return Command(Rp1210Commands.SetMessageReceive, new[] { (byte)(isEnabled ? 1 : 0) });
-        }
-
-        private RP1210NetReturn Command(Rp1210Commands command, byte[] data)
+        protected override RP1210NetReturn Command(Rp1210Commands command, byte[] data)
         {
             return Result(_api.SendCommand((short)command, _clientId, data, (short)data.Length));
         }
@@ -223,10 +158,6 @@ namespace MIVOTO.Mobile.Comm.RP1210
             return $"Error #:{status}. " + (found ? Encoding.ASCII.GetString(text).TrimEnd('\0') : "No Description Available");
         }
 
-        /// <summary>
-        /// Timestamp (4 bytes, high first), the echo byte when echo is on, PGN (3 bytes, low
-        /// first), priority, source, destination, then the data.
-        /// </summary>
         private RP1210NetReturnRx Receive(short block)
         {
             var buffer = new byte[RxBufferSize];
@@ -240,19 +171,7 @@ namespace MIVOTO.Mobile.Comm.RP1210
                 return new RP1210NetReturnRx { Status = RPStatus.Ok };
             }
 
-            var o = EchoEnabled ? 1 : 0;
-            var data = new byte[length - 10 - o];
-            Array.Copy(buffer, 10 + o, data, 0, data.Length);
-            var pgn = (uint)(buffer[4 + o] | buffer[5 + o] << 8);
-            var source = buffer[8 + o];
-            var destination = buffer[9 + o];
-            var msgId = pgn << 8 | source;
-            if (destination <= 0xFE)
-            {
-                msgId |= (uint)destination << 8;
-            }
-            var ticks = (uint)(buffer[0] << 24 | buffer[1] << 16 | buffer[2] << 8 | buffer[3]);
-            var msg = new J1939RxMsgType(msgId, pgn, destination, source, (double)ticks * TimestampWeight / 1000000, data);
+            var msg = Driver.RP1210API.ParseJ1939RxFrame(buffer, length, EchoEnabled, TimestampWeight);
             return new RP1210NetReturnRx { Status = RPStatus.Ok, ReturnCode = length, RxMessage = msg };
         }
     }

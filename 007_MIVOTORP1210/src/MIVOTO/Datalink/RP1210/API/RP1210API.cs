@@ -335,51 +335,7 @@ namespace MIVOTO.Datalink.RP1210.API
                 J1939RxMsgType msg = new J1939RxMsgType();
                 if (0 < iMessageLength)
                 {
-                    var offset = 0;
-
-                    if (echo)
-                        offset = 1;
-
-                    // The prolog is a 4-byte timestamp, then the echo byte if echo is on, then a
-                    // 6-byte header. With echo on the data starts at 11, with echo off at 10.
-                    int messageProlog = offset + 10;
-                    // A frame shorter than the prolog gives a negative length, and the array
-                    // allocation below then throws.
-                    int dataLength = iMessageLength - messageProlog;
-
-                    byte[] timeStamp = new byte[4];
-                    byte[] msgData = new byte[dataLength];
-                    byte[] msgPGN = new byte[2];
-                    byte[] msgSource = new byte[1];
-                    byte[] msgDestination = new byte[1];
-
-                    Array.Copy(j1939Response, 8 + offset, msgSource, 0, 1);
-                    Array.Copy(j1939Response, 9 + offset, msgDestination, 0, 1);
-                    // Only the low two bytes of the PGN are copied, and they are read
-                    // little-endian. The third PGN byte at offset 6 is ignored.
-                    Array.Copy(j1939Response, 4 + offset, msgPGN, 0, 2);
-
-                    UInt16 uiMsgPGN = BitConverter.ToUInt16(msgPGN, 0);
-                    Array.Copy(j1939Response, timeStamp, 4);
-                    // The timestamp is big-endian. Bytes 00 00 01 00 give 256 ticks.
-                    UInt32 uiTimeStamp = (UInt32)((timeStamp[0] << 24) | (timeStamp[1] << 16) | (timeStamp[2] << 8) | timeStamp[3]);
-                    Array.Copy(j1939Response, messageProlog, msgData, 0, dataLength);
-
-                    // The PGN fills bits 8 and up, and the source address fills the low byte. For
-                    // example, PGN 0xFEEE from source 0x00 gives 0xFEEE00.
-                    var newAddress = (((UInt32)uiMsgPGN << 8) | msgSource[0]);
-
-                    // consider PDU2 PGNs have no physical target
-                    if (msgDestination[0] <= 0xFE) // at most 254 controllers on the bus.
-                    {
-                        // The destination is ORed into bits 8..15, which overlap the low PGN byte.
-                        // The low byte of the PGN is not replaced.
-                        newAddress |= (((UInt32)msgDestination[0]) << 8);
-                    }
-
-                    // Converts ticks to seconds. For example, 256 ticks at a weight of 1000
-                    // microseconds is 0.256 seconds.
-                    msg = new J1939RxMsgType(newAddress, uiMsgPGN, msgDestination[0], msgSource[0], ((double)uiTimeStamp * timestampWeight) / 1000000, msgData);
+                    msg = ParseJ1939RxFrame(j1939Response, iMessageLength, echo, timestampWeight);
                 }
                 else if (iMessageLength < 0)
                 {
@@ -493,31 +449,7 @@ namespace MIVOTO.Datalink.RP1210.API
                 try
                 {
                     RP1210SendMessage sendMessage = (RP1210SendMessage)GetDelegate("RP1210_SendMessage", typeof(RP1210SendMessage), dllPath);
-                    byte[] j1939Header = new byte[6];
-                    // We must format the tx message header according to soft-voltage protocol interpretation from:
-                    // TMC J1939 RP 1210 API, Definition
-                    // Data, J.1 - CAN network messages, Subclause
-                    // "Blocking Read and Send command" order of bytes- per Figure J.1, Intel to Motorola
-                    j1939Header[0] = (byte) ((txMsg.MsgPgn) & 0xFF); // LSB by default.
-                    // The PGN goes out as three bytes, least significant byte first.
-                    j1939Header[1] = (byte) ((txMsg.MsgPgn & 0xFF00) >> 8);
-                    j1939Header[2] = (byte) ((txMsg.MsgPgn & 0xFF0000) >> 16);
-                    j1939Header[3] = txMsg.Priority;
-                    j1939Header[4] = txMsg.MsgSource;
-                    j1939Header[5] = txMsg.MsgDestination;
-
-                    // J1939 protocol defines anything 254 < DA as a message to any controller, especially - PDUs
-                    if (txMsg.MsgDestination > 254)
-                    {
-                        // The high bit of the priority byte is set whenever the destination is
-                        // 255.
-                        j1939Header[3] |= 0x80; // PDU Specific == DA, Otherwise PDU == GE (Group Extension)
-                    }
-
-                    // concatenate the header and our data.
-                    byte[] buf = new byte[j1939Header.Length + txMsg.MsgData.Length];
-                    Buffer.BlockCopy(j1939Header, 0, buf, 0, j1939Header.Length);
-                    Buffer.BlockCopy(txMsg.MsgData, 0, buf, j1939Header.Length, txMsg.MsgData.Length);
+                    byte[] buf = J1939TxFrame(txMsg);
 
                     // pin the managed memory (like fixed)
                     var pinnedPc = GCHandle.Alloc(buf, GCHandleType.Pinned);
@@ -564,6 +496,93 @@ namespace MIVOTO.Datalink.RP1210.API
         }
 
         #endregion
+
+        /// <summary>
+        /// Reads one received frame of the given length (a positive ReadMessage result) into a
+        /// J1939 message: timestamp, echo byte when echo is on, PGN, priority, source,
+        /// destination, data.
+        /// </summary>
+        public static J1939RxMsgType ParseJ1939RxFrame(byte[] j1939Response, int iMessageLength, bool echo, int timestampWeight)
+        {
+            var offset = 0;
+
+            if (echo)
+                offset = 1;
+
+            // The prolog is a 4-byte timestamp, then the echo byte if echo is on, then a
+            // 6-byte header. With echo on the data starts at 11, with echo off at 10.
+            int messageProlog = offset + 10;
+            // A frame shorter than the prolog gives a negative length, and the array
+            // allocation below then throws.
+            int dataLength = iMessageLength - messageProlog;
+
+            byte[] timeStamp = new byte[4];
+            byte[] msgData = new byte[dataLength];
+            byte[] msgPGN = new byte[2];
+            byte[] msgSource = new byte[1];
+            byte[] msgDestination = new byte[1];
+
+            Array.Copy(j1939Response, 8 + offset, msgSource, 0, 1);
+            Array.Copy(j1939Response, 9 + offset, msgDestination, 0, 1);
+            // Only the low two bytes of the PGN are copied, and they are read
+            // little-endian. The third PGN byte at offset 6 is ignored.
+            Array.Copy(j1939Response, 4 + offset, msgPGN, 0, 2);
+
+            UInt16 uiMsgPGN = BitConverter.ToUInt16(msgPGN, 0);
+            Array.Copy(j1939Response, timeStamp, 4);
+            // The timestamp is big-endian. Bytes 00 00 01 00 give 256 ticks.
+            UInt32 uiTimeStamp = (UInt32)((timeStamp[0] << 24) | (timeStamp[1] << 16) | (timeStamp[2] << 8) | timeStamp[3]);
+            Array.Copy(j1939Response, messageProlog, msgData, 0, dataLength);
+
+            // The PGN fills bits 8 and up, and the source address fills the low byte. For
+            // example, PGN 0xFEEE from source 0x00 gives 0xFEEE00.
+            var newAddress = (((UInt32)uiMsgPGN << 8) | msgSource[0]);
+
+            // consider PDU2 PGNs have no physical target
+            if (msgDestination[0] <= 0xFE) // at most 254 controllers on the bus.
+            {
+                // The destination is ORed into bits 8..15, which overlap the low PGN byte.
+                // The low byte of the PGN is not replaced.
+                newAddress |= (((UInt32)msgDestination[0]) << 8);
+            }
+
+            // Converts ticks to seconds. For example, 256 ticks at a weight of 1000
+            // microseconds is 0.256 seconds.
+            return new J1939RxMsgType(newAddress, uiMsgPGN, msgDestination[0], msgSource[0], ((double)uiTimeStamp * timestampWeight) / 1000000, msgData);
+        }
+
+        /// <summary>
+        /// The frame SendMessage takes for a J1939 message: its 6-byte header, then the data.
+        /// </summary>
+        public static byte[] J1939TxFrame(J1939TxMsgType txMsg)
+        {
+            byte[] j1939Header = new byte[6];
+            // We must format the tx message header according to soft-voltage protocol interpretation from:
+            // TMC J1939 RP 1210 API, Definition
+            // Data, J.1 - CAN network messages, Subclause
+            // "Blocking Read and Send command" order of bytes- per Figure J.1, Intel to Motorola
+            j1939Header[0] = (byte) ((txMsg.MsgPgn) & 0xFF); // LSB by default.
+            // The PGN goes out as three bytes, least significant byte first.
+            j1939Header[1] = (byte) ((txMsg.MsgPgn & 0xFF00) >> 8);
+            j1939Header[2] = (byte) ((txMsg.MsgPgn & 0xFF0000) >> 16);
+            j1939Header[3] = txMsg.Priority;
+            j1939Header[4] = txMsg.MsgSource;
+            j1939Header[5] = txMsg.MsgDestination;
+
+            // J1939 protocol defines anything 254 < DA as a message to any controller, especially - PDUs
+            if (txMsg.MsgDestination > 254)
+            {
+                // The high bit of the priority byte is set whenever the destination is
+                // 255.
+                j1939Header[3] |= 0x80; // PDU Specific == DA, Otherwise PDU == GE (Group Extension)
+            }
+
+            // concatenate the header and our data.
+            byte[] buf = new byte[j1939Header.Length + txMsg.MsgData.Length];
+            Buffer.BlockCopy(j1939Header, 0, buf, 0, j1939Header.Length);
+            Buffer.BlockCopy(txMsg.MsgData, 0, buf, j1939Header.Length, txMsg.MsgData.Length);
+            return buf;
+        }
 
         #region shared functions
 
