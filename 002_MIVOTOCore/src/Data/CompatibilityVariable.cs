@@ -24,7 +24,6 @@ namespace MIVOTO.Core.Data
 			VectorLength = vectorLength;
 			Size = size;
 			VariableName = variableName;
-			VariableNameRaw = variableName;
 			Description = description;
 			Scale = scale;
 			Offset = offset;

@@ -51,8 +51,12 @@ namespace MIVOTO.Tests.Comm
             SetNative("RP1210_BUS", path);
         }
 
+        /// <summary>
+        /// A SystemComm over the desktop driver, on a fresh copy of the default bus.
+        /// </summary>
         public static SystemComm Desktop(short deviceId = 1)
         {
+            Fresh();
             return new SystemComm(255, new RP1210Net(new RP1210Preference { Dll = "rp1210", DeviceId = deviceId }), null);
         }
     }

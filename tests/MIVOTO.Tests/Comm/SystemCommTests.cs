@@ -63,7 +63,6 @@ namespace MIVOTO.Tests.Comm
         [Fact]
         public void LockedWriteUnlocksWithTheKeyAndChangesMemory()
         {
-            Bus.Fresh();
             using (var comm = Bus.Desktop())
             {
                 Assert.True(comm.Initilize().IsOk);

@@ -24,6 +24,7 @@ namespace MIVOTO.Tests.Lin
 
         public static SystemComm Open()
         {
+            MIVOTO.Tests.Comm.Bus.Fresh();
             var comm = new SystemComm(255, new RP1210Net(new RP1210Preference { Dll = "rp1210", DeviceId = Device }), Compat);
             Assert.True(comm.Initilize().IsOk);
             return comm;
