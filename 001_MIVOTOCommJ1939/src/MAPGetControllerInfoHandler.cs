@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Text;
 using MIVOTO.Core;
 using MIVOTO.Core.Data;
 using MIVOTO.Core.Data.MAP;
@@ -7,8 +8,9 @@ using MIVOTO.Core.Data.MAP;
 namespace MIVOTO.Comm.J1939
 {
     /// <summary>
-    /// Reads each controller information element over MAP, from its space and object. Elements
-    /// with no space or object, and text elements, are left unread.
+    /// Reads each controller information element over MAP, from its space and object; text
+    /// elements as their ASCII text. Elements with no space or object are "N/A"; the service id
+    /// ("string" format) is left empty, so ServiceID looks the CP number up.
     /// </summary>
     public class MAPGetControllerInfoHandler : IGetControllerInfoHandler
     {
@@ -24,8 +26,14 @@ namespace MIVOTO.Comm.J1939
             var eObj = new ControllerInformationObject();
             foreach (var eleInfo in eObj.InformationList.SelectMany(x => x.Elements))
             {
-                if (eleInfo.SpaceNumber < 0 || eleInfo.ObjectNumber < 0 || eleInfo.Format == "string")
+                if (eleInfo.Format == "string")
                 {
+                    continue;
+                }
+
+                if (eleInfo.SpaceNumber < 0 || eleInfo.ObjectNumber < 0)
+                {
+                    eleInfo.Value = "N/A";
                     continue;
                 }
 
@@ -36,7 +44,12 @@ namespace MIVOTO.Comm.J1939
                     PointerExtSpace = (byte)eleInfo.SpaceNumber,
                     PointerObject = (uint)eleInfo.ObjectNumber
                 });
-                if (dResponse.MivotoStatus == MIVOTOStatusType.DataOK)
+                if (dResponse.MivotoStatus == MIVOTOStatusType.DataOK && eleInfo.DataType == "string")
+                {
+                    eleInfo.Value = Encoding.ASCII.GetString(dResponse.Data).TrimEnd('\0');
+                    eleInfo.IsValid = true;
+                }
+                else if (dResponse.MivotoStatus == MIVOTOStatusType.DataOK)
                 {
                     // Values shorter than four bytes, such as 16-bit checksums, are zero-extended.
                     var value = new byte[4];

@@ -6,8 +6,7 @@ namespace MIVOTO.Tools.Diagnostics
     {
         public static string ToDiagStateString(this StatusCode.StatusEnum status)
         {
-            // Any value without a case below, including PREVIOUSPENDING, falls through and shows
-            // as "N/A".
+            // Any value without a case below falls through and shows as "N/A".
             var strVal = "N/A";
             switch (status)
             {
@@ -22,6 +21,9 @@ namespace MIVOTO.Tools.Diagnostics
                     break;
                 case StatusCode.StatusEnum.Inactive:
                     strVal = "PREVIOUS ACTIVE";
+                    break;
+                case StatusCode.StatusEnum.InactivePending:
+                    strVal = "PREVIOUS PENDING";
                     break;
             }
 

@@ -11,7 +11,8 @@
  * like every frame can be read from LATENCY_MS after it was put on the bus.
  * A file may hold several buses; each adapter device reaches one of them. A gateway relays
  * gateway messages (PGN 0xEF00) to the LIN components behind it, which answer LabVIEW frames
- * and block-data commands from their memory (notes/comm-chain.md 2.6-2.8).
+ * and block-data commands from their memory (001 GatewayMessage.cs, 002 LabVIEWMessageType.cs
+ * and ComponentElinkBlockData.cs).
  * With RP1210_LOG set, ClientConnect and SendCommand append one line each to that file.
  */
 #define _GNU_SOURCE

@@ -53,7 +53,7 @@ namespace MIVOTO.Core.Data
 		public string DataType { get; set; }
 
 		[XmlAttribute("unit")]
-		public string Unit { get; set; }
+		public string Unit { get; set; } = string.Empty;
 
 		[XmlAttribute("isByte")]
 		public bool IsByte { get; set; }

@@ -136,9 +136,9 @@ namespace MIVOTO.Core.Data
          String retString = "N/A";
          double retDouble = Double.NaN;
 
-         if (BitConverter.IsLittleEndian != _isLittleEndian)
+         if (BitConverter.IsLittleEndian != _isLittleEndian && dataType != "string")
          {
-            //Reverse byte order.
+            //Reverse byte order; text keeps its order.
             Array.Reverse(dataIn);
          }
          // An unrecognised type name leaves "N/A" and NaN. A "string" result always carries NaN as
@@ -386,7 +386,7 @@ namespace MIVOTO.Core.Data
                   byte[] bytesToReplace;
                   // String vectors are zero-filled to VectorLength first, so a shorter new text
                   // clears the old tail.
-                  if (current.Unit != null && current.Unit.ToLower().Equals("string"))
+                  if (current.Unit.ToLower().Equals("string"))
                   {
                      var bytesToFill = new byte[current.VectorLength];
                      System.Array.Clear(bytesToFill, 0, bytesToFill.Length);
@@ -558,9 +558,9 @@ namespace MIVOTO.Core.Data
                break;
          }
 
-         if (BitConverter.IsLittleEndian != _isLittleEndian)
+         if (BitConverter.IsLittleEndian != _isLittleEndian && dataType != "string" && dataType != "String")
          {
-            //Reverse byte order
+            //Reverse byte order; text keeps its order.
             retData = retData?.Reverse().ToArray();
          }
          return retData;

@@ -85,7 +85,7 @@ namespace FendeVan.Fragments
             var info = new List<ControllerInfoValue>();
             info.AddRange(new List<ControllerInfoValue>
             {
-                new ControllerInfoValue("Serial Number", string.IsNullOrEmpty(_cio.MIVOTOSerialNumber) || _cio.MIVOTOSerialNumber == "N/A" ? _cio.ControllerBoardSerialNumber : _cio.MIVOTOSerialNumber),
+                new ControllerInfoValue("Serial Number", _cio.MIVOTOSerialNumber == "N/A" ? _cio.ControllerBoardSerialNumber : _cio.MIVOTOSerialNumber),
                 new ControllerInfoValue("Software", $"{_cio.SSoftwarePartNumber}"),
                 new ControllerInfoValue("CP Number", _cio.ServiceID),
             });

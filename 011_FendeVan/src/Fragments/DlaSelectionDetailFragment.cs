@@ -112,11 +112,13 @@ namespace FendeVan.Fragments
         }
 
         /// <summary>
-        /// Waits up to 10 seconds for discovery and shows a help alert when nothing is found or the
-        /// wait runs out.
+        /// Waits up to 10 seconds for discovery and shows a help alert when no available device is
+        /// found or the wait runs out.
         /// </summary>
         private async Task<DLAInfo> FindDevicesAsync(int optionValue)
         {
+            var timedOut = false;
+
             var dla = new DLA(new Rp1210Api(Activity));
             var task = new Task<DLAInfo>(() => dla.FindDevices(optionValue.ToString()));
             try
@@ -126,14 +128,14 @@ namespace FendeVan.Fragments
             }
             catch (TimeoutException)
             {
-                // Discovery goes on; what it finds decides below.
+                timedOut = true;
             }
 
            
 
             // After a timeout, task.Result blocks until discovery actually finishes, so the method
             // can still take longer than 10 seconds. Only devices that answer are listed.
-            if (!task.Result.DLAs.Any(x => x.Available))
+            if (!task.Result.DLAs.Any(x => x.Available) || timedOut)
             {
                 var sb = new System.Text.StringBuilder();
                 sb.AppendLine("Bluetooth: Make sure the adapter is listed in your list of available Bluetooth devices.");

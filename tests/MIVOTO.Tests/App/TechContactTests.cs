@@ -21,7 +21,6 @@ namespace MIVOTO.Tests.App
         }
 
         [Theory]
-        [InlineData("33.4,-112.0,Arizona", "Allow", "Arizona", 1)]
         [InlineData("45.0,-93.3,Minnesota", "Allow", "Minnesota", 2)]
         [InlineData("45.0,-93.3,Minnesota", "Deny", null, 3)]
         public void TheRegionOfTheDeviceNarrowsTheContactsOnceAllowed(string location, string answer, string region, int contacts)

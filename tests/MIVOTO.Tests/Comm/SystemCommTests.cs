@@ -48,6 +48,7 @@ namespace MIVOTO.Tests.Comm
                 Assert.Equal("A1000D09", info.CompatibilityNumber);
                 Assert.Equal("B1200-00345-002", info.SoftwarePartNumber.ToString());
                 Assert.Equal("C1300-00100-003", info.ConfigurationPartNumber.ToString());
+                Assert.Contains(new KeyValuePair<string, string>("Name - Software", "CS20MH 1.4.2"), info.ValidItems);
 
                 var section = Read(comm, 0x8A, 0x80);
                 Assert.Equal(MIVOTOStatusType.DataOK, section.MivotoStatus);

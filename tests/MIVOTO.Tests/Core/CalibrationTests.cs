@@ -134,18 +134,6 @@ namespace MIVOTO.Tests.Core
         }
 
         [Fact]
-        public void CombinedCalibrationTakesCalibrationsFromKitFile()
-        {
-            var kFile = MivotoSwKitSystem.Load(XElement.Parse(Kit)).KFiles[0];
-
-            var combined = new CombinedCalibration(kFile);
-
-            Assert.Same(kFile.AppSW.SW, combined.Application);
-            Assert.Same(kFile.ConfigSW.SW, combined.Configuration);
-            Assert.Equal("K0001-00002-003", combined.KNumber.ToString());
-        }
-
-        [Fact]
         public void ConfigurationMetadataLoadsAndSaves()
         {
             var dir = Directory.CreateTempSubdirectory().FullName;

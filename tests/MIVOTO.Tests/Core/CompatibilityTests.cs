@@ -8,6 +8,8 @@ using Xunit;
 
 namespace MIVOTO.Tests.Core
 {
+    // The byte order that MIVOTOConvert takes is shared by every converter: run alone.
+    [Collection("Bus")]
     public class CompatibilityTests
     {
         /// <summary>
@@ -105,6 +107,17 @@ namespace MIVOTO.Tests.Core
             ushort sum = 0;
             foreach (var b in encoded.Skip(4)) sum += b;
             Assert.Equal((ushort)(~sum + 2), System.BitConverter.ToUInt16(encoded, 0));
+        }
+
+        [Fact]
+        public void BigEndianSectionKeepsTextInItsOrder()
+        {
+            var section = Load()["D"];
+            var convert = new MIVOTOConvert(false);
+
+            Assert.Equal("TMC", convert.DecodeByteArray(SectionD(), section)["D_Tag"].ValueAsString);
+            var encoded = convert.EncodeByteArray(new List<MIVOTOConvertDataChange> { new MIVOTOConvertDataChange("D_Tag[0]", "FAN") }, SectionD(), section);
+            Assert.Equal("FAN", System.Text.Encoding.ASCII.GetString(encoded, 36, 3));
         }
 
         [Fact]

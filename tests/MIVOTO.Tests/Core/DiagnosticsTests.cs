@@ -134,6 +134,7 @@ namespace MIVOTO.Tests.Core
         {
             Assert.Equal("PREVIOUS ACTIVE", StatusCode.StatusEnum.Inactive.ToDiagStateString());
             Assert.Equal("PENDING", StatusCode.StatusEnum.ActivePending.ToDiagStateString());
+            Assert.Equal("PREVIOUS PENDING", StatusCode.StatusEnum.InactivePending.ToDiagStateString());
             Assert.Equal("RECONFIRM ACTIVE", State.StateEnum.ReconfirmingActive.ToDiagStateString());
             Assert.Equal("N/A", State.StateEnum.Invalid.ToDiagStateString());
 

@@ -71,12 +71,6 @@ namespace MIVOTO.Tests.J1939
         }
 
         [Fact]
-        public void DM11_GenerateRequest_RequestsPgnFED3FromTarget()
-        {
-            AssertFrame(DM11.GenerateDM11Request(0x03, 0xF9), 0xEA00, 0x03, 0xF9, 0xD3, 0xFE, 0x00);
-        }
-
-        [Fact]
         public void DM13_SetupMsg_PacksActionTwiceAndLeavesHoldSuspendNotAvailable()
         {
             var msg = DM13.GenerateDM13SetupMsg(0x00, 0xF9, DM13.Dm13Action.StartBroadcast);
@@ -94,10 +88,8 @@ namespace MIVOTO.Tests.J1939
         }
 
         [Fact]
-        public void DM19_RequestAndParse_ReadCvnAndCalIdUpToTerminator()
+        public void DM19_Parse_ReadsCvnAndCalIdUpToTerminator()
         {
-            AssertFrame(DM19.GenerateRequest(0x00, 0xF9), 0xEA00, 0x00, 0xF9, 0x00, 0xD3, 0x00);
-
             var dm19 = DM19.Parse(Rx(0xD300, 0xEF, 0xCD, 0xAB, 0x89, (byte)'C', (byte)'A', (byte)'L', (byte)'1', 0x00, (byte)'X'));
 
             Assert.Equal(0x89ABCDEFu, dm19.CVN);

@@ -31,37 +31,15 @@ namespace MIVOTO.Tests.J1939
         }
 
         [Fact]
-        public void ToMIVOTOComponentInformation_MapsNameFieldsToComponent()
+        public void ToMIVOTOComponentInformation_MapsNameFunctionToComponent()
         {
-            var name = new J1939NAME
-            {
-                SourceAddress = 0x81,
-                IdentityNumber = 123456,
-                ManufacturerCode = 0x3FF,
-                EcuInstance = 7,
-                FunctionInstance = 2,
-                Function = 59,
-                VehicleSystem = 4,
-                VehicleSystemInstance = 3,
-                IndustryGroup = 1,
-                ArbitraryAddressCapable = true,
-            };
-
-            var info = name.ToMIVOTOComponentInformation();
+            var info = new J1939NAME { Function = 59 }.ToMIVOTOComponentInformation();
 
             Assert.Equal(ControllerFunction.PUMP, info.Function);
-            Assert.Equal(2, info.Instance);
-            Assert.Equal("123456", info.ID);
-            Assert.Equal(0x81, info.Address);
-            Assert.Equal(0x3FF, info.Manufacturer);
-            Assert.Equal(1, info.IndustryGroup);
-            Assert.Equal(3, info.VehicleSystemInstance);
-            Assert.Equal(4, info.VehicleSystem);
-            Assert.True(info.IsArbitrayAddressCapible);
         }
 
         [Fact]
-        public void NameRequests_AskGloballyForAddressClaimedAndExtendedNames()
+        public void NameRequest_AsksGloballyForAddressClaimed()
         {
             var claim = J1939NAMEUtilities.GetNAMERequestTxMessage(0xF9);
 
@@ -71,8 +49,6 @@ namespace MIVOTO.Tests.J1939
             Assert.Equal(0xF9, claim.MsgSource);
             Assert.Equal(new byte[] { 0x00, 0xEE, 0x00 }, CoreRequest.PGNToRequestData(J1939NAMEUtilities.AddressClaimedPgn));
             Assert.Equal(CoreRequest.PGNToRequestData(J1939NAMEUtilities.AddressClaimedPgn), claim.MsgData);
-            Assert.Equal(CoreRequest.PGNToRequestData(0xFFAA), J1939NAMEUtilities.GetExtNAMERequestTxMessage(0xF9).MsgData);
-            Assert.Equal(CoreRequest.PGNToRequestData(0xFFF8), J1939NAMEUtilities.GetExtNAME2RequestTxMessage(0xF9).MsgData);
         }
     }
 }

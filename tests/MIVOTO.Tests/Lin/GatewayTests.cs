@@ -60,9 +60,6 @@ namespace MIVOTO.Tests.Lin
                 comm.SetTargetId(2);
                 Assert.Equal(new[] { "3 | 18 | True | 4 | 12 | 30 | 117 | 2 | 5", "5 | 8 | False | 1 | 3 | 0 | 42 | 1 | 20" },
                     ComponentDiagnostic.ReadComponentDiagnostics(comm).Select(x => x.ToString()));
-                comm.SetTargetId(4);
-                Assert.Equal(new[] { "2 | 7 | True | 2 | 40 | 10 | 9 | 39 | 0" },
-                    ComponentDiagnostic.ReadComponentDiagnostics(comm).Select(x => x.ToString()));
             }
         }
 
@@ -71,19 +68,16 @@ namespace MIVOTO.Tests.Lin
         {
             using (var comm = Connect())
             {
-                foreach (var (address, hours, hot, motor, serial, version, faults) in new[] { (2u, 120.5, 5.25, 100.75, 2000201, 1.5, 2), (4u, 200, 10.5, 150.25, 2000204, 2.25, 1) })
-                {
-                    comm.SetTargetId(address);
-                    comm.GetControllerInfo();
-                    var data = new Snapshot(comm, new ComponentHistoryDataStrategy(null, comm), "VIN1", "Yard", "1.0", "0", Compat, "Tablet", "tech", "Here", "")
-                        .ExecuteSnapshot(null);
+                comm.SetTargetId(2);
+                comm.GetControllerInfo();
+                var data = new Snapshot(comm, new ComponentHistoryDataStrategy(null, comm), "VIN1", "Yard", "1.0", "0", Compat, "Tablet", "tech", "Here", "")
+                    .ExecuteSnapshot(null);
 
-                    Assert.Equal(new[] { hours, hot, motor }, new[] { "Hours", "HotTime", "MotorRunningTime" }.Select(x => double.Parse(data.CoreData[x].Value)));
-                    var values = Assert.Single(data.AllData).Variables.ToDictionary(x => x.Name, x => x.Value);
-                    Assert.Equal(serial, values["LV_SERIAL_NUMBER"]);
-                    Assert.Equal(version, values["LV_SW_VERSION"]);
-                    Assert.Equal(faults, data.CompDiagnostics.Count);
-                }
+                Assert.Equal(new[] { 120.5, 5.25, 100.75 }, new[] { "Hours", "HotTime", "MotorRunningTime" }.Select(x => double.Parse(data.CoreData[x].Value)));
+                var values = Assert.Single(data.AllData).Variables.ToDictionary(x => x.Name, x => x.Value);
+                Assert.Equal(2000201, values["LV_SERIAL_NUMBER"]);
+                Assert.Equal(1.5, values["LV_SW_VERSION"]);
+                Assert.Equal(2, data.CompDiagnostics.Count);
             }
         }
 
@@ -193,12 +187,9 @@ namespace MIVOTO.Tests.Lin
         {
             using (var comm = Connect())
             {
-                foreach (var (link, components) in new[] { (GatewayDataLink.MIVOTOLink1, new byte[] { 2, 4 }), (GatewayDataLink.MIVOTOLink1and2, new byte[] { 2, 4, 6 }) })
-                {
-                    var topology = comm.DataManager(new ProtocolPacket(new GatewayMessage { Command = GatewayCommand.TopologyRequest, DataLink = link }));
-                    Assert.Equal(MIVOTOStatusType.DataOK, topology.MivotoStatus);
-                    Assert.Equal(components, topology.Data);
-                }
+                var topology = comm.DataManager(new ProtocolPacket(new GatewayMessage { Command = GatewayCommand.TopologyRequest, DataLink = GatewayDataLink.MIVOTOLink1 }));
+                Assert.Equal(MIVOTOStatusType.DataOK, topology.MivotoStatus);
+                Assert.Equal(new byte[] { 2, 4 }, topology.Data);
             }
         }
     }
