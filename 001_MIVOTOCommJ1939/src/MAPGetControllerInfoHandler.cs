@@ -44,17 +44,19 @@ namespace MIVOTO.Comm.J1939
                     PointerExtSpace = (byte)eleInfo.SpaceNumber,
                     PointerObject = (uint)eleInfo.ObjectNumber
                 });
-                if (dResponse.MivotoStatus == MIVOTOStatusType.DataOK && eleInfo.DataType == "string")
+                if (dResponse.MivotoStatus == MIVOTOStatusType.DataOK)
                 {
-                    eleInfo.Value = Encoding.ASCII.GetString(dResponse.Data).TrimEnd('\0');
-                    eleInfo.IsValid = true;
-                }
-                else if (dResponse.MivotoStatus == MIVOTOStatusType.DataOK)
-                {
-                    // Values shorter than four bytes, such as 16-bit checksums, are zero-extended.
-                    var value = new byte[4];
-                    Array.Copy(dResponse.Data, value, Math.Min(4, dResponse.Data.Length));
-                    eleInfo.Value = eleInfo.ValueToString(BitConverter.ToUInt32(value, 0));
+                    if (eleInfo.DataType == "string")
+                    {
+                        eleInfo.Value = Encoding.ASCII.GetString(dResponse.Data).TrimEnd('\0');
+                    }
+                    else
+                    {
+                        // Values shorter than four bytes, such as 16-bit checksums, are zero-extended.
+                        var value = new byte[4];
+                        Array.Copy(dResponse.Data, value, Math.Min(4, dResponse.Data.Length));
+                        eleInfo.Value = eleInfo.ValueToString(BitConverter.ToUInt32(value, 0));
+                    }
                     eleInfo.IsValid = true;
                 }
             }
