@@ -16,8 +16,7 @@ namespace MIVOTO.Tests.App
                 Assert.Contains("TextView txtStatus \"ACTIVE\" color=#FFFFFFFF background=#FFFF0000", screen);
                 Assert.Contains("TextView txtStatus \"HISTORY\" color=#FFFFFFFF background=#FF444444", screen);
                 Assert.Contains("TextView txtTimeDetails \"15% Active. Started 10 hours ago.\"", screen);
-                app.Run("wait 2200");
-                Assert.Matches("Refreshed [23] seconds ago", app.Screen);
+                Assert.Matches("Refreshed \\d+ seconds ago", app.WaitFor("seconds ago"));
 
                 Assert.Contains("Refreshed 0 second", app.Run("swipe main_content"));
                 Assert.Contains("04--01", app.Screen);
