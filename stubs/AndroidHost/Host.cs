@@ -54,6 +54,9 @@ namespace AndroidHost
                 }
             }
 
+            // As Android ends an app's process with all its threads, the host ends it even while the
+            // app's own threads (such as the RP1210 receiver) still run.
+            Environment.Exit(0);
             return 0;
         }
 
