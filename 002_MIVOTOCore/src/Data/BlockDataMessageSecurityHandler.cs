@@ -21,10 +21,9 @@ namespace MIVOTO.Core.Data
     {
         private readonly IProtocolLayer _protocolLayer;
         /// <summary>
-        /// Static, so every handler instance shares one state, and each constructor call resets it
-        /// for all of them.
+        /// Per instance, so each handler follows only its own exchange.
         /// </summary>
-        private static BlockDataState _readWriteState;
+        private BlockDataState _readWriteState;
         private ushort _seed;
         private ushort _key;
         /// <summary>
@@ -100,7 +99,7 @@ namespace MIVOTO.Core.Data
                 {
                     _readWriteState = BlockDataState.OriginalReadWrite;
                     _retryCount = 2;
-                    _protocolLayer.UpperLayer?.ReceiveQueue.Add(new ProtocolPacket(labViewMsg));
+                    _protocolLayer.UpperLayer?.ReceiveQueue.Add(new ProtocolPacket(receivedData));
                 }
             }
 
@@ -197,7 +196,7 @@ namespace MIVOTO.Core.Data
                 case BlockDataState.WriteKeyRsp:
                     // After a key write, SUCCESS resends the original request and LockedL1 is
                     // handled like a locked original reply, using up a retry. Any other status
-                    // ends the exchange.
+                    // ends the exchange and goes up as the final reply.
                     if (bdMessage.Status == ComponentElinkBlockData.ComponentCommandStatus.SUCCESS)
                     {
                         OriginalReadWrite(_packet);
@@ -208,6 +207,7 @@ namespace MIVOTO.Core.Data
                     }
                     else
                     {
+                        _finalRsp = bdMessage;
                         _readWriteState = BlockDataState.Done;
                         Finished();
                     }
@@ -243,6 +243,7 @@ namespace MIVOTO.Core.Data
                     _finalRsp = bdMessage;
                     _readWriteState = BlockDataState.Done;
                     Finished();
+                    return;
                 }
 
                 // received response is config exception. set packet security state to WriteKeyRsp
@@ -269,11 +270,18 @@ namespace MIVOTO.Core.Data
                     }
                     catch (Exception) // Invalid seed
                     {
-                        // No switch case handles ReadSeedRsp, so the next message hits the default
-                        // case and Finished runs.
-                        _readWriteState = BlockDataState.ReadSeedRsp;
-
+                        // The locked reply goes up as the final reply.
+                        _finalRsp = bdMessage;
+                        _readWriteState = BlockDataState.Done;
+                        Finished();
                     }
+                }
+                else
+                {
+                    // Without a seed no key can be written, so the locked reply goes up.
+                    _finalRsp = bdMessage;
+                    _readWriteState = BlockDataState.Done;
+                    Finished();
                 }
             }
             // received response is not a config exception, just forward on to next layer

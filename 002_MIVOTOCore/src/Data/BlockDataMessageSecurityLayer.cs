@@ -86,7 +86,7 @@ namespace MIVOTO.Core.Data
             else
             {
                 Log.Debug("Packet Recieved with error.  Passing on... {0}", rxPacket.ErrorString);
-                UpperLayer.ReceiveQueue.Add(rxPacket);
+                UpperLayer?.ReceiveQueue.Add(rxPacket);
             }
         }
 

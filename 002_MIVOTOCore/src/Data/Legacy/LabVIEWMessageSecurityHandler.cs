@@ -16,9 +16,9 @@ namespace MIVOTO.Core.Data.Legacy
         private LabVIEWMessageType _originalMsg = new LabVIEWMessageType();
         private readonly IProtocolLayer _protocolLayer;
         /// <summary>
-        /// This field is static, so every handler instance in the process shares one state.
+        /// Per instance, so each handler follows only its own exchange.
         /// </summary>
-        private static lv_state _readWriteState;
+        private lv_state _readWriteState;
         private ushort _seed;
         private ushort _key;
         /// <summary>
@@ -173,12 +173,13 @@ namespace MIVOTO.Core.Data.Legacy
                             _retryCount--;
 
                             // Once the allowance reaches zero, the locked reply is sent up as the
-                            // final answer.
+                            // final answer and the exchange ends.
                             if (_retryCount <= 0)
                             {
                                 _finalRsp = lvMessage;
                                 _readWriteState = lv_state.Done;
                                 Finished();
+                                break;
                             }
 
                             // A LOCKED2 reply with nonzero data already carries the seed, so the
@@ -234,6 +235,7 @@ namespace MIVOTO.Core.Data.Legacy
                     }
                     else
                     {
+                        _finalRsp = lvMessage;
                         _readWriteState = lv_state.Done;
                         Finished();
                     }
@@ -250,6 +252,7 @@ namespace MIVOTO.Core.Data.Legacy
                     }
                     else
                     {
+                        _finalRsp = lvMessage;
                         _readWriteState = lv_state.Done;
                         Finished();
                     }
