@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using MIVOTO.Core;
+using MIVOTO.Core.Comm.Support;
 using MIVOTO.Core.Data;
 using MIVOTO.Core.Data.Legacy;
 using MIVOTO.Core.Data.Legacy.Enums;
@@ -162,6 +164,18 @@ namespace MIVOTO.Tests.Core
                 Assert.True(down.Sent.TryTake(out var sent, 5000));
                 Assert.Equal("LV_READ LV_PART_NUMBER", sent);
             }
+        }
+
+        [Theory]
+        [InlineData(Command.GoToBoot)]
+        [InlineData(Command.Write)]
+        public void BlockDataCommandThatAsksNoResponseEndsAsSent(Command command)
+        {
+            var support = new BlockDataSupport(250, 2, new Layer());
+
+            var response = support.HandleBlockDataMessageDataManager(new ComponentElinkBlockData { Command = command, WaitForResponse = false });
+
+            Assert.Equal(MIVOTOStatusType.DataOK, response.MivotoStatus);
         }
     }
 }

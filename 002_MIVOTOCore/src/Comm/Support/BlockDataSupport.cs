@@ -43,8 +43,8 @@ namespace MIVOTO.Core.Comm.Support
 
                 Layer.Transmit(request);
 
-                // The receive queue is still read even when no response was requested, so those
-                // commands usually end as Timed Out.
+                // The receive queue is still read even when no response was requested, so a reply
+                // that does come is taken here; without one, those commands end as sent.
                 if (Layer.ReceiveQueue.TryTake(out var data, TimeSpan.FromMilliseconds(timeout)))
                 {
                     if (data.MessageBody is ComponentElinkBlockData dataResponse)
@@ -88,6 +88,10 @@ namespace MIVOTO.Core.Comm.Support
                         response.MivotoStatus = MIVOTOStatusType.DataBAD;
                         response.ErrorInformation = data.ErrorString;
                     }
+                }
+                else if (request.WaitForMessageResponse == false)
+                {
+                    response.MivotoStatus = MIVOTOStatusType.DataOK;
                 }
                 else
                 {
