@@ -179,16 +179,16 @@ namespace MIVOTO.Data.History {
                         mivotoDict.Add(variable.VariableNameRaw, new coreData.MIVOTOConvertReturn(data.ToString(), Convert.ToDouble(data)));
                     } else {
                         // A failed read is stored under an "Error " key with value 0, so the
-                        // section keeps one entry per variable.
+                        // section keeps one entry per variable, and clears the read-ok flag.
                         mivotoDict.Add("Error " + variable.VariableName, new coreData.MIVOTOConvertReturn("", 0));
+                        _allDataReadOk = false;
                     }
                 }
-                // A section name already in _allData throws on Add; the exception is swallowed, so
-                // the first read of that section is kept. On the second pass of GetAllData, every
-                // section from the first pass is therefore kept as it was.
+                // A section name already in _allData is replaced, so a retry pass or a later
+                // snapshot keeps the latest read of that section.
                 try
                 {
-                    _allData.Add(section.SectionName, mivotoDict);
+                    _allData[section.SectionName] = mivotoDict;
                 }
                 catch (Exception)
                 {

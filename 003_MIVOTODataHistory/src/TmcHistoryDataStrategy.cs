@@ -139,8 +139,8 @@ namespace MIVOTO.Data.History
 
 		/// <summary>
 		/// Returns the first name found, in array order, so earlier names win over later ones; each
-		/// name's first letter picks its section, and that section must have been read or the
-		/// lookup throws.
+		/// name's first letter picks its section, and a name whose section was not read is not
+		/// found.
 		/// </summary>
 		private bool TryGetVariableValue(string[] vars, out MIVOTOConvertReturn ecrOut)
 		{
@@ -152,7 +152,7 @@ namespace MIVOTO.Data.History
 				var section = singleVar.Substring(0, 1);
 
 				//try to find it within the 
-				output = _allData[section].TryGetValue(singleVar, out ecrOut);
+				output = _allData.TryGetValue(section, out var values) && values.TryGetValue(singleVar, out ecrOut);
 				if (output)
 				{
 					break;

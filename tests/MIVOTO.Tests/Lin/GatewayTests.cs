@@ -82,6 +82,39 @@ namespace MIVOTO.Tests.Lin
         }
 
         [Fact]
+        public void HistorySnapshotFailsWhenAVariableCannotBeRead()
+        {
+            using (var comm = Connect())
+            {
+                comm.SetTargetId(2);
+                var file = Compat.FindCompatibilityFile("A1000F02");
+                file.Sections[0].Variables.Add(new CompatibilityVariable { VariableName = "L_LV_KOMPONENT_SWNUM", VariableNameRaw = "LV_KOMPONENT_SWNUM" });
+                comm.GetControllerInfo().CompatibilityFile = file;
+                var snapshot = new Snapshot(comm, new ComponentHistoryDataStrategy(null, comm), "VIN1", "Yard", "1.0", "0", Compat, "Tablet", "tech", "Here", "");
+
+                Assert.Equal("All Data Not Retrieved Properly.", Assert.Throws<System.Exception>(() => snapshot.ExecuteSnapshot(null)).Message);
+            }
+        }
+
+        [Fact]
+        public void HistorySnapshotAgainOnTheSameStrategyHoldsTheNewValues()
+        {
+            using (var comm = Connect())
+            {
+                var strategy = new ComponentHistoryDataStrategy(null, comm);
+                var serials = new uint[] { 2, 4 }.Select(x =>
+                {
+                    comm.SetTargetId(x);
+                    comm.GetControllerInfo();
+                    var data = new Snapshot(comm, strategy, "VIN1", "Yard", "1.0", "0", Compat, "Tablet", "tech", "Here", "").ExecuteSnapshot(null);
+                    return Assert.Single(data.AllData).Variables.Single(v => v.Name == "LV_SERIAL_NUMBER").Value;
+                }).ToList();
+
+                Assert.Equal(new[] { 2000201.0, 2000204.0 }, serials);
+            }
+        }
+
+        [Fact]
         public void LockedGatewayIsUnlockedWithTheKey()
         {
             using (var bus = new Listener())
