@@ -205,7 +205,7 @@ namespace MIVOTO.Data.History {
 
         private void CalculateAgregateData() {
 
-            // Percent divides by this sum. If every count is zero, percentages come out NaN.
+            // Percent divides by this sum. If every count is zero, every percentage is 0.
             _totalHours = _histogram.Sum(x => x.YValue);
 
             double cumPct = 0;
@@ -215,7 +215,7 @@ namespace MIVOTO.Data.History {
             {
                 // With counts 1, 3 and 6: percents are 10, 30 and 60; cumulative percents are 10,
                 // 40 and 100.
-                histo.Percent = (histo.YValue / _totalHours) * 100;
+                histo.Percent = _totalHours == 0 ? 0 : (histo.YValue / _totalHours) * 100;
                 cumPct += histo.Percent;
                 histo.CumulativePct = cumPct;
                 if (count == 0)
