@@ -45,7 +45,15 @@ namespace MIVOTO.Core.Data
                 // We try to read from Receive Queue and processes packet
                 foreach (IProtocolPacket rxPacket in ReceiveQueue.GetConsumingEnumerable())
                 {
-                    HandleReceive(rxPacket);
+                    try
+                    {
+                        HandleReceive(rxPacket);
+                    }
+                    catch (MIVOTODataLinkException e)
+                    {
+                        // A refused unlock ends only its own exchange: the requester gets the reason.
+                        UpperLayer?.ReceiveQueue.Add(new ProtocolPacket(null) { Status = ProtocolPacketStatus.Error, ErrorString = e.Message });
+                    }
                 }
             }, TaskCreationOptions.LongRunning);
         }

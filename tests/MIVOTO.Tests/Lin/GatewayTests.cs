@@ -178,6 +178,25 @@ namespace MIVOTO.Tests.Lin
         }
 
         [Fact]
+        public void LevelTwoLockWithoutFactoryAccessIsRefusedAndTheLinkGoesOn()
+        {
+            foreach (var blockData in new[] { false, true })
+            {
+                using (var comm = Connect(blockData))
+                {
+                    comm.SetTargetId(2);
+                    var refused = blockData
+                        ? comm.DataManager(new ComponentElinkBlockData { Command = ComponentElinkBlockData.ComponentCommand.Write, Address = 0x1000, ReadWriteLength = 512, Data = new byte[512] })
+                        : comm.DataManager(new LabVIEWMessageType { Action = lv_action_t.LV_WRITE, Command = lv_cmd_t.LV_TOOL_NUMBER, Data = new lv_data_t { u32 = 7 } });
+
+                    Assert.Equal(MIVOTOStatusType.DataBAD, refused.MivotoStatus);
+                    Assert.Equal("Factory level access required.", refused.ErrorInformation);
+                    Assert.Equal(3u, comm.DataManager(Read(lv_cmd_t.LV_TOOL_NUMBER)).DataAsUInt32());
+                }
+            }
+        }
+
+        [Fact]
         public void ComponentThatDoesNotAnswerEndsInTimeout()
         {
             foreach (var blockData in new[] { false, true })

@@ -35,7 +35,15 @@ namespace MIVOTO.Core.Data.Legacy
                     {
                         Log.Trace("Reveived Packet");
 
-                        HandleReceive(packet);
+                        try
+                        {
+                            HandleReceive(packet);
+                        }
+                        catch (MIVOTODataLinkException e)
+                        {
+                            // A refused unlock ends only its own exchange: the requester gets the reason.
+                            UpperLayer?.ReceiveQueue.Add(new ProtocolPacket(null) { Status = ProtocolPacketStatus.Error, ErrorString = e.Message });
+                        }
                     }
                     Log.Trace("Task Complete");
                 },
