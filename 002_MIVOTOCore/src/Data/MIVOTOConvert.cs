@@ -20,10 +20,10 @@ namespace MIVOTO.Core.Data
       /// </summary>
       const double Epsilon = 1.401298464324817E-45;
       /// <summary>
-      /// This is static, so every constructor call resets the byte order for all instances and
-      /// static callers, including CalculateBlockChecksum and ToByteArray.
+      /// Byte order of this converter, used by ByteArrayRawToString, CalculateBlockChecksum and
+      /// ToByteArray.
       /// </summary>
-      private static bool _isLittleEndian = true;
+      private bool _isLittleEndian = true;
 
       #region ctor
       public MIVOTOConvert(bool isLittleEndian)
@@ -381,12 +381,13 @@ namespace MIVOTO.Core.Data
                if (current.VectorLength >= 2)
                {
                   // The index is parsed as Int16. A missing index on a vector variable gives an
-                  // empty string, which makes this throw.
-                  var index = Convert.ToInt16(vectorIndexString);
+                  // empty string, which makes this throw, except on a string vector, whose bare
+                  // name is the one decoding gives and which starts at index 0.
+                  var index = vectorIndexString == string.Empty && current.Unit?.ToLower() == "string" ? (short)0 : Convert.ToInt16(vectorIndexString);
                   byte[] bytesToReplace;
                   // String vectors are zero-filled to VectorLength first, so a shorter new text
                   // clears the old tail.
-                  if (current.Unit.ToLower().Equals("string"))
+                  if (current.Unit?.ToLower() == "string")
                   {
                      var bytesToFill = new byte[current.VectorLength];
                      System.Array.Clear(bytesToFill, 0, bytesToFill.Length);

@@ -8,8 +8,6 @@ using Xunit;
 
 namespace MIVOTO.Tests.Core
 {
-    // The byte order that MIVOTOConvert takes is shared by every converter: run alone.
-    [Collection("Bus")]
     public class CompatibilityTests
     {
         /// <summary>
@@ -118,6 +116,34 @@ namespace MIVOTO.Tests.Core
             Assert.Equal("TMC", convert.DecodeByteArray(SectionD(), section)["D_Tag"].ValueAsString);
             var encoded = convert.EncodeByteArray(new List<MIVOTOConvertDataChange> { new MIVOTOConvertDataChange("D_Tag[0]", "FAN") }, SectionD(), section);
             Assert.Equal("FAN", System.Text.Encoding.ASCII.GetString(encoded, 36, 3));
+        }
+
+        [Fact]
+        public void EachConverterKeepsItsOwnByteOrder()
+        {
+            var section = Load()["D"];
+            var little = new MIVOTOConvert(true);
+            new MIVOTOConvert(false);
+
+            Assert.Equal("775", little.DecodeByteArray(SectionD(), section)["D_Diag_Code[0]"].ValueAsString);
+        }
+
+        [Fact]
+        public void EncodeTakesBareStringVectorNameAndVectorWithoutUnit()
+        {
+            var section = Load()["D"];
+            section.Variables.First(x => x.VariableName == "D_Diag_Code").Unit = null;
+            var convert = new MIVOTOConvert(true);
+            var changes = new List<MIVOTOConvertDataChange>
+            {
+                new MIVOTOConvertDataChange("D_Tag", "FAN"),
+                new MIVOTOConvertDataChange("D_Diag_Code[1]", "1026")
+            };
+
+            var back = convert.DecodeByteArray(convert.EncodeByteArray(changes, SectionD(), section), section);
+
+            Assert.Equal("FAN", back["D_Tag"].ValueAsString);
+            Assert.Equal("1026", back["D_Diag_Code[1]"].ValueAsString);
         }
 
         [Fact]
