@@ -94,9 +94,11 @@ namespace MIVOTO.Core
                     // matching Equals.
                     hashCode = hashCode * 11 + index;
                 }
-                else
+                else if(indexString.Length > 0)
                 {
-                    hashCode = hashCode * 11 + indexString.GetHashCode();
+                    // A non-numeric index counts as 0 in Equals and empty brackets as no index,
+                    // so they hash the same way.
+                    hashCode = hashCode * 11;
                 }
             }
 

@@ -147,6 +147,14 @@ namespace MIVOTO.Tests.Core
         }
 
         [Fact]
+        public void NamesThatCompareEqualHashAlike()
+        {
+            var names = new HashSet<string>(new VariableNameComparer()) { "D_Tag", "D_Tag[]", "D_Diag_Code[0]", "D_Diag_Code[a]" };
+
+            Assert.Equal(2, names.Count);
+        }
+
+        [Fact]
         public void DecodeMarksAVariableOutsideTheBlockAsError()
         {
             var values = new MIVOTOConvert(true).DecodeByteArray(new byte[20], Load()["D"]);
