@@ -156,8 +156,8 @@ namespace MIVOTO.Core.Data
 			 */
 
 			var allBlockData = data.Select(Parse).ToList();
-			// If the blocks disagree on command or status, this empty object is returned with only
-			// WaitForResponse set.
+			// If the blocks disagree on command or status, or one is not a component block, this
+			// empty object is returned with only WaitForResponse set.
 			var result = new ComponentElinkBlockData();
 
 			// A single block is returned as parsed, which may be null when its command is below
@@ -169,7 +169,7 @@ namespace MIVOTO.Core.Data
 
 			// Lengths are summed into a ushort, so totals above 65535 wrap. Data is joined in list
 			// order, so the caller must supply the blocks in sequence.
-			if (data.Count > 1 && allBlockData.All(x => x.Command == allBlockData.First().Command) && allBlockData.All(x => x.Status == allBlockData.First().Status))
+			if (data.Count > 1 && allBlockData.All(x => x != null && x.Command == allBlockData.First().Command) && allBlockData.All(x => x.Status == allBlockData.First().Status))
 			{
 				result.Command = allBlockData.First().Command;
 				result.Status = allBlockData.First().Status;

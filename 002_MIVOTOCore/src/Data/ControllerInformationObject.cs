@@ -542,7 +542,7 @@ namespace MIVOTO.Core.Data
 			get
 			{
 				return _categories.Where(n => n.CategoryString.Equals("Compatibility"))
-					.Select(n => n.Elements.First(j => j.ElementName.Equals("Boot HW")
+					.Select(n => n.Elements.First(j => j.ElementName.Equals("Software HW")
 					)).First().Value;
 			}
 		}

@@ -105,6 +105,8 @@ namespace MIVOTO.Core.Data
             {
                 _protocolStack.Remove(layer);
                 UpdateLinks();
+                _highestLayer = _protocolStack.First?.Value;
+                _lowestLayer = _protocolStack.Last?.Value;
             }
         }
         

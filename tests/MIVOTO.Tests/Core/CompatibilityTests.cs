@@ -155,6 +155,40 @@ namespace MIVOTO.Tests.Core
         }
 
         [Fact]
+        public void HwCompatibilityReadsBackWhatWasSet()
+        {
+            var info = new ControllerInformationObject().SetHwCompatibility("0xA1000D09");
+
+            Assert.Equal("0xA1000D09", info.HwCompatibilityNumber);
+        }
+
+        [Fact]
+        public void BlocksWithANonComponentBlockGiveAnEmptyResult()
+        {
+            var write = new byte[] { 0, 6, 0x80, 0x01, 0, 0, 0, 0x10, 0, 0x02, 0 };
+
+            var result = ComponentElinkBlockData.Parse(new List<byte[]> { write, new byte[11] });
+
+            Assert.Empty(result.Data);
+        }
+
+        private class Layer : ProtocolLayer { }
+
+        [Fact]
+        public void RemovingTheBottomLayerMovesLowestLayerUp()
+        {
+            var stack = new ProtocolStack2();
+            var top = new Layer();
+            var bottom = new Layer();
+            stack.AddProtocolLayer(top, ProtocolPosition.TOP, null);
+            stack.AddProtocolLayer(bottom, ProtocolPosition.BELOW, top);
+
+            stack.RemoveProtocolLayer(bottom);
+
+            Assert.Same(top, stack.LowestLayer);
+        }
+
+        [Fact]
         public void DecodeMarksAVariableOutsideTheBlockAsError()
         {
             var values = new MIVOTOConvert(true).DecodeByteArray(new byte[20], Load()["D"]);
