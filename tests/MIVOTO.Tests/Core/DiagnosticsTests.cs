@@ -98,6 +98,24 @@ namespace MIVOTO.Tests.Core
         }
 
         [Fact]
+        public void ReadingDiagnosticListsBuildsNoSerializerPerEntry()
+        {
+            var serializer = new XmlSerializer(typeof(Holder));
+            var text = new StringWriter();
+            serializer.Serialize(text, new Holder { Diagnostics = new DiagnosticList(Decoded().Values) });
+            serializer.Deserialize(new StringReader(text.ToString()));
+            int Generated() => AppDomain.CurrentDomain.GetAssemblies().Count(a => a.IsDynamic);
+            var before = Generated();
+
+            for (var i = 0; i < 10; i++)
+            {
+                serializer.Deserialize(new StringReader(text.ToString()));
+            }
+
+            Assert.InRange(Generated() - before, 0, 5);
+        }
+
+        [Fact]
         public void DiagInfosFindsDescriptions()
         {
             var infos = DiagInfos.Load(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(

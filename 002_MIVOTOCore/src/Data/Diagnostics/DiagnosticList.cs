@@ -17,6 +17,10 @@ namespace MIVOTO.Core.Data.Diagnostics
 	[Serializable()]
 	public class DiagnosticList :  List<IDiagnosticBase>, IXmlSerializable
 	{
+		// Built once: a serializer made with extra types is not cached by XmlSerializer, and
+		// each one builds an assembly that is never unloaded.
+		private static readonly XmlSerializer DiagnosticBaseSerializer = new XmlSerializer(typeof(DiagnosticBase), new Type[] { typeof(Diagnostic), typeof(DiagnosticExt) });
+
 		//!!---------------------------------------------------
 		#region   Constructors
 		//---------------------------------------------------
@@ -65,7 +69,7 @@ namespace MIVOTO.Core.Data.Diagnostics
 					{
 						// The extra types let the xsi:type attributes written by WriteXml restore
 						// Diagnostic and DiagnosticExt entries.
-						serializer = new XmlSerializer(typeof(DiagnosticBase), new Type[] { typeof(Diagnostic), typeof(DiagnosticExt) });
+						serializer = DiagnosticBaseSerializer;
 					}
 					else
 					{
@@ -103,7 +107,7 @@ namespace MIVOTO.Core.Data.Diagnostics
 		//!!---------------------------------------------------
 		public void WriteXml(XmlWriter writer)
 		{
-			var serializer = new XmlSerializer(typeof(DiagnosticBase), new Type[] { typeof(Diagnostic), typeof(DiagnosticExt) });
+			var serializer = DiagnosticBaseSerializer;
 
 			foreach (var value in this)
 			{
