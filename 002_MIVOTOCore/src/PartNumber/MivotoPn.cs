@@ -6,7 +6,7 @@ namespace MIVOTO.Core.PartNumber
 {
     /// <summary>
     /// Part number that is mutable. Letter types keep packed bits in sync; Std, SalesKit and Exa
-    /// carry only the raw value.
+    /// carry only the raw value, or, parsed from text that does not fit it, that text.
     /// </summary>
     [Serializable]
     public class MivotoPn : IEquatable<MivotoPn>
@@ -316,15 +316,22 @@ namespace MIVOTO.Core.PartNumber
         {
             MivotoPnType pnType = GetPnType(pnString);
 
-            // Sales-kit and Exa strings keep no digits; the result holds value 0 and prints "0".
+            // Sales-kit and Exa strings do not fit a uint; the result holds value 0 and prints the
+            // text it was parsed from.
             if(pnType == MivotoPnType.SalesKit)
             {
-                return new MivotoPn(0, MivotoPnType.SalesKit);
+                return new MivotoPn(0, MivotoPnType.SalesKit) { _pnString = pnString };
             }
 
             if (pnType == MivotoPnType.Exa)
             {
-                return new MivotoPn(0, MivotoPnType.Exa);
+                return new MivotoPn(0, MivotoPnType.Exa) { _pnString = pnString };
+            }
+
+            // So does a ten-digit number above the uint range.
+            if (pnType == MivotoPnType.Std && !uint.TryParse(pnString, out _))
+            {
+                return new MivotoPn(0, MivotoPnType.Std) { _pnString = pnString };
             }
 
             if (pnType != MivotoPnType.Invalid)

@@ -103,7 +103,10 @@ namespace MIVOTO.Core.PartNumber
             {
                 if (collection[0].Groups[1].Length > 0)
                 {
-                    return new StandardPartNumber(Convert.ToUInt64(collection[0].Groups[3].Value), true);
+                    var exPart = new StandardPartNumber(Convert.ToUInt64(collection[0].Groups[3].Value), true);
+                    // Keeps the parsed EXA or EXP prefix, where the constructor writes EXA.
+                    exPart.FullPartNumber = exPart.PartNumberWithoutSuffix = collection[0].Groups[1].Value;
+                    return exPart;
                 }
                 else if (collection[0].Groups[4].Length > 0)
                 {

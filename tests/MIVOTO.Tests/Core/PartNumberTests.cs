@@ -36,8 +36,9 @@ namespace MIVOTO.Tests.Core
         [Theory]
         [InlineData("C0012-00034-005M", PnKind.ConfigSw, "C0012-00034-005M", (12u << 21) | (1u << 20) | (34u << 6) | 5u)]
         [InlineData("0012345678", PnKind.Std, "12345678", 12345678u)]
-        [InlineData("EXA12345678", PnKind.Exa, "0", 0u)]
-        [InlineData("1234567890AB01", PnKind.SalesKit, "0", 0u)]
+        [InlineData("EXA12345678", PnKind.Exa, "EXA12345678", 0u)]
+        [InlineData("1234567890AB01", PnKind.SalesKit, "1234567890AB01", 0u)]
+        [InlineData("9876543210", PnKind.Std, "9876543210", 0u)]
         [InlineData("12-34", PnKind.Std, "0", 0u)]
         public void MivotoPnParsesEachKind(string text, PnKind kind, string printed, uint value)
         {
@@ -84,12 +85,14 @@ namespace MIVOTO.Tests.Core
             Assert.True(pn.IsExa);
             Assert.Equal(12345ul, pn.PartNumber);
             Assert.Equal("EXA00012345", pn.ToString());
+            Assert.Equal("EXP00012345", StandardPartNumber.Parse("EXP00012345").ToString());
             Assert.Null(StandardPartNumber.Parse("EXA1234567"));
         }
 
         [Theory]
         [InlineData("1234567890PA07", true, 7u, "A")]
         [InlineData("EXA12345678P0012B", false, 12u, "B")]
+        [InlineData("EXP12345678P0012B", false, 12u, "B")]
         public void PAPartNumberParsesOldAndCurrentForm(string text, bool isOld, uint variant, string revision)
         {
             var pn = PAPartNumber.Parse(text);
