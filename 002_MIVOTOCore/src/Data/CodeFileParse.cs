@@ -211,6 +211,8 @@ namespace MIVOTO.Core.Data
                         }
 
                         result.Add(codeFileVariable);
+                        // The comment belongs to this variable only.
+                        variableComment = "";
                     }
                     else if (Regex.IsMatch(code, CommentBlockMatch))
                     {

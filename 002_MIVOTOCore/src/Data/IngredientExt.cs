@@ -108,8 +108,7 @@ namespace MIVOTO.Core.Data
         #region Object Members
 
         /// <summary>
-        /// Null goes to object.Equals and returns false. Any non-IngredientExt argument throws
-        /// instead of returning false, so mixed-type collections must not rely on Equals.
+        /// Null goes to object.Equals and returns false, as does any non-IngredientExt argument.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -120,7 +119,7 @@ namespace MIVOTO.Core.Data
 
             if (!(obj is IngredientExt))
             {
-                throw new InvalidCastException("The 'obj' argument is not a IngredientExt object.");
+                return false;
             }
 
             return Equals(obj as IngredientExt);

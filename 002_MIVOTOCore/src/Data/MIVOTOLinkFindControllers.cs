@@ -114,6 +114,7 @@ namespace MIVOTO.Core.Data
                return retFccr;
             }
             retFccr.ErrorText = ex.ToString();
+            retFccr.Controllers = retCoutrollersUnformatted.AsEnumerable();
          }
          return retFccr;
       }

@@ -48,6 +48,9 @@ namespace MIVOTO.Core.PartNumber
                     case "":
                         type = PartNumberType.MissingLetter;
                         break;
+                    default:
+                        type = PartNumberType.Invalid;
+                        break;
                 }
             }
             else if (Regex.IsMatch(mivotoPn, SalesKitPattern))

@@ -16,7 +16,12 @@ namespace MIVOTO.Core.Data.Legacy
 
         public static float DataAsSingle(this DataManagerResponse response)
         {
-            return BitConverter.ToSingle(response.Data, 0);
+            if (response.Data != null)
+            {
+                return BitConverter.ToSingle(response.Data, 0);
+            }
+
+            return 0;
         }
     }
 }

@@ -49,8 +49,8 @@ namespace MIVOTO.Core.Data.Diagnostics.Json
                         diag = new DiagnosticExt();
                     }
 
-                    // If an object has neither property, diag stays null and Populate is handed a
-                    // null target.
+                    // An object that has neither property is skipped as well.
+                    if (diag == null) continue;
                     serializer.Populate(obj.CreateReader(), diag);
                     diagList.Add(diag);
                 }
