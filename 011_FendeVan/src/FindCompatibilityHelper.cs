@@ -35,9 +35,9 @@ namespace FendeVan
             CompatibilityFile compFile = null;
             var assets = _activity.Assets;
             var files = assets.List("Compatibilities");
-            // Any asset whose name starts with the number selects the direct branch. The open
-            // below then needs exactly {number}.compat.xml to exist.
-            var f = files.Where(n => n.StartsWith(compatibilityNumber));
+            // Only the asset named exactly {number}.compat.xml selects the direct branch, so a
+            // number that merely begins another asset's name still reaches the fallback.
+            var f = files.Where(n => n == $"{compatibilityNumber}.compat.xml");
             if (f.Any())
             { 
                 using (var reader = new StreamReader(assets.Open($"Compatibilities/{compatibilityNumber}.compat.xml")))
@@ -49,7 +49,7 @@ namespace FendeVan
             }
             else if (!string.IsNullOrEmpty(baseSoftwareNumber))
             {
-                // This is reached only when no asset name starts with the compatibility number.
+                // This is reached only when the compatibility number has no file of its own.
                 compFile = GetCompatibilityFromCrossRef(baseSoftwareNumber, assets);
             }
            
