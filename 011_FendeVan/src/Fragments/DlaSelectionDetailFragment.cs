@@ -133,9 +133,10 @@ namespace FendeVan.Fragments
 
            
 
-            // After a timeout, task.Result blocks until discovery actually finishes, so the method
-            // can still take longer than 10 seconds. Only devices that answer are listed.
-            if (!task.Result.DLAs.Any(x => x.Available) || timedOut)
+            // After a timeout, this awaits discovery until it actually finishes, without blocking
+            // the UI thread, so the method can still take longer than 10 seconds. Only devices
+            // that answer are listed.
+            if (!(await task).DLAs.Any(x => x.Available) || timedOut)
             {
                 var sb = new System.Text.StringBuilder();
                 sb.AppendLine("Bluetooth: Make sure the adapter is listed in your list of available Bluetooth devices.");
