@@ -57,16 +57,16 @@ namespace FendeVan.Fragments
 		}
 
 		/// <summary>
-		/// Runs the async lookup on the thread pool and reads Result, which blocks the calling
-		/// thread until the region is known.
+		/// Runs the async lookup on the thread pool and awaits it, so the calling thread is not
+		/// blocked while the region is looked up.
 		/// </summary>
-		void GetState()
+		async Task GetState()
 		{
             Log.Debug(TAG, "Before Location Helper");
 			var loc = new LocationHelper(Activity, this);
 			var task = Task.Run(() => { return loc.TryGetAdminAreaAsync(); });
-            Log.Debug(TAG, $"After Location Helper: State={task.Result}");
-			_state = task.Result;
+			_state = await task;
+            Log.Debug(TAG, $"After Location Helper: State={_state}");
 		}
 
 		public override Android.Views.View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle savedInstanceState)
@@ -169,11 +169,11 @@ namespace FendeVan.Fragments
 		/// Only the first result is checked. On a grant the region is fetched and the cards are
 		/// rebuilt for it.
 		/// </summary>
-		public override void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
+		public override async void OnRequestPermissionsResult(int requestCode, string[] permissions, [GeneratedEnum] Permission[] grantResults)
 		{
 			if (grantResults.Length > 0 && grantResults[0] == Permission.Granted)
 			{
-				GetState();
+				await GetState();
 				FillOutCards();
 			}
 

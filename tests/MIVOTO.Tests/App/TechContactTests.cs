@@ -30,9 +30,10 @@ namespace MIVOTO.Tests.App
                 Assert.Equal(3, Contacts(app.Screen));
                 Assert.Contains("Permission request", app.Screen);
 
-                var screen = app.Run("dialog " + answer);
+                app.Run("dialog " + answer);
 
-                Assert.Contains("TextView textviewTechContactRegion" + (region == null ? "\n" : $" \"{region}\""), screen);
+                // The region is looked up without blocking the screen, so it shows a moment later.
+                var screen = app.WaitFor("TextView textviewTechContactRegion" + (region == null ? "\n" : $" \"{region}\""));
                 Assert.Equal(contacts, Contacts(screen));
             }
         }
