@@ -20,8 +20,12 @@ namespace Android.Support.V4.App
     public class Fragment : Java.Lang.Object, IFragment
     {
         readonly FragmentState _state = new FragmentState();
+        FragmentManager _childFragmentManager;
 
         public FragmentActivity Activity => _state.Core?.Activity as FragmentActivity;
+
+        /// <summary>The manager of the fragments nested in this one (a pager's pages): they start and pause with it and go with its view.</summary>
+        public FragmentManager ChildFragmentManager => _childFragmentManager ??= new FragmentManager(new FragmentCore { Activity = Activity });
 
         public Context Context => Activity;
 
@@ -119,15 +123,18 @@ namespace Android.Support.V4.App
         void IFragment.Start()
         {
             OnStart();
+            _childFragmentManager?.Core.StartAll();
         }
 
         void IFragment.Pause()
         {
+            _childFragmentManager?.Core.StopAll();
             OnPause();
         }
 
         void IFragment.DestroyView()
         {
+            _childFragmentManager?.Core.DestroyAll();
             OnDestroyView();
         }
 

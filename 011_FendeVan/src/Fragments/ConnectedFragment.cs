@@ -49,7 +49,7 @@ namespace FendeVan.Fragments
             PrepareDataResources();
             // Titles and fragments are matched by index, so both lists must keep the same order
             // and length.
-            var adapter = new ConnectedAdapter(Activity.SupportFragmentManager, Fragments, Titles.Select(x => new Java.Lang.String(x)).ToList());
+            var adapter = new ConnectedAdapter(ChildFragmentManager, Fragments, Titles.Select(x => new Java.Lang.String(x)).ToList());
             viewPager.Adapter = adapter;
             tabLayout.SetupWithViewPager(viewPager);
 

@@ -58,10 +58,10 @@ namespace FendeVan.Fragments
             // both are read on the next line.
             PrepareDataResources();
 
-            // The adapter uses the activity's fragment manager, not the child manager. Titles are
-            // turned into Java strings in the same order as Fragments, so tab i is labelled
+            // The adapter uses the child manager, so the pages go with this fragment's view. Titles
+            // are turned into Java strings in the same order as Fragments, so tab i is labelled
             // Titles[i].
-            var _adapter = new FendeVan.Adapters.ConnectedAdapter(Activity.SupportFragmentManager, Fragments, Titles.Select(x => new Java.Lang.String(x)).ToList());
+            var _adapter = new FendeVan.Adapters.ConnectedAdapter(ChildFragmentManager, Fragments, Titles.Select(x => new Java.Lang.String(x)).ToList());
             viewPager.Adapter = _adapter;
             tabLayout.SetupWithViewPager(viewPager);
 
