@@ -31,13 +31,35 @@ namespace FendeVan.Fragments
         private DlaChooserDetailAdapter _adapter;
         /// <summary>
         /// Index of the connection type chosen in the previous list; passed to FindDevices and
-        /// saved as pref_chooserAlt.
+        /// saved as pref_chooserAlt. Kept in the saved state, so a recreated fragment keeps it.
         /// </summary>
-        private readonly int _selection;
+        private int _selection;
 
         public DlaSelectionDetailFragment(int selection)
         {
             _selection = selection;
+        }
+
+        /// <summary>
+        /// Used by the system when it recreates the fragment; OnCreate restores the selection.
+        /// </summary>
+        public DlaSelectionDetailFragment()
+        {
+        }
+
+        public override void OnCreate(Bundle savedInstanceState)
+        {
+            base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null)
+            {
+                _selection = int.Parse(savedInstanceState.GetString("selection", "0"));
+            }
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            outState.PutString("selection", _selection.ToString());
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
