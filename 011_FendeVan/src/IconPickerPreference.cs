@@ -244,15 +244,17 @@ namespace FendeVan
 
 
 
+                view.Tag = position;
                 if (convertView == null)
                 {
-                    // A tap checks only this row's position and closes the dialog, which leads
-                    // OnDialogClosed to apply it.
+                    // A tap checks only the position the row now shows (its Tag, rewritten above
+                    // when the row is reused) and closes the dialog, which leads OnDialogClosed
+                    // to apply it.
                     view.Click += (sender, args) =>
                     {
                         for (var i = 0; i < _icons.Count; i++)
                         {
-                            _icons[i].IsChecked = i == position;
+                            _icons[i].IsChecked = i == (int)view.Tag;
                         }
 
                         _pref.Dialog.Dismiss();

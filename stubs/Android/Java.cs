@@ -24,6 +24,11 @@ namespace Java.Lang
             return value?.ToString();
         }
 
+        public static explicit operator int(Object value)
+        {
+            return (int)value.Value;
+        }
+
         public override string ToString()
         {
             return Value?.ToString() ?? GetType().FullName;
