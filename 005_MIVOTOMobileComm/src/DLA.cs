@@ -28,7 +28,7 @@ namespace MIVOTO.Mobile.Comm {
 			_api.SetImplementation(driver);
 
 			var devices = new List<DiscoveredDevice>();
-			var iniPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), driver + ".ini");
+			var iniPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), driver + ".ini");
 			string id = null, name = null;
 			foreach(var line in (File.Exists(iniPath) ? File.ReadAllLines(iniPath) : new string[0]).Select(x => x.Trim()).Append("[")) {
 				if(line.StartsWith("[")) {

@@ -406,9 +406,9 @@ namespace FendeVan
                 }
 
                 // The data path is set last, after all bindings are in place. It points at the
-                // app's local data folder, the same private storage ExtractAssets wrote the asset
-                // files to.
-                var path = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                // app's files folder (Personal), the same private storage ExtractAssets wrote the
+                // asset files to.
+                var path = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
 
                 setDataPathDelegate(path);
                 mre.Set();
