@@ -35,9 +35,10 @@ namespace MIVOTO.Comm.J1939.Gateway
         private bool _passAllRx;
         private GatewayMessage _lastTransmitMsg;
         /// <summary>
-        /// The callback is static, so a timeout sets a flag shared by every instance of this layer.
+        /// Set up in the constructor, so a timeout ends this instance's session; the flag it sets
+        /// is static and shared by every instance of this layer.
         /// </summary>
-        readonly Timer _waitTimer = new Timer(TimerExpired);
+        readonly Timer _waitTimer;
         private static bool _isTimedOut;
 
 
@@ -45,6 +46,7 @@ namespace MIVOTO.Comm.J1939.Gateway
         {
             _gatewayTargetId = gatewayDeviceGatewayTargetId;
             _gatewayToolId = gatewayGatewayToolId;
+            _waitTimer = new Timer(TimerExpired);
             StartSink();
         }
 
@@ -350,11 +352,13 @@ namespace MIVOTO.Comm.J1939.Gateway
             }
         }
 
-        private static void TimerExpired(Object state)
+        private void TimerExpired(Object state)
         {
-            // Set here and cleared by ClearTimer.
+            // Set here and cleared by ClearTimer; the session ends and a timeout packet goes up.
             _isTimedOut = true;
             Log.Debug("Gateway Timeout.");
+            _gatewaySession.IsSessionActive = false;
+            ProcessResponse(null);
         }
 
         private void SetTimer(int time)

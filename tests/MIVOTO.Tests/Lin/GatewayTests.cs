@@ -244,5 +244,69 @@ namespace MIVOTO.Tests.Lin
                 Assert.Equal(new byte[] { 2, 4 }, topology.Data);
             }
         }
+
+        /// <summary>
+        /// A layer that keeps what is sent down to it.
+        /// </summary>
+        private class Wire : ProtocolLayer
+        {
+            public readonly System.Collections.Generic.List<IProtocolPacket> Sent = new System.Collections.Generic.List<IProtocolPacket>();
+
+            public override void Transmit(IProtocolPacket txPacket)
+            {
+                lock (Sent) Sent.Add(txPacket);
+            }
+        }
+
+        private class Top : ProtocolLayer
+        {
+        }
+
+        private static T Stack<T>(T layer, Wire wire, Top top) where T : ProtocolLayer
+        {
+            layer.SetLowerLayer(wire);
+            layer.SetUpperLayer(top);
+            return layer;
+        }
+
+        [Fact]
+        public void GatewaySecurityPassesUpRepliesThatAreNeitherSeedNorUnlocked()
+        {
+            var wire = new Wire();
+            var top = new Top();
+            var security = Stack(new GatewaySecurityLayer(), wire, top);
+            var request = new ProtocolPacket(new byte[] { 1 });
+            var invalid = new ProtocolPacket(new GatewayMessage { Command = GatewayCommand.InvalidCommand, Reason = GatewayReason.InvalidCommandByte });
+            var response = new ProtocolPacket(new GatewayMessage { Command = GatewayCommand.Response });
+
+            security.Transmit(request);
+            security.ReceiveQueue.Add(invalid);
+            Assert.True(top.ReceiveQueue.TryTake(out var up, 2000));
+            Assert.Same(invalid, up);
+
+            security.Transmit(request);
+            security.ReceiveQueue.Add(new ProtocolPacket(new GatewayMessage { Command = GatewayCommand.Seed, SeedKey = 0x1234 }));
+            security.ReceiveQueue.Add(new ProtocolPacket(new GatewayMessage { Command = GatewayCommand.Unlocked }));
+            security.ReceiveQueue.Add(response);
+            Assert.True(top.ReceiveQueue.TryTake(out up, 2000));
+            Assert.Same(response, up);
+            Assert.Equal(new object[] { GatewayCommand.Key, request.MessageBody },
+                wire.Sent.Skip(2).Select(x => x.MessageBody is GatewayMessage gw ? gw.Command : x.MessageBody));
+        }
+
+        [Fact]
+        public void GatewayThatNeverRepliesEndsTheRequestInTimeout()
+        {
+            var wire = new Wire();
+            var top = new Top();
+            using (var gateway = Stack(new MIVOTOLinkGatewayLayer(Gateway, 250), wire, top))
+            {
+                gateway.Transmit(new ProtocolPacket(new byte[] { 1 }));
+
+                Assert.True(top.ReceiveQueue.TryTake(out var up, 5000));
+                Assert.Equal(ProtocolPacketStatus.Timeout, up.Status);
+                Assert.Equal("No response from Gateway.", up.ErrorString);
+            }
+        }
     }
 }
