@@ -46,16 +46,19 @@ namespace MIVOTO.Mobile.Comm {
 
 		/// <summary>
 		/// Null-conditional calls let this run after an earlier failure already released the
-		/// session; clearing the field afterwards keeps later calls from reusing a disposed object.
+		/// session; clearing the field and IsConnected afterwards keeps later calls from reusing a
+		/// disposed object.
 		/// </summary>
 		private void CloseDisposeComm() {
 			_systemComm?.Close();
 			_systemComm?.Dispose();
 			_systemComm = null;
+			IsConnected = false;
 		}
 
 		public async Task<ConnectStatus> InitializeAndFindDevices(IRP1210Net myClient, IProgress<string> progress) {
 			//Setup Variables
+			CloseDisposeComm();
 			_systemComm = new SystemComm(255, myClient, _compatHelper);
 			var connectStatus = new ConnectStatus();
 
@@ -193,7 +196,7 @@ namespace MIVOTO.Mobile.Comm {
 				// throws.
 				LogManager.Flush();
 
-				if(IsConnected) {
+				if(_systemComm != null) {
 					await Task.Run(() => {
 						CloseDisposeComm();
 						return true;

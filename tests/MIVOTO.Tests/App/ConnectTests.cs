@@ -1,4 +1,9 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using MIVOTO.RP1210;
+using MIVOTO.RP1210.API;
 using Xunit;
 
 namespace MIVOTO.Tests.App
@@ -55,6 +60,30 @@ namespace MIVOTO.Tests.App
                 app.WaitFor("Unable to find any MIVOTO devices.");
                 Assert.DoesNotContain("crash", app.Screen);
             }
+        }
+
+        /// <summary>
+        /// The adapter session of a second discovery, of a disconnect before any controller is
+        /// chosen, and of a connect whose diagnostics read fails (the file has no section D) ends.
+        /// </summary>
+        [Fact]
+        public async Task EveryAdapterSessionIsClosedWhenItIsReplacedDisconnectedOrFails()
+        {
+            Comm.Bus.Fresh();
+            var comm = new MIVOTO.Mobile.Comm.Comm(Lin.LinBus.Compat, null);
+            var progress = new Progress<string>();
+            var adapters = new[] { 1, 2, 3 }.Select(x => new RP1210Net(new RP1210Preference { Dll = "rp1210", DeviceId = 1 })).ToList();
+
+            Assert.True((await comm.InitializeAndFindDevices(adapters[0], progress)).IsOk);
+            Assert.True((await comm.InitializeAndFindDevices(adapters[1], progress)).IsOk);
+            Assert.False(adapters[0].IsConnected);
+            Assert.True(await comm.TryDisconnectAsync());
+            Assert.False(adapters[1].IsConnected);
+
+            var found = await comm.InitializeAndFindDevices(adapters[2], progress);
+            Assert.False((await comm.ConnectToDevice(found.Controllers[0], progress)).IsOk);
+            Assert.False(comm.IsConnected);
+            Assert.False(adapters[2].IsConnected);
         }
     }
 }
