@@ -602,8 +602,9 @@ namespace MIVOTO.J1939.MAP
             {
                 // For a non-spatial address, bits 24 to 31 of the pointer move into
                 // PointerExtSpace and are removed from PointerObject. This changes the session, so
-                // building the request twice gives the same bytes.
-                var fullAddress = currentSession.PointerObject;
+                // the address is taken back from both, and building the request twice gives the
+                // same bytes.
+                var fullAddress = currentSession.PointerObject | ((uint)currentSession.PointerExtSpace << 24);
                 currentSession.PointerObject = fullAddress & 0xffffff;
                 currentSession.PointerExtSpace = Convert.ToByte(fullAddress >> 24);
             }

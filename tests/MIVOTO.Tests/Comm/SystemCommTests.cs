@@ -5,6 +5,7 @@ using MIVOTO.Comm.J1939;
 using MIVOTO.Core;
 using MIVOTO.Core.Data;
 using MIVOTO.Core.Data.MAP;
+using MIVOTO.RP1210;
 using MIVOTO.RP1210.API;
 using MIVOTO.Tests.Core;
 using Xunit;
@@ -27,6 +28,39 @@ namespace MIVOTO.Tests.Comm
             var infos = RP1210INI.GetJ1939Information().ToList();
 
             Assert.Equal(new[] { "rp1210:1", "rp1210:2" }, infos.Select(x => x.PreferenceValueString));
+        }
+
+        /// <summary>
+        /// A non-spatial read of a 32-bit address that nobody answers is sent three times, each
+        /// time with the top address byte in the extension byte.
+        /// </summary>
+        [Fact]
+        public void RetriedRequestKeepsItsTopAddressByte()
+        {
+            using (var comm = Bus.Desktop())
+            {
+                var listener = new RP1210Net(new RP1210Preference { Dll = "rp1210", DeviceId = 1 });
+                listener.ClientConnect();
+                Assert.True(comm.Initilize().IsOk);
+                comm.SetTargetId(0x60);
+
+                var read = comm.DataManager(new MAPSession { Command = MAPCommand.Read, PointerObject = 0x12345678 });
+
+                Assert.Equal(MIVOTOStatusType.DataBAD, read.MivotoStatus);
+                var requests = new List<byte[]>();
+                RP1210NetReturnRx rx;
+                while ((rx = listener.J1939MsgRxNonBlocking()).ReturnCode > 0)
+                {
+                    if (rx.RxMessage.MsgPgn == 0xD900)
+                    {
+                        requests.Add(rx.RxMessage.MsgData.Skip(2).Take(4).ToArray());
+                    }
+                }
+                listener.ClientDisconnect();
+                comm.Close();
+                Assert.Equal(3, requests.Count);
+                Assert.All(requests, x => Assert.Equal(new byte[] { 0x78, 0x56, 0x34, 0x12 }, x));
+            }
         }
 
         [Fact]
