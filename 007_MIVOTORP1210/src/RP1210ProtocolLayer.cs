@@ -357,8 +357,8 @@ namespace MIVOTO.RP1210
 
         /// <summary>
         /// Does nothing if the layer is already initialized. _isInitialized is set only after every
-        /// step succeeds, so a thrown MIVOTODataLinkException leaves the layer uninitialized and
-        /// Initialize can be called again.
+        /// step succeeds, so a thrown MIVOTODataLinkException leaves the layer uninitialized; Close
+        /// then disconnects a client already connected, and Initialize can be called again.
         /// </summary>
         public void Initialize()
         {
@@ -555,10 +555,10 @@ namespace MIVOTO.RP1210
         }
 
         /// <summary>
-        /// Stops and disconnects only when the adapter is connected and a receiver thread was
-        /// created. The thread gets 5000 ms to see the stop flag before it is aborted. The client
-        /// is disconnected only once that thread is no longer alive, and _isInitialized is cleared
-        /// in every case.
+        /// Stops and disconnects only when the adapter is connected. A receiver thread, if one was
+        /// created, gets 5000 ms to see the stop flag before it is aborted, and the client is
+        /// disconnected only once that thread is no longer alive; _isInitialized is cleared in
+        /// every case.
         /// </summary>
         public void Close()
         {
@@ -584,6 +584,11 @@ namespace MIVOTO.RP1210
                             Log.Debug("Disconnecting RP1210");
                             this._rp1210API.ClientDisconnect();
                         }
+                    }
+                    else
+                    {
+                        // Initialize failed after connecting, before the receiver started.
+                        this._rp1210API.ClientDisconnect();
                     }
                 }
             }

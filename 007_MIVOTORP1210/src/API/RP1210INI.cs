@@ -131,10 +131,10 @@ namespace MIVOTO.RP1210.API
                         IniReadValue("VendorInformation", "Protocols", iniPath).Split(',').Select(x => x.Trim())
                             .ToList();
 
-                    // Protocols are parsed lazily, so their failures surface later, when
-                    // enumerated, outside this catch.
+                    // Protocols and their devices are parsed right away too, so their failures land
+                    // in the catch below.
                     var protocols =
-                        protList.Select(n => ParseProtocol(iniPath, n));
+                        protList.Select(n => ParseProtocol(iniPath, n)).ToList();
 
                     rp1210Info.Devices = devices;
                     rp1210Info.Protocols = protocols;
@@ -186,7 +186,7 @@ namespace MIVOTO.RP1210.API
                 IniReadValue(protocol, "Devices", iniPath).Split(',').Select(x => x.Trim()).ToList();
 
             var devices =
-                deviceList.Select(n => ParseDevice(iniPath, n));
+                deviceList.Select(n => ParseDevice(iniPath, n)).ToList();
 
             protInfo.Devices = devices;
 

@@ -30,7 +30,7 @@ namespace MIVOTO.RP1210.API
         {
             try
             {
-                _timestampWeight = Convert.ToInt32(time);
+                _timestampWeight = int.Parse(time);
             }
             catch
             {

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using MIVOTO.Comm.J1939;
 using MIVOTO.Core;
 using MIVOTO.Core.Data;
 using MIVOTO.Core.Data.MAP;
+using MIVOTO.Datalink.RP1210.API;
 using MIVOTO.RP1210;
 using MIVOTO.RP1210.API;
 using MIVOTO.Tests.Core;
@@ -28,6 +30,72 @@ namespace MIVOTO.Tests.Comm
             var infos = RP1210INI.GetJ1939Information().ToList();
 
             Assert.Equal(new[] { "rp1210:1", "rp1210:2" }, infos.Select(x => x.PreferenceValueString));
+        }
+
+        /// <summary>
+        /// A vendor file whose protocol names a missing device section is left out, the others
+        /// still listed; a missing timestamp weight is 1000.
+        /// </summary>
+        [Fact]
+        public void IniFilesWithAMissingEntryFallBack()
+        {
+            var root = Path.Combine(Path.GetTempPath(), "rp1210-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(root);
+            File.Copy(Path.Combine(Bus.StubFolder, "rp1210.ini"), Path.Combine(root, "rp1210.ini"));
+            File.WriteAllText(Path.Combine(root, "RP121032.ini"), "[RP1210Support]\nAPIImplementations=bad,rp1210\n");
+            File.WriteAllText(Path.Combine(root, "bad.ini"), "[VendorInformation]\nName=Bad\nDevices=1\nProtocols=1\n[DeviceInformation1]\nDeviceID=1\n[ProtocolInformation1]\nProtocolString=J1939\nDevices=9\n");
+            Environment.SetEnvironmentVariable("SystemRoot", root);
+            try
+            {
+                Assert.Equal(new[] { "rp1210:1", "rp1210:2" }, RP1210INI.GetJ1939Information().Select(x => x.PreferenceValueString));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SystemRoot", Bus.StubFolder);
+            }
+
+            var info = new RP1210IniInfoType();
+            info.SetTimeStampWeight(null);
+            Assert.Equal(1000, info.TimeStampWeight);
+        }
+
+        [Fact]
+        public void ConnectTriesTheNextDeviceWhenOneFails()
+        {
+            Bus.Fresh();
+            var devices = new[] { 2, 1 }.Select(x => new RP1210IniInfoDevice { DeviceID = (short)x }).ToList();
+            var vendor = new RP1210IniInfoType { Protocols = new[] { new RP1210IniInfoProtocol { ProtocolString = "J1939", Devices = devices } } };
+
+            var client = RP1210API.TryRP1210ClientConnect(new[] { vendor }, "rp1210");
+
+            Assert.InRange(client, (short)0, (short)127);
+            RP1210API.ClientDisconnect(client, "rp1210");
+        }
+
+        private class AddressTaken : RP1210Net
+        {
+            public AddressTaken() : base(new RP1210Preference { Dll = "rp1210", DeviceId = 1 })
+            {
+            }
+
+            public override RP1210NetReturn ProtectJ1939Address(byte address)
+            {
+                return new RP1210NetReturn { ErrorString = "Address in use" };
+            }
+        }
+
+        [Fact]
+        public void CloseDisconnectsAfterAFailedInitialize()
+        {
+            Bus.Fresh();
+            var net = new AddressTaken();
+            using (var layer = new RP1210ProtocolLayer(250, 0xFF, net, net.Preference))
+            {
+                Assert.Throws<MIVOTODataLinkException>(() => layer.Initialize());
+                layer.Close();
+
+                Assert.False(net.IsConnected);
+            }
         }
 
         /// <summary>

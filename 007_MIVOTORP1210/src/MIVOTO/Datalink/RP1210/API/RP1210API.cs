@@ -588,8 +588,9 @@ namespace MIVOTO.Datalink.RP1210.API
 
         /// <summary>
         /// Tries each J1939 device of the first adapter entry in turn and stops at the first one
-        /// that returns a client id of 127 or less. Returns 128 if there is no J1939 device. An
-        /// empty sequence makes First throw.
+        /// that returns a client id of 127 or less; a device that fails to connect is skipped.
+        /// Returns 128 if there is no J1939 device or none connects. An empty sequence makes First
+        /// throw.
         /// </summary>
         public static short TryRP1210ClientConnect(IEnumerable<RP1210IniInfoType> dlAs, string dllPath)
         {
@@ -602,7 +603,14 @@ namespace MIVOTO.Datalink.RP1210.API
             {
                 foreach (var device in protocol.Devices)
                 {
-                    status = ClientConnect(dllPath, device.DeviceID);
+                    try
+                    {
+                        status = ClientConnect(dllPath, device.DeviceID);
+                    }
+                    catch (Win32Exception)
+                    {
+                        status = 128;
+                    }
 
                     // it works
                     if (status <= 127)
