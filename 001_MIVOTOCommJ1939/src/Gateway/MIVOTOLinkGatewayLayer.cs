@@ -196,7 +196,7 @@ namespace MIVOTO.Comm.J1939.Gateway
                         Log.Debug("Handle Gateway Message: {0}", gw.Command);
 
                         // Data replies keep the session open while parts remain to send, and block
-                        // data stays open until its status is Success or Error.
+                        // data stays open until its status is Error, or Success for the last part.
                         isSessionComplete = false;
 
                         _gatewaySession.DataOut.Add(gw.Data);
@@ -206,7 +206,7 @@ namespace MIVOTO.Comm.J1939.Gateway
                             // from every chunk.
                             returnPacket = new ProtocolPacket(ComponentElinkBlockData.Parse(_gatewaySession.DataOut));
                             var dataStatus = ComponentElinkBlockData.Parse(_gatewaySession.DataOut).Status;
-                            if (dataStatus == ComponentElinkBlockData.ComponentCommandStatus.SUCCESS || dataStatus == ComponentElinkBlockData.ComponentCommandStatus.FAILED)
+                            if ((dataStatus == ComponentElinkBlockData.ComponentCommandStatus.SUCCESS && _gatewaySession.Index + 1 >= _gatewaySession.SendData.Count) || dataStatus == ComponentElinkBlockData.ComponentCommandStatus.FAILED)
                             {
                                 isSessionComplete = true;
                             }

@@ -197,6 +197,22 @@ namespace MIVOTO.Tests.Lin
         }
 
         [Fact]
+        public void BlockDataOfTwoPagesIsWrittenAndReadWhole()
+        {
+            var bus = System.IO.File.ReadAllText(System.IO.Path.Combine(MIVOTO.Tests.Comm.Bus.StubFolder, "bus.txt")).Replace("bd 0x1000 pad 512\n", "bd 0x1000 pad 1024\n");
+            using (var comm = Connect(blockData: true, bus: bus))
+            {
+                comm.SetTargetId(4);
+                var pages = Enumerable.Range(0, 1024).Select(x => (byte)(x * 7)).ToArray();
+                var write = new ComponentElinkBlockData { Command = ComponentElinkBlockData.ComponentCommand.Write, Address = 0x1000, ReadWriteLength = 1024, Data = pages };
+
+                Assert.Equal(MIVOTOStatusType.DataOK, comm.DataManager(write).MivotoStatus);
+                var read = comm.DataManager(new ComponentElinkBlockData { Command = ComponentElinkBlockData.ComponentCommand.Read, Address = 0x1000, ReadWriteLength = 1024 });
+                Assert.Equal(pages, read.Data);
+            }
+        }
+
+        [Fact]
         public void ComponentThatDoesNotAnswerEndsInTimeout()
         {
             foreach (var blockData in new[] { false, true })

@@ -22,9 +22,9 @@ namespace MIVOTO.Tests.Lin
         public const byte Gateway = 0x30;
         public static readonly LinBus Compat = new LinBus();
 
-        public static SystemComm Open()
+        public static SystemComm Open(string bus = null)
         {
-            MIVOTO.Tests.Comm.Bus.Fresh();
+            MIVOTO.Tests.Comm.Bus.Fresh(bus);
             var comm = new SystemComm(255, new RP1210Net(new RP1210Preference { Dll = "rp1210", DeviceId = Device }), Compat);
             Assert.True(comm.Initilize().IsOk);
             return comm;
@@ -34,9 +34,9 @@ namespace MIVOTO.Tests.Lin
         /// As the app connects: the gateway's info over MAP, its compatibility file, then the stack
         /// that file's protocol list asks for.
         /// </summary>
-        public static SystemComm Connect(bool blockData = false)
+        public static SystemComm Connect(bool blockData = false, string bus = null)
         {
-            var comm = Open();
+            var comm = Open(bus);
             comm.SetTargetId(Gateway);
             var info = comm.GetControllerInfo();
             info.CompatibilityFile = Compat.FindCompatibilityFile(info.CompatibilityNumber);
