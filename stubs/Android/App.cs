@@ -226,7 +226,7 @@ namespace Android.App
     }
 
     /// <summary>A window over the activity: an alert (title, message, list, view, buttons) or a progress spinner.</summary>
-    public class Dialog : Java.Lang.Object
+    public class Dialog : Java.Lang.Object, IDialogInterface
     {
         internal readonly Context Context;
         internal readonly Activity Owner;
@@ -243,6 +243,7 @@ namespace Android.App
         internal ListView List;
         internal bool Cancelable = true;
         internal Action Dismissed;
+        internal Action Cancelled;
 
         internal Dialog(Context context)
         {
@@ -279,6 +280,13 @@ namespace Android.App
             IsShowing = false;
             Platform.Dialogs.Remove(this);
             Dismissed?.Invoke();
+        }
+
+        /// <summary>Back (when cancelable): the cancel listener, then Dismiss.</summary>
+        internal void Cancel()
+        {
+            Cancelled?.Invoke();
+            Dismiss();
         }
 
         public bool RequestWindowFeature(int featureId)

@@ -209,6 +209,10 @@ namespace Android.Content
         public int Which { get; }
     }
 
+    public interface IDialogInterface
+    {
+    }
+
     public interface ISharedPreferences
     {
         string GetString(string key, string defValue);

@@ -182,10 +182,15 @@ namespace Android.Support.V4.App
             return new Android.App.Dialog(Activity);
         }
 
+        public virtual void OnCancel(IDialogInterface dialog)
+        {
+        }
+
         internal override Android.App.Dialog CreateDialog()
         {
             var dialog = OnCreateDialog(null);
             dialog.Dismissed += RemoveSelf;
+            dialog.Cancelled += () => OnCancel(dialog);
             return dialog;
         }
 

@@ -239,7 +239,7 @@ namespace AndroidHost
                     {
                         if (dialog.Cancelable)
                         {
-                            dialog.Dismiss();
+                            dialog.Cancel();
                         }
                     }
                     else if (!activity.Support.PopNow() && !activity.Framework.PopNow())

@@ -140,6 +140,15 @@ namespace FendeVan.Fragments
 								// because both lists share the same order.
 								var dialog = new MultiControllerSelectorDialog(controllers.Select((x) => x.Address.ToString("X2")).ToArray());
 								var index = await dialog.ShowAsync(Activity.SupportFragmentManager);
+								if (index < 0)
+								{
+									// Cancelled: releases the bus as a failed connect does, and
+									// leaves the progress screen without an alert.
+									await _comm.TryDisconnectAsync();
+									_comm = _mainActivity.InitilizeComm();
+									Activity.SupportFragmentManager.PopBackStack();
+									return;
+								}
 								selectedController = controllers[index];
 							}
 							status = await _comm.ConnectToDevice(selectedController, connectingFragment.Progress);

@@ -20,8 +20,8 @@ namespace FendeVan.Fragments
         }
 
         /// <summary>
-        /// The returned index is the position in the items array; the task finishes only when an
-        /// item is tapped, so closing the dialog any other way leaves it waiting.
+        /// The returned index is the position in the items array, or -1 when the dialog is
+        /// cancelled (back or a touch outside) without a choice.
         /// </summary>
         public async Task<int> ShowAsync(FragmentManager manager)
         {
@@ -51,6 +51,13 @@ namespace FendeVan.Fragments
                 _waitHandle.Set();
             });
             return builder.Create();
+        }
+
+        public override void OnCancel(Android.Content.IDialogInterface dialog)
+        {
+            _selected = -1;
+            _waitHandle.Set();
+            base.OnCancel(dialog);
         }
     }
 }

@@ -1,7 +1,8 @@
 /*
  * Shows a message with two caller-labelled buttons and returns, through an awaitable call, whether
  * the yes button was pressed. It follows the same pattern as VehicleIdDialog: a thread-pool task
- * blocks on a ManualResetEvent until a button handler records the choice and sets the event.
+ * blocks on a ManualResetEvent until a button handler records the choice and sets the event; a
+ * cancel (back or a touch outside) sets it with no as the choice.
  */
 using System;
 using System.Threading;
@@ -71,6 +72,15 @@ namespace FendeVan.Fragments
             _isYesSelected = false;
             _waitHandle.Set();
             dialog.Dismiss();
+        }
+
+        /// <summary>
+        /// Back or a touch outside the dialog counts as no, so the waiting task still finishes.
+        /// </summary>
+        public override void OnCancel(IDialogInterface dialog)
+        {
+            _waitHandle.Set();
+            base.OnCancel(dialog);
         }
     }
 }

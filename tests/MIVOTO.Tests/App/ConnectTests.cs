@@ -32,6 +32,22 @@ namespace MIVOTO.Tests.App
             }
         }
 
+        [Fact]
+        public void BackOnTheControllerChoiceLeavesTheProgressScreenAndANewConnectWorks()
+        {
+            using (var app = App.WithAdapter())
+            {
+                app.Run("click controllerInfoButton");
+                app.WaitFor("Multiple Controllers Found");
+
+                app.Run("back");
+                var screen = app.WaitFor("Button controllerInfoButton");
+                Assert.DoesNotContain("loading_text", screen);
+
+                app.Connect(1);
+            }
+        }
+
         [Theory]
         [InlineData("Gone Adapter", "Adapter Gone Adapter Not Found")]
         [InlineData("USB-Link B", "Connection error")]
