@@ -49,8 +49,8 @@ namespace FendeVan.Fragments
         }
 
         /// <summary>
-        /// The returned task completes only after Accept passes validation and sets the wait
-        /// handle; closing with Home never sets it, so the awaiting caller keeps waiting.
+        /// The returned task completes after Accept passes validation, or after Home with IsOk
+        /// false.
         /// </summary>
         public async Task<HistoryDataDialogInfo> ShowAsync(Android.Support.V4.App.FragmentManager manager)
         {
@@ -173,6 +173,8 @@ namespace FendeVan.Fragments
 
                     return false;
                 case Android.Resource.Id.Home:
+                    _hddi.IsOk = false;
+                    _waitHandle.Set();
                     Dismiss();
                     return true;
 
@@ -191,9 +193,9 @@ namespace FendeVan.Fragments
             _hddi.VehicleId = _textInput.Text;
             _hddi.Notes = _userNotes.Text;
 
-            // Site and user must not be empty; vehicle ID only needs to be free of disallowed
-            // characters.
-            return IsNotEmpty(_hddi.Site) && IsNotEmpty(_hddi.User) && CheckId(_hddi.VehicleId);
+            // Site, user and vehicle ID must not be empty; vehicle ID must also be free of
+            // disallowed characters.
+            return IsNotEmpty(_hddi.Site) && IsNotEmpty(_hddi.User) && IsNotEmpty(_hddi.VehicleId) && CheckId(_hddi.VehicleId);
         }
     }
 }

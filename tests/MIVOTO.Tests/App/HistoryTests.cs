@@ -37,6 +37,9 @@ namespace MIVOTO.Tests.App
                 Assert.Contains("error=\"Only A-Z, a-z or 0-9 are allowed.", app.Run("menu cardDialogAccept"));
                 app.Run("type histDataDLSiteLocation ", "type histDataDLVehicleId VIN1");
                 Assert.Contains("Toolbar histDataDLToolbar", app.Run("menu cardDialogAccept"));
+                app.Run("type histDataDLSiteLocation Depot", "type histDataDLVehicleId ");
+                Assert.Contains("Toolbar histDataDLToolbar", app.Run("menu cardDialogAccept"));
+                app.Run("type histDataDLVehicleId VIN1");
 
                 app.Run("type histDataDLSiteLocation Depot", "menu cardDialogAccept");
                 var screen = app.WaitFor("Button morebutton");
