@@ -49,15 +49,15 @@ namespace FendeVan.Communication
         public void SetProgress(string msg, Activity activity)
         {
             SetupProgressDialog(activity);
-            // Show is only posted while the dialog is hidden; the message below is updated in
-            // every case.
-            if (!_progress.IsShowing)
+            // Show runs only while the dialog is hidden; the message below is updated in every
+            // case. The check is posted too, so it runs after the posted creation.
+            activity.RunOnUiThread(() =>
             {
-                activity.RunOnUiThread(() =>
+                if (!_progress.IsShowing)
                 {
                     _progress.Show();
-                });
-            }
+                }
+            });
 
             activity.RunOnUiThread(()=> {
 
@@ -69,13 +69,13 @@ namespace FendeVan.Communication
         public void DismissProgress(Activity activity)
         {
             SetupProgressDialog(activity);
-            if (_progress.IsShowing)
+            activity.RunOnUiThread(() =>
             {
-                activity.RunOnUiThread(() =>
+                if (_progress.IsShowing)
                 {
                     _progress.Dismiss();
-                });
-            }
+                }
+            });
 
             // Clearing the flag makes the next SetProgress create a new dialog instead of reusing
             // this one.
