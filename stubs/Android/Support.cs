@@ -157,6 +157,8 @@ namespace Android.Support.V4.App
     /// <summary>Shown with Show: a dialog from OnCreateDialog. Added to a container: an embedded fragment.</summary>
     public class DialogFragment : Fragment
     {
+        public bool RetainInstance { get; set; }
+
         public void Show(FragmentManager manager, string tag)
         {
             var transaction = new Transaction();

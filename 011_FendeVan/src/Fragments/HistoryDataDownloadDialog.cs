@@ -28,7 +28,7 @@ namespace FendeVan.Fragments
     /// </summary>
     public class HistoryDataDownloadDialog : Android.Support.V4.App.DialogFragment
     {
-        private ManualResetEvent _waitHandle;
+        private ManualResetEvent _waitHandle = new ManualResetEvent(false);
 
         private EditText _textInput;
         private EditText _siteInput;
@@ -37,6 +37,13 @@ namespace FendeVan.Fragments
 
         private IHistoryFormData _formDataPersist;
         private readonly HistoryDataDialogInfo _hddi = new HistoryDataDialogInfo();
+
+        /// <summary>
+        /// For the framework when it recreates the form; no caller waits on that instance.
+        /// </summary>
+        public HistoryDataDownloadDialog() : this(new Communication.StorageHelper())
+        {
+        }
 
         public HistoryDataDownloadDialog(IHistoryFormData formData)
         {

@@ -11,8 +11,16 @@ namespace FendeVan.Fragments
     public class MultiControllerSelectorDialog : DialogFragment
     {
         private readonly string[] _items;
-        private ManualResetEvent _waitHandle;
+        private ManualResetEvent _waitHandle = new ManualResetEvent(false);
         private int _selected;
+
+        /// <summary>
+        /// For the framework when it recreates the dialog; that instance has no items and no
+        /// caller waiting on it.
+        /// </summary>
+        public MultiControllerSelectorDialog()
+        {
+        }
 
         public MultiControllerSelectorDialog(string[] items)
         {

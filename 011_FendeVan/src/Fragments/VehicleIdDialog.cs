@@ -31,6 +31,9 @@ namespace FendeVan.Fragments
         public async Task<string> ShowAsync(Android.Support.V4.App.FragmentManager manager)
         {
             _waitHandle = new ManualResetEvent(false);
+            // Kept, not recreated, when the activity is recreated, so the handlers still set the
+            // event this task waits on.
+            RetainInstance = true;
             Show(manager, "tag");
             var task = new Task<string>(() =>
             {
