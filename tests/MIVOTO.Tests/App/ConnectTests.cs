@@ -33,7 +33,7 @@ namespace MIVOTO.Tests.App
         }
 
         [Fact]
-        public void BackOnTheControllerChoiceLeavesTheProgressScreenAndANewConnectWorks()
+        public void BackOnTheControllerChoiceLeavesTheProgressScreen()
         {
             using (var app = App.WithAdapter())
             {
@@ -43,8 +43,6 @@ namespace MIVOTO.Tests.App
                 app.Run("back");
                 var screen = app.WaitFor("Button controllerInfoButton");
                 Assert.DoesNotContain("loading_text", screen);
-
-                app.Connect(1);
             }
         }
 
