@@ -65,7 +65,7 @@ namespace MIVOTO.Comm.J1939.Gateway
                     }
                     else
                     {
-                        UpperLayer.ReceiveQueue.Add(packet);
+                        UpperLayer?.ReceiveQueue.Add(packet);
                     }
                 }
             }, TaskCreationOptions.LongRunning);
