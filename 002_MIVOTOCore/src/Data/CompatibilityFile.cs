@@ -27,7 +27,7 @@ namespace MIVOTO.Core.Data
 				throw new ArgumentNullException("variables", "Must supply list of CompatibilityVariable.  It cannot be null.");
 			}
 
-			if (variables.Any() == false)
+			if (!variables.Any())
 			{
 				throw new ArgumentOutOfRangeException("variables", "List of CompatibilityVariable cannot be empty.");
 			}
@@ -72,7 +72,7 @@ namespace MIVOTO.Core.Data
 				throw new ArgumentNullException("sections", "Must supply list of CompatibilitySection.  It cannot be null.");
 			}
 
-			if (sections.Any() == false)
+			if (!sections.Any())
 			{
 				throw new ArgumentOutOfRangeException("sections", "List of CompatibilitySection cannot be empty.");
 			}
@@ -210,11 +210,11 @@ namespace MIVOTO.Core.Data
 			double low;
 			double order;
 
-			sfc = string.IsNullOrEmpty(v.CommentBlockData["S"]) == true ? 1 : Convert.ToDouble(v.CommentBlockData["S"]);
-			offset = string.IsNullOrEmpty(v.CommentBlockData["O"]) == true ? 0 : Convert.ToDouble(v.CommentBlockData["O"]);
-			high = string.IsNullOrEmpty(v.CommentBlockData["H"]) == true ? (double)double.MaxValue : v.CommentBlockData["H"].Equals("inf", StringComparison.CurrentCultureIgnoreCase) == true ? double.PositiveInfinity : Convert.ToDouble(v.CommentBlockData["H"]);
-			low = string.IsNullOrEmpty(v.CommentBlockData["L"]) == true ? (double)double.MinValue : v.CommentBlockData["L"].Equals("-inf", StringComparison.InvariantCultureIgnoreCase) == true ? double.NegativeInfinity : Convert.ToDouble(v.CommentBlockData["L"]);
-			order = string.IsNullOrEmpty(v.CommentBlockData["Q"]) == true ? 1 : Convert.ToDouble(v.CommentBlockData["Q"]);
+			sfc = string.IsNullOrEmpty(v.CommentBlockData["S"]) ? 1 : Convert.ToDouble(v.CommentBlockData["S"]);
+			offset = string.IsNullOrEmpty(v.CommentBlockData["O"]) ? 0 : Convert.ToDouble(v.CommentBlockData["O"]);
+			high = string.IsNullOrEmpty(v.CommentBlockData["H"]) ? double.MaxValue : v.CommentBlockData["H"].Equals("inf", StringComparison.CurrentCultureIgnoreCase) ? double.PositiveInfinity : Convert.ToDouble(v.CommentBlockData["H"]);
+			low = string.IsNullOrEmpty(v.CommentBlockData["L"]) ? double.MinValue : v.CommentBlockData["L"].Equals("-inf", StringComparison.InvariantCultureIgnoreCase) ? double.NegativeInfinity : Convert.ToDouble(v.CommentBlockData["L"]);
+			order = string.IsNullOrEmpty(v.CommentBlockData["Q"]) ? 1 : Convert.ToDouble(v.CommentBlockData["Q"]);
 
 			// A must be a hex byte, so values like "1F" pass and anything larger than FF throws.
 			var access = Convert.ToByte(v.CommentBlockData["A"], 16);
