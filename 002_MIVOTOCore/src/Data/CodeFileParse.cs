@@ -123,8 +123,8 @@ namespace MIVOTO.Core.Data
                         // Only the first match on a line is used, so one declaration is taken per
                         // line.
                         MatchCollection match = Regex.Matches(code, VariableNameMatch, RegexOptions.IgnoreCase);
-                        string varName = match[0].Groups[3].Value.ToString();
-                        string dataType = match[0].Groups[2].Value.ToString();
+                        string varName = match[0].Groups[3].Value;
+                        string dataType = match[0].Groups[2].Value;
 
                         /*
                           * Compatibility creation should be done before data start addresses are found.
@@ -133,7 +133,7 @@ namespace MIVOTO.Core.Data
                          * should be in same compatibility file, but address is not same based on cache flag.
                          */
 
-                        if (varName.Substring(0, 1).Equals(prevSection, StringComparison.InvariantCultureIgnoreCase) == false)
+                        if (!varName.Substring(0, 1).Equals(prevSection, StringComparison.InvariantCultureIgnoreCase))
                         {
                             // The section is the first character of the variable name. Variables
                             // are grouped by it before any address is looked at.
@@ -143,7 +143,7 @@ namespace MIVOTO.Core.Data
                         if (match[0].Groups[5].Success)
                         {
                             isArray = true;
-                            string sizeString = match[0].Groups[5].Value.ToString();
+                            string sizeString = match[0].Groups[5].Value;
 
                             // These two symbolic sizes are not numbers, so the element count is
                             // derived as map bytes divided by the element size. For example, 64
@@ -151,7 +151,7 @@ namespace MIVOTO.Core.Data
                             if (sizeString == "DIAG_MAX_FAULTS" || sizeString == "DBASE_U_USER_TEXT_BYTE_SIZE")
                             {
                                 // DataSize from map file is in bytes, so divide by the size of the cast data type
-                                vectorLength = ((uint)_mapFile.Variables[varName].DataSize / _dataTypeSizes[_dataTypeSizes[dataType].CastValue].Size);
+                                vectorLength = (_mapFile.Variables[varName].DataSize / _dataTypeSizes[_dataTypeSizes[dataType].CastValue].Size);
                             }
                             else
                             {
@@ -161,8 +161,8 @@ namespace MIVOTO.Core.Data
                             }
                         }
 
-                        uint dataSize = (uint)_mapFile.Variables[varName].DataSize;
-                        uint dataOffset = (uint)_mapFile.Variables[varName].AddressOffset;
+                        uint dataSize = _mapFile.Variables[varName].DataSize;
+                        uint dataOffset = _mapFile.Variables[varName].AddressOffset;
                         uint varAddress = _mapFile.Variables[varName].Address;
                         bool isByteAddress = _mapFile.Variables[varName].IsByteAddress;
 
@@ -195,7 +195,7 @@ namespace MIVOTO.Core.Data
                             // The comment holds entries of the form key = "value" separated by
                             // '",'. An entry without '=' throws and drops the variable, and so
                             // does a duplicate key.
-                            string[] commentParts = commentMatch[0].Groups[1].Value.ToString().Split(new string[] { "\",", }, StringSplitOptions.RemoveEmptyEntries);
+                            string[] commentParts = commentMatch[0].Groups[1].Value.Split(new string[] { "\",", }, StringSplitOptions.RemoveEmptyEntries);
 
                             foreach (string part in commentParts)
                             {
