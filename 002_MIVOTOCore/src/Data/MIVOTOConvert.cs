@@ -15,10 +15,9 @@ namespace MIVOTO.Core.Data
    public class MIVOTOConvert
    {
       /// <summary>
-      /// Exact bits of float.Epsilon. UnscaleValue uses it to treat scale and offset as exactly 1.0
-      /// and 0.0.
+      /// UnscaleValue uses it to treat scale and offset as exactly 1.0 and 0.0.
       /// </summary>
-      const double Epsilon = 1.401298464324817E-45;
+      const double Epsilon = float.Epsilon;
       /// <summary>
       /// Byte order of this converter, used by ByteArrayRawToString, CalculateBlockChecksum and
       /// ToByteArray.
@@ -148,9 +147,8 @@ namespace MIVOTO.Core.Data
             case "Float":
             case "float":
             case "real32_T":
-               var doubleAsFloat = Convert.ToDouble(BitConverter.ToSingle(dataIn, 0)) * scale + offset;
-               retDouble = doubleAsFloat;
-               retString = doubleAsFloat.ToString(usCulture);
+               retDouble = Convert.ToDouble(BitConverter.ToSingle(dataIn, 0)) * scale + offset;
+               retString = retDouble.ToString(usCulture);
                break;
             case "S32":
             case "int32_T":
@@ -352,10 +350,7 @@ namespace MIVOTO.Core.Data
             // stored 5 is written back as 6.
             Array.Copy(rawData, nzpVariable.AddressOffset, nzpRaw, 0, 2);
             ConvertVariable(nzpRaw, retData, nzpVariable, true);
-            UInt16 incrementedBlockLengthOffset =
-               (UInt16)(
-                  ((UInt16)(retData.First().Value.ValueAsNumber + 1)) &
-                  (~0));
+            UInt16 incrementedBlockLengthOffset = (UInt16)(retData.First().Value.ValueAsNumber + 1);
             // This appends to the caller's changeList, so the list grows by one entry per call.
             changeList.Add(new MIVOTOConvertDataChange(nzpVariable.VariableName, incrementedBlockLengthOffset.ToString()));
          }
@@ -429,12 +424,12 @@ namespace MIVOTO.Core.Data
          UInt16 checksum = 0;
          foreach (byte singleByte in encodedArray.Skip(4))
          {
-            checksum = (UInt16)(checksum + (UInt16)singleByte);
+            checksum = (UInt16)(checksum + singleByte);
          }
          checksum = (UInt16)~checksum;
          checksum += 2;
 
-         byte[] ret = BitConverter.GetBytes((UInt16)checksum);
+         byte[] ret = BitConverter.GetBytes(checksum);
          if (BitConverter.IsLittleEndian != _isLittleEndian)
          {
             //Reverse byte order
