@@ -186,9 +186,9 @@ namespace MIVOTO.Core.Data
                tData[2] = (byte)((Address & 0xFF0000) >> 16);
                tData[3] = (byte)((Address & 0xFF00) >> 8);
                tData[4] = (byte)((Address & 0xFF));
-               tData[5] = (byte)(0);
-               tData[6] = (byte)(0);
-               tData[7] = (byte)(0);
+               tData[5] = 0;
+               tData[6] = 0;
+               tData[7] = 0;
                break;
             case ELinkBootLoaderCmd.StatusRequest:
                // A status request is eight 0xFF bytes and carries no command byte.
@@ -201,13 +201,13 @@ namespace MIVOTO.Core.Data
             case ELinkBootLoaderCmd.PCB_Serial_Num:
                tData = new byte[8];
                tData[0] = (byte)Command;
-               tData[1] = (byte)(0);
-               tData[2] = (byte)(0);
-               tData[3] = (byte)(0);
-               tData[4] = (byte)(0);
-               tData[5] = (byte)(0);
-               tData[6] = (byte)(0);
-               tData[7] = (byte)(0);
+               tData[1] = 0;
+               tData[2] = 0;
+               tData[3] = 0;
+               tData[4] = 0;
+               tData[5] = 0;
+               tData[6] = 0;
+               tData[7] = 0;
                break;
          }
          return tData;
