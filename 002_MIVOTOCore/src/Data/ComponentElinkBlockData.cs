@@ -191,7 +191,7 @@ namespace MIVOTO.Core.Data
 		{
 			// Global command check first.  If available in global list, don't parse
 
-			var command = ((uint)data[CommandMsb] << 8) + (uint)data[CommandLsb];
+			var command = ((uint)data[CommandMsb] << 8) + data[CommandLsb];
 			// Commands below 0x8000 are not component commands, and the caller gets null back.
 			if (command < 0x8000)
 			{
@@ -202,7 +202,7 @@ namespace MIVOTO.Core.Data
 
 			var result = new ComponentElinkBlockData
 			{
-				Command = (ComponentCommand)(ushort)command,
+				Command = (ComponentCommand)command,
 				Status = (ComponentCommandStatus)data[StatusIndex],
 				CustDataLength = (ushort)((data[CustDataLengthMsb] << 8) + data[CustDataLengthLsb])
 			};
