@@ -363,12 +363,12 @@ namespace MIVOTO.Core.Data
             GC.SuppressFinalize(this);
         }
 
-        protected virtual void Dispose(bool dispossing)
+        protected virtual void Dispose(bool disposing)
         {
             // The _disposed flag makes repeated Dispose calls do nothing.
-            if (_disposed == false)
+            if (!_disposed)
             {
-                if (dispossing)
+                if (disposing)
                 {
                     _stateMachineThread?.Abort();
                 }

@@ -147,7 +147,7 @@ namespace MIVOTO.Core.Data
             GC.SuppressFinalize(this);
         }
 
-        private void Dispose(bool b)
+        private void Dispose(bool disposing)
         {
         }
     }
