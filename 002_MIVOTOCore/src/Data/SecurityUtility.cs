@@ -4,18 +4,18 @@ namespace MIVOTO.Core.Data
     {
         public static ushort GenerateSecurityKey(ushort seed)
         {
-            var temp = (ushort)(seed ^ 0x9753);
-            var t1 = (ushort)((temp & 0xFF) << 8);
-            var t2 = (ushort)((temp & 0xFF00) >> 8);
-            return (ushort)(t1 | t2);
+            var xored = (ushort)(seed ^ 0x9753);
+            var lowByteUp = (ushort)((xored & 0xFF) << 8);
+            var highByteDown = (ushort)((xored & 0xFF00) >> 8);
+            return (ushort)(lowByteUp | highByteDown);
         }
 
         public static ushort GenerateSecurityKey2(ushort seed)
         {
-            var temp = (ushort)(seed ^ 0x68AC);
-            var t1 = (ushort)((temp & 0xFF) << 8);
-            var t2 = (ushort)((temp & 0xFF00) >> 8);
-            return (ushort)(t1 | t2);
+            var xored = (ushort)(seed ^ 0x68AC);
+            var lowByteUp = (ushort)((xored & 0xFF) << 8);
+            var highByteDown = (ushort)((xored & 0xFF00) >> 8);
+            return (ushort)(lowByteUp | highByteDown);
         }
     }
 }
