@@ -32,13 +32,13 @@ namespace MIVOTO.Core.Data
         private IngredientExt()
         { }
 
-        public IngredientExt(string location, byte address, string partNumber, List<DataLinkItem> dataLinks, DataLinkPhysicalType datalLinkPhysicalType)
+        public IngredientExt(string location, byte address, string partNumber, List<DataLinkItem> dataLinks, DataLinkPhysicalType dataLinkPhysicalType)
         {
             _location = location;
             _address = address;
             _partNumber = partNumber;
             _dataLinks = dataLinks;
-            _dataLinkPhysicalType = datalLinkPhysicalType;
+            _dataLinkPhysicalType = dataLinkPhysicalType;
         }
 
         [XmlElement("location")]
