@@ -41,7 +41,7 @@ namespace MIVOTO.Core.Data
       public FindControllersResponse Execute(List<uint> targetAddresses)
       {
          var retFccr = new FindControllersResponse(); //Always start with a fresh object.
-         var retCoutrollersUnformatted = new List<MIVOTOComponentInformation>();
+         var retControllersUnformatted = new List<MIVOTOComponentInformation>();
 
          // When set, the search stops after the first responding address.
          var firstOneOnlyFound = _commHandler.UseFirstFoundController; //Save on static whether or not to use first(i.e. for some autorouting) instead of last(i.e. autorouting cards).
@@ -92,14 +92,14 @@ namespace MIVOTO.Core.Data
                   BaseSoftwarePN = MivotoPn.Parse(readResponse.DataAsUInt32(), MivotoPn.MivotoPnType.BaseSw)
                };
 
-               retCoutrollersUnformatted.Add(eci);
+               retControllersUnformatted.Add(eci);
 
                if(firstOneOnlyFound)
                {
                   break;
                }
             }
-            retFccr.Controllers = retCoutrollersUnformatted.AsEnumerable();
+            retFccr.Controllers = retControllersUnformatted.AsEnumerable();
             return retFccr;
          }
          catch (MIVOTODataLinkException ex)
@@ -114,7 +114,7 @@ namespace MIVOTO.Core.Data
                return retFccr;
             }
             retFccr.ErrorText = ex.ToString();
-            retFccr.Controllers = retCoutrollersUnformatted.AsEnumerable();
+            retFccr.Controllers = retControllersUnformatted.AsEnumerable();
          }
          return retFccr;
       }
