@@ -415,8 +415,7 @@ namespace MIVOTO.Core.Data
 					// The service number is worked out together with CompatibilityNumber, so it
 					// depends on ApplSwBuildID being set, either by parsing or by
 					// SetCompatibility.
-					var cpn = cpInfo.GetCPNumber(item.Value, CompatibilityNumber);
-					return cpn;
+					return cpInfo.GetCPNumber(item.Value, CompatibilityNumber);
 				}
 
 				return "";
