@@ -22,8 +22,7 @@ namespace MIVOTO.Core.Data
 
       public object GetWriteSession(CompatibilitySection compatibilitySection, List<MIVOTOConvertDataChange> changeList, byte[] rawReplaceData = null)
       {
-         // Constructing with true also sets the shared static byte order of MIVOTOConvert to
-         // little-endian.
+         // Constructing with true makes this converter little-endian.
          MIVOTOConvert utility = new MIVOTOConvert(true);
          var writeData = utility.EncodeByteArray(changeList, rawReplaceData, compatibilitySection);
          return GetWriteSession(compatibilitySection, writeData);
