@@ -43,8 +43,8 @@ namespace MIVOTO.Data.History {
                 // The first key that contains the full name is used. If there is none, First
                 // throws.
                 var key = _yDictionary.Keys.Where(x => x.Contains(_yDataHistoName.FullName)).First();
-                var yIndex = _yDictionary[key].ValueAsNumber;
-                this._histogramScalars.Add(new HistogramScalarData() { ScalarName = _yDataHistoName.FullName, ScalarValue = yIndex });
+                var yValue = _yDictionary[key].ValueAsNumber;
+                this._histogramScalars.Add(new HistogramScalarData() { ScalarName = _yDataHistoName.FullName, ScalarValue = yValue });
             }
         }
 
@@ -67,8 +67,8 @@ namespace MIVOTO.Data.History {
                 yKeys = _yDictionary.Keys.Where(x => x.Contains(_yDataHistoName.Name)).ToList();
             }
 
-            foreach (var _ykey in yKeys) {
-                _histogram.Add(new HistogramData { YValue = _yDictionary[_ykey].ValueAsNumber });
+            foreach (var yKey in yKeys) {
+                _histogram.Add(new HistogramData { YValue = _yDictionary[yKey].ValueAsNumber });
             }
 
             // Names ending in Start and Delta pick the start/delta form. Other X keys are ignored.
