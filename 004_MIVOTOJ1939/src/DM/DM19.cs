@@ -69,7 +69,7 @@ namespace MIVOTO.J1939.DM
         {
             // The CVN is 4 bytes little-endian. The calibration ID follows as single-byte
             // characters and ends at the first zero byte or at the end of the data.
-            var cvn = (int)(msg.MsgData[0] | msg.MsgData[1] << 8 | msg.MsgData[2] << 16 | msg.MsgData[3] << 24);
+            var cvn = msg.MsgData[0] | msg.MsgData[1] << 8 | msg.MsgData[2] << 16 | msg.MsgData[3] << 24;
             var sb = new StringBuilder();
             foreach (var item in msg.MsgData.Skip(4).ToList())
             {

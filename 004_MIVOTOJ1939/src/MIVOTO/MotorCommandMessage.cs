@@ -48,8 +48,8 @@ namespace MIVOTO.J1939.MIVOTO
             byte[] data = new byte[8];
 
             // First byte contains On/Off State and Power Hold
-            var onOff = (byte)(int)onOffCmd;
-            var powHld = (byte)(int)powerHold;
+            var onOff = (byte)onOffCmd;
+            var powHld = (byte)powerHold;
             // Speed is sent at 0.5 per bit, so for example 1000 becomes 0x07D0. Null sends 0xFFFF.
             var spd = speed == null ? 0xFFFF : speed << 1;
             // Percent speed is doubled and only the low byte is sent, so values of 128 or more

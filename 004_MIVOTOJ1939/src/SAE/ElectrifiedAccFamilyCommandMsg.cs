@@ -64,8 +64,8 @@ namespace MIVOTO.J1939.SAE
             byte[] data = new byte[8];
 
             // First byte contains On/Off State and Power Hold
-            var onOff = (byte)(int)onOffCmd;
-            var powHld = (byte)(int)powerHold;
+            var onOff = (byte)onOffCmd;
+            var powHld = (byte)powerHold;
             // Speed is sent at 0.5 per bit, so the raw value is speed * 2. For example, 1000
             // becomes 2000 = 0x07D0, sent as D0 07. A null speed sends 0xFFFF, meaning not
             // available.
