@@ -81,13 +81,12 @@ namespace MIVOTO.J1939.DM
 
         private static byte[] PackData(Dm13Action action, Dm13HoldState hold, Dm13SuspendState suspend)
         {
-            var b1 = (byte)action;
-            var b2 = (byte)action;
+            var actionCode = (byte)action;
             var retVal = new byte[8];
             // The first byte places the action code in bits 6 and 7 and again in bits 0 and 1;
             // bits 2 to 5 stay 1 (take no action). Bytes left as 0xFF mean not available or no
             // change.
-            retVal[0] = (byte)(((b1 << 6) | 0x3C | b2));
+            retVal[0] = (byte)(((actionCode << 6) | 0x3C | actionCode));
             retVal[1] = 0xFF;
             retVal[2] = 0xFF;
             // Hold goes in the high nibble and suspend in the low nibble. With both NotAvailable
