@@ -19,20 +19,20 @@ namespace MIVOTO.J1939.DM
         {
             var retVal = new LampStatus();
 
-            var b1 = data[0];
-            var b2 = data[1];
+            var lampByte = data[0];
+            var flashByte = data[1];
 
             // Byte 0 holds 2-bit lamp states and byte 1 the matching flash codes, each ordered
             // malfunction, red stop, amber, protect from the high bits down.
-            var malfunction = (b1 & 0xC0) >> 6;
-            var redStop = (b1 & 0x30) >> 4;
-            var amber = (b1 & 0x0C) >> 2;
-            var protect = (b1 & 0x03);
+            var malfunction = (lampByte & 0xC0) >> 6;
+            var redStop = (lampByte & 0x30) >> 4;
+            var amber = (lampByte & 0x0C) >> 2;
+            var protect = (lampByte & 0x03);
 
-            var malfunctionFlash = (b2 & 0xC0) >> 6;
-            var redStopFlash = (b2 & 0x30) >> 4;
-            var amberFlash = (b2 & 0x0C) >> 2;
-            var protectFlash = (b2 & 0x03);
+            var malfunctionFlash = (flashByte & 0xC0) >> 6;
+            var redStopFlash = (flashByte & 0x30) >> 4;
+            var amberFlash = (flashByte & 0x0C) >> 2;
+            var protectFlash = (flashByte & 0x03);
 
             retVal.StatusMalfuntionLamp = GetStatus(malfunction, malfunctionFlash);
             retVal.StatusProtectLamp = GetStatus(protect, protectFlash);
