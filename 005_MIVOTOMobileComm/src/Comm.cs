@@ -92,7 +92,7 @@ namespace MIVOTO.Mobile.Comm {
 
 					// Controller discovery is blocking and is pushed to the thread pool so
 					// progress reports and the caller stay responsive.
-					var dl = await Task.Run(() => findControllers.FindControllers(null)); dl.ToString();
+					var dl = await Task.Run(() => findControllers.FindControllers(null));
 					connectStatus.Controllers = dl.Controllers.ToList();
 
 					// Success only means at least one controller answered; choosing which one to
@@ -308,7 +308,7 @@ namespace MIVOTO.Mobile.Comm {
 					_diagnostics.DiagCollection = DiagnosticCollection.Parse(diagData, section);
 
 					// Get hours only
-					if (((MIVOTOConvertReturnDictionary)diagData).TryGetValue("D_Sw_Time_Hours", out MIVOTOConvertReturn resp)) {
+					if (diagData.TryGetValue("D_Sw_Time_Hours", out MIVOTOConvertReturn resp)) {
 						_diagnostics.Hours = TimeSpan.FromHours(resp.ValueAsNumber);
 					}
 
@@ -342,9 +342,9 @@ namespace MIVOTO.Mobile.Comm {
 				session = MAPUtilities.GetWriteSession(_controllerInfo.CompatibilityFile, "D", new byte[0]);
 				session.PointerObject = 64; //ClearPointer
 				session.DataLength = 8;
-				var by = _systemComm.DataManager(session);
+				var drsp = _systemComm.DataManager(session);
 
-				status = by.MivotoStatus == MIVOTOStatusType.DataOK;
+				status = drsp.MivotoStatus == MIVOTOStatusType.DataOK;
 			});
 
 			return status;
