@@ -30,9 +30,9 @@ namespace FendeVan.Adapters
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var itemView = Resource.Layout.vode_list_item;
+            var layoutId = Resource.Layout.vode_list_item;
 
-            return new ControllerInfoRecyclerViewAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(itemView, parent, false), OnClick, OnLongClick);
+            return new ControllerInfoRecyclerViewAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(layoutId, parent, false), OnClick, OnLongClick);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder viewHolder, int position)

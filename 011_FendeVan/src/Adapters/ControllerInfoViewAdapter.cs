@@ -69,8 +69,8 @@ namespace FendeVan.Adapters
             {
                 holder = new ControllerInfoViewAdapterViewHolder();
                 var inflater = _context.GetSystemService(Context.LayoutInflaterService).JavaCast<LayoutInflater>();
-                int itemView = Resource.Layout.vode_list_item;
-                view = inflater.Inflate(itemView, parent, false);
+                int layoutId = Resource.Layout.vode_list_item;
+                view = inflater.Inflate(layoutId, parent, false);
                 holder.IdView = view.FindViewById<TextView>(Resource.Id.content);
                 holder.ContentView = view.FindViewById<TextView>(Resource.Id.details);
                 view.Tag = holder;

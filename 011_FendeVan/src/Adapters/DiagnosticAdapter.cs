@@ -27,9 +27,9 @@ namespace FendeVan.Adapters
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var itemView = Resource.Layout.diagnostic_card_view;
+            var layoutId = Resource.Layout.diagnostic_card_view;
 
-            return new DiagnosticAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(itemView, parent, false), OnClick, OnLongClick);
+            return new DiagnosticAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(layoutId, parent, false), OnClick, OnLongClick);
         }
         public override void OnBindViewHolder(RecyclerView.ViewHolder viewHolder, int position)
         {

@@ -41,10 +41,10 @@ namespace FendeVan.Adapters
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var itemView = Resource.Layout.dla_chooser_card_view;
+            var layoutId = Resource.Layout.dla_chooser_card_view;
 
 
-            return new DlaChooserAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(itemView, parent, false), OnClick, OnLongClick);
+            return new DlaChooserAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(layoutId, parent, false), OnClick, OnLongClick);
         }
 
         public override void OnBindViewHolder(RecyclerView.ViewHolder viewHolder, int position)

@@ -30,9 +30,9 @@ namespace FendeVan.Adapters
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var itemView = Resource.Layout.dla_chooser_card_text_view;
+            var layoutId = Resource.Layout.dla_chooser_card_text_view;
 
-            return new DlaChooserDetailAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(itemView, parent, false), OnClick, OnLongClick);
+            return new DlaChooserDetailAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(layoutId, parent, false), OnClick, OnLongClick);
         }
         public override void OnBindViewHolder(RecyclerView.ViewHolder viewHolder, int position)
         {

@@ -26,9 +26,9 @@ namespace FendeVan.Adapters
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            var itemView = Resource.Layout.history_empty_card_view;
+            var layoutId = Resource.Layout.history_empty_card_view;
 
-            return new EmptyAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(itemView, parent, false), OnClick, OnLongClick);
+            return new EmptyAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(layoutId, parent, false), OnClick, OnLongClick);
         }
         /// <summary>
         /// Position is ignored because there is only ever one row.
