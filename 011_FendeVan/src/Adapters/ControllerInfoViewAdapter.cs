@@ -33,10 +33,10 @@ namespace FendeVan.Adapters
         List<ControllerInfoValue> _values;
         readonly Context _context;
 
-        public ControllerInfoViewAdapter(Context context, List<ControllerInfoValue> strings)
+        public ControllerInfoViewAdapter(Context context, List<ControllerInfoValue> values)
         {
             _context = context;
-            _values = strings;
+            _values = values;
         }
 
         /// <summary>
