@@ -28,8 +28,7 @@ namespace FendeVan.Adapters
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            int layoutId;
-            layoutId = Resource.Layout.rvHistory;
+            int layoutId = Resource.Layout.rvHistory;
 
             View itemView = LayoutInflater.From(parent.Context).Inflate(layoutId, parent, false);
 
@@ -44,7 +43,7 @@ namespace FendeVan.Adapters
         {
             var item = Items[position];
             var holder = viewHolder as MyRecyclerViewAdapterViewHolder;
-            (viewHolder as MyRecyclerViewAdapterViewHolder).IdView.Text = item.DialogInfo.VehicleId ?? "";
+            holder.IdView.Text = item.DialogInfo.VehicleId ?? "";
 
             // CapturedOn must be a parseable date string or DateTime.Parse throws and the bind
             // fails. The time is shown in device local time, e.g. "2019 March 05  14:30:00".
