@@ -195,18 +195,18 @@ namespace FendeVan
         /// </summary>
         private class ViewHolder
         {
-            public ViewHolder(ImageView iconImage, TextView iconName, RadioButton radioButton1)
+            public ViewHolder(ImageView iconImage, TextView iconName, RadioButton radioButton)
             {
                 IconImage = iconImage;
                 IconName = iconName;
-                RadioButton1 = radioButton1;
+                RadioButton = radioButton;
             }
 
             public ImageView IconImage { get; }
 
             public TextView IconName { get; }
 
-            public RadioButton RadioButton1 { get; }
+            public RadioButton RadioButton { get; }
         }
 
         class CustomListPreferenceAdapter : ArrayAdapter<IconItem>
@@ -240,7 +240,7 @@ namespace FendeVan
                 // Resolves the drawable by name at runtime and returns 0 when none matches.
                 var resourceId = _context.Resources.GetIdentifier(icon.File, "drawable", _context.PackageName);
                 holder.IconImage.SetImageResource(resourceId);
-                holder.RadioButton1.Checked = icon.IsChecked;
+                holder.RadioButton.Checked = icon.IsChecked;
 
 
 
