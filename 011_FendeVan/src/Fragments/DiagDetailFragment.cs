@@ -61,8 +61,8 @@ namespace FendeVan.Fragments
             // The adapter uses the child manager, so the pages go with this fragment's view. Titles
             // are turned into Java strings in the same order as Fragments, so tab i is labelled
             // Titles[i].
-            var _adapter = new FendeVan.Adapters.ConnectedAdapter(ChildFragmentManager, Fragments, Titles.Select(x => new Java.Lang.String(x)).ToList());
-            viewPager.Adapter = _adapter;
+            var adapter = new FendeVan.Adapters.ConnectedAdapter(ChildFragmentManager, Fragments, Titles.Select(x => new Java.Lang.String(x)).ToList());
+            viewPager.Adapter = adapter;
             tabLayout.SetupWithViewPager(viewPager);
 
             return view;
@@ -74,10 +74,10 @@ namespace FendeVan.Fragments
         /// </summary>
         private void PrepareDataResources()
         {
-            var groupData = new List<string>();
-            groupData.Add("Troubleshoot");
-            groupData.Add("Analysis");
-            Titles = groupData;
+            var titles = new List<string>();
+            titles.Add("Troubleshoot");
+            titles.Add("Analysis");
+            Titles = titles;
 
             var fragments = new List<Fragment>();
             fragments.Add(new DiagnosticTroubleshoot(DiagInfo));
