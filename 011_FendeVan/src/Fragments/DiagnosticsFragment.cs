@@ -105,7 +105,7 @@ namespace FendeVan.Fragments
         {
             try
             {
-                (Activity as Android.App.Activity).RunOnUiThread((() =>
+                Activity.RunOnUiThread((() =>
                 {
                     SetRefreshTime();
                 }));
@@ -165,7 +165,7 @@ namespace FendeVan.Fragments
         {
             // The result is not checked, so the list is rebuilt and the refresh time reset even if
             // the read failed.
-            bool RefreshSuccess = await RefreshDiagnostics();
+            await RefreshDiagnostics();
             SetDiagnostics(_recyclerView);
             _swipeRefreshLayout.Refreshing = false;
             _refreshTime = DateTime.Now.ToString("O");
@@ -264,7 +264,7 @@ namespace FendeVan.Fragments
 
             TextView testTextView = e.View.FindViewById<TextView>(Resource.Id.textView_status_icon);
             ActivityOptionsCompat options = ActivityOptionsCompat.
-            MakeSceneTransitionAnimation((Android.App.Activity)Activity, e.View, "diag_activity_transition");
+            MakeSceneTransitionAnimation(Activity, e.View, "diag_activity_transition");
             StartActivity(intent, options.ToBundle());
         }
 
