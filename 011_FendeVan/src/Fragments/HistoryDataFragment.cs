@@ -386,14 +386,12 @@ namespace FendeVan.Fragments
             // fingerprint sent with the download request.
             var device = $"{manufacturer} {model} build:{build} serial:{serial} fingerprint:{fingerprint}";
             
-            var result = new HistoryDataLocalInfo()
+            return new HistoryDataLocalInfo()
             {
                 DeviceName = device,
                 Location = "location",
                 Version = version
             };
-
-            return result;
         }
 
         private void ShowAlert(string title, string message)
