@@ -39,13 +39,13 @@ namespace FendeVan.Fragments
 
             // WaitOne runs on a worker task because it blocks and the tap handler that releases it
             // runs on the UI thread.
-            var t = new Task<int>(() =>
+            var task = new Task<int>(() =>
             {
                 _waitHandle.WaitOne();
                 return _selected;
             });
-            t.Start();
-            return await t;
+            task.Start();
+            return await task;
         }
 
         public override Android.App.Dialog OnCreateDialog(Android.OS.Bundle savedInstanceState)
