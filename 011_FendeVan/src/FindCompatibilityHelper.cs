@@ -37,8 +37,8 @@ namespace FendeVan
             var files = assets.List("Compatibilities");
             // Only the asset named exactly {number}.compat.xml selects the direct branch, so a
             // number that merely begins another asset's name still reaches the fallback.
-            var f = files.Where(n => n == $"{compatibilityNumber}.compat.xml");
-            if (f.Any())
+            var matchingFiles = files.Where(n => n == $"{compatibilityNumber}.compat.xml");
+            if (matchingFiles.Any())
             { 
                 using (var reader = new StreamReader(assets.Open($"Compatibilities/{compatibilityNumber}.compat.xml")))
                 {
