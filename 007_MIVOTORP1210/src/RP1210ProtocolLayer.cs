@@ -146,7 +146,7 @@ namespace MIVOTO.RP1210
         /// other adapter calls. In non-blocking mode it then sleeps 1 ms outside the lock, which
         /// lets waiting callers take the lock.
         /// </summary>
-        public void ReceiveThread2()
+        public void ReceiveThread()
         {
             _receiverEvent.Set();
             var isUnrecoverable = false;
@@ -463,7 +463,7 @@ namespace MIVOTO.RP1210
         /// </summary>
         private void StartReceiver()
         {
-            _receiverThread = new Thread(ReceiveThread2) { Name = "RP1210Receiver", Priority = ThreadPriority.Normal };
+            _receiverThread = new Thread(ReceiveThread) { Name = "RP1210Receiver", Priority = ThreadPriority.Normal };
             _receiverThread.Start();
 
             var threadStarted = _receiverEvent.WaitOne(1000);
