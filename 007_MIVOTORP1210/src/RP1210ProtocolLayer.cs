@@ -419,16 +419,16 @@ namespace MIVOTO.RP1210
                 Log.Debug("Init: SetBlockTimeout");
 
                 // Set Block Timeout
-                var rpResponse1 = this._rp1210API.SetBlockTimeout(200);
+                var blockTimeoutResponse = this._rp1210API.SetBlockTimeout(200);
 
-                Log.Debug("Init: SetBlockTimeout status {0} {1} {2}", rpResponse1.ReturnCode, rpResponse1.Status, rpResponse1.ErrorString);
+                Log.Debug("Init: SetBlockTimeout status {0} {1} {2}", blockTimeoutResponse.ReturnCode, blockTimeoutResponse.Status, blockTimeoutResponse.ErrorString);
 
                 Log.Debug("Init: EnableEcho");
 
                 // Enable Echo
-                var rpResponse2 = this._rp1210API.EnableEcho(this._currentSession.IsEchoEnabled);
+                var echoResponse = this._rp1210API.EnableEcho(this._currentSession.IsEchoEnabled);
 
-                Log.Debug("Init: EnableEcho status {0} {1} {2}", rpResponse2.ReturnCode, rpResponse2.Status, rpResponse2.ErrorString);
+                Log.Debug("Init: EnableEcho status {0} {1} {2}", echoResponse.ReturnCode, echoResponse.Status, echoResponse.ErrorString);
 
                 // Filtering is done before the receiver starts, so the thread begins reading only
                 // after the filter is set and the receive buffer cleared.
