@@ -277,7 +277,7 @@ namespace MIVOTO.RP1210
 
                         // Any non-zero status counts as failure; only HardwareNotResponding
                         // latches the flag that blocks later sends.
-                        if ((uint)result.Status != 0)
+                        if (result.Status != RPStatus.Ok)
                         {
                             Log.Error(result.Status.ToString() + " "
                                       + result.ErrorString);
@@ -408,7 +408,7 @@ namespace MIVOTO.RP1210
                     Log.Debug("Init: Protect Address");
                     // Protect Address
                     var rpret = this._rp1210API.ProtectJ1939Address(this._currentSession.ToolId);
-                    if ((uint)rpret.Status != 0)
+                    if (rpret.Status != RPStatus.Ok)
                     {
                         Log.Error("Init: Error Protecting Address {0}", rpret.ErrorString);
                         throw new
@@ -500,7 +500,7 @@ namespace MIVOTO.RP1210
                 this._rp1210API.SetMessageFilteringForJ1939SourceAddress(this._currentSession.ToolId);
 
                 var filterResult = this._rp1210API.SetMessageFilteringForJ1939SourceAddress(sourceAddress);
-                if ((uint)filterResult.Status != 0)
+                if (filterResult.Status != RPStatus.Ok)
                 {
                     Log.Error(filterResult.ErrorString);
                     throw new
@@ -521,7 +521,7 @@ namespace MIVOTO.RP1210
             {
                 Log.Info("Filter on pgn " + pgn.ToString("X"));
                 var filterResult = this._rp1210API.SetMessageFilteringForJ1939PGN(pgn);
-                if ((uint)filterResult.Status != 0)
+                if (filterResult.Status != RPStatus.Ok)
                 {
                     Log.Error(filterResult.ErrorString);
                     throw new
