@@ -175,7 +175,7 @@ namespace MIVOTO.RP1210
                         // an error packet that is never queued.
                         if (rp1210NetReturn.Status == RPStatus.Ok && rp1210NetReturn.ReturnCode != 0)
                         {
-                            var rx = rp1210NetReturn.RxMessage as J1939RxMsgType;
+                            var rx = rp1210NetReturn.RxMessage;
 
                             packetToAdd = new ProtocolPacket(rx) { Status = ProtocolPacketStatus.Ok };
                             UpperLayer.ReceiveQueue.Add(packetToAdd);
@@ -367,7 +367,6 @@ namespace MIVOTO.RP1210
             _threadStopRequested = false;
             _hardwareNotResponding = false;
             _receiverEvent = new ManualResetEvent(false);
-            var devId = _deviceId;
 
             Log.Debug("Begin Init RP1210 Protocol Layer");
 
@@ -452,7 +451,7 @@ namespace MIVOTO.RP1210
                 // The device name is looked up by the preference's device id and is left blank
                 // when there is no device list or no match.
                 var errorString = "Error connecting to " + _rp1210Info.Name + " "
-                                  + _rp1210Info.Devices?.FirstOrDefault(x => x.DeviceID == devId)?.DeviceName
+                                  + _rp1210Info.Devices?.FirstOrDefault(x => x.DeviceID == _deviceId)?.DeviceName
                                   + " (RP1210 Data Link Adapter). " + ccResponse.ErrorString;
                 Log.Error(errorString);
                 throw new MIVOTODataLinkException(errorString, MIVOTODataLinkException.ExceptionReason.CommunicationError);
