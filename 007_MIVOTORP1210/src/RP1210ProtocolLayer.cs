@@ -298,14 +298,14 @@ namespace MIVOTO.RP1210
                     // When no reply is expected, an empty packet with a null body is queued. This
                     // also happens after a failed send, so the queue then receives the error
                     // packet followed by the empty one.
-                    if (txPacket.WaitForMessageResponse == false)
+                    if (!txPacket.WaitForMessageResponse)
                     {
                         UpperLayer?.ReceiveQueue.Add(new ProtocolPacket(null));
                     }
                 }
                 catch (TimeoutException ex)
                 {
-                    if (ex.Message.Contains("210") == false)
+                    if (!ex.Message.Contains("210"))
                     {
                         UpperLayer.ReceiveQueue.Add(new ProtocolPacket(null)
                         {
@@ -334,7 +334,7 @@ namespace MIVOTO.RP1210
         {
             Close();
 
-            if (isSafeToDisposeManagedCode == false)
+            if (!isSafeToDisposeManagedCode)
                 return;
 
             if (_receiverEvent != null)
@@ -467,7 +467,7 @@ namespace MIVOTO.RP1210
 
             var threadStarted = _receiverEvent.WaitOne(1000);
 
-            if (threadStarted == false)
+            if (!threadStarted)
             {
                 var error = "Receiver failed to start.";
                 Log.Debug(error);
@@ -571,14 +571,14 @@ namespace MIVOTO.RP1210
                         {
                             _threadStopRequested = true;
 
-                            if (_receiverThread.Join(ThreadStopTimeout) == false)
+                            if (!_receiverThread.Join(ThreadStopTimeout))
                             {
                                 Log.Debug("Aborting Receive Thread");
                                 _receiverThread.Abort();
                             }
                         }
 
-                        if (_receiverThread.IsAlive == false)
+                        if (!_receiverThread.IsAlive)
                         {
                             Log.Debug("Disconnecting RP1210");
                             this._rp1210API.ClientDisconnect();
