@@ -40,7 +40,7 @@ namespace MIVOTO.RP1210.API
                         m.n.Name,
                         m.n.DllIniName,
                         m.m.Devices,
-                        Video = m.n.J1939FormatsSupported,
+                        m.n.J1939FormatsSupported,
                         Speed = m.m.Speed,
                         RP1210Version = m.n.RP1210Version
                     });
@@ -56,7 +56,7 @@ namespace MIVOTO.RP1210.API
                         DLAName = n.Name,
                         DeviceInfo = p,
                         BaudRates = n.Speed,
-                        J1939FormatsSupported = n.Video,
+                        J1939FormatsSupported = n.J1939FormatsSupported,
                         RP1210Version = n.RP1210Version
                     }).ToList();
 
