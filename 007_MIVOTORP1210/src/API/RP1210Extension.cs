@@ -13,8 +13,7 @@ namespace MIVOTO.RP1210.API
             try
             {
                 var val = Math.Abs(value).ToString();
-                var rpStatus = (RPStatus)Enum.Parse(typeof(RPStatus), val);
-                return rpStatus;
+                return (RPStatus)Enum.Parse(typeof(RPStatus), val);
             }
             catch (Exception)
             {

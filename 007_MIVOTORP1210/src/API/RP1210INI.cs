@@ -16,14 +16,10 @@ namespace MIVOTO.RP1210.API
         /// </summary>
         public static IEnumerable<RP1210IniInfoType> GetAllInformation()
         {
-            IEnumerable<RP1210IniInfoType> rp121032Ini = null;
-
             // get the list from the ini file
             var vendorsList = GetRP1210VendorList();
 
-            rp121032Ini = vendorsList.Select(n => ParseVendorIni(n));
-
-            return rp121032Ini;
+            return vendorsList.Select(n => ParseVendorIni(n));
         }
 
         public static IEnumerable<RP1210J1939Info> GetJ1939Information()
