@@ -406,24 +406,24 @@ namespace MIVOTO.Datalink.RP1210.API
                     throw new MIVOTODataLinkException("Error during GetHArdwareStatus" + GenerateErrorString(dllPath, status), MIVOTODataLinkException.ExceptionReason.DataWriteFailure);
                 }
 
-                byte[] status1 = new byte[2];
-                byte[] status2 = new byte[2];
+                byte[] hardwareStatus = new byte[2];
+                byte[] j1939Status = new byte[2];
 
                 // first two bytes are for CAN, the next two for j1939
-                Array.Copy(clientInfo, 0, status1, 0, 2);
-                Array.Copy(clientInfo, 2, status2, 0, 2);
+                Array.Copy(clientInfo, 0, hardwareStatus, 0, 2);
+                Array.Copy(clientInfo, 2, j1939Status, 0, 2);
                 // The flag fields keep the masked bit value, so a set flag reads as 1, 2 or 4
                 // rather than 1.
                 RP1210HardwareStatusInfo hardwareStatusInfo = new RP1210HardwareStatusInfo
                 {
-                    HardwareLocated = status1[0] & 0x01,
-                    HardwareInternal = status1[0] & 0x02,
-                    HardwareExternal = status1[0] & 0x04,
-                    HardwareNumberOfClients = status1[1],
-                    J1939Activated = status2[0] & 0x01,
-                    J1939TrafficDetected = status2[0] & 0x02,
-                    J1939BusOff = status2[0] & 0x04,
-                    J1939NumberOfClients = status2[1]
+                    HardwareLocated = hardwareStatus[0] & 0x01,
+                    HardwareInternal = hardwareStatus[0] & 0x02,
+                    HardwareExternal = hardwareStatus[0] & 0x04,
+                    HardwareNumberOfClients = hardwareStatus[1],
+                    J1939Activated = j1939Status[0] & 0x01,
+                    J1939TrafficDetected = j1939Status[0] & 0x02,
+                    J1939BusOff = j1939Status[0] & 0x04,
+                    J1939NumberOfClients = j1939Status[1]
                 };
 
                 return hardwareStatusInfo;
