@@ -30,8 +30,8 @@ namespace MIVOTO.Tools.Dashboard
             {
                 var maxPumpX = Pumps.Max(x => x.StartXInches + x.WidthInches);
                 var maxPumpY = Pumps.Max(x => x.StartYInches + x.HeightInches);
-                maxX = (float)Math.Max(maxX, maxPumpX);
-                maxY = (float)Math.Max(maxY, maxPumpY);
+                maxX = Math.Max(maxX, maxPumpX);
+                maxY = Math.Max(maxY, maxPumpY);
             }
 
             // One factor for both axes keeps shapes in proportion. Example: a 800x400 surface with
@@ -69,7 +69,7 @@ namespace MIVOTO.Tools.Dashboard
             var top = h.StartYInches * inchScale;
             var bottom = h.HeightInches * inchScale + top;
             var startX = (float)(h.StartXInches * inchScale + offset);
-            var rect = new SKRect((float)startX, (float)top, (float)(h.WidthInches * inchScale) + startX, (float)bottom);
+            var rect = new SKRect(startX, (float)top, (float)(h.WidthInches * inchScale) + startX, (float)bottom);
             canvas.DrawRect(rect, paint);
 
             foreach (var f in h.Fans)
