@@ -169,10 +169,10 @@ namespace MIVOTO.Tools.Dashboard
             };
 
             //Split text at whitespace, one row per word
-            var chars = Regex.Split(text, @"\s");
+            var words = Regex.Split(text, @"\s");
             // Text height is 60% of the box, shared between rows. Example: a 100-high box with two
             // words gives size 30. Consecutive spaces produce empty entries that still take a row.
-            var textSize = (textBoxSideHeight * 0.6) / chars.Length;
+            var textSize = (textBoxSideHeight * 0.6) / words.Length;
             textPaint.TextSize = (float)textSize;
 
             // Half the cap height is added to the baseline so each row is centred vertically on
@@ -180,20 +180,20 @@ namespace MIVOTO.Tools.Dashboard
             var height = (textPaint.FontMetrics.CapHeight) / 2;
             // Row i sits at (i+1)/(n+1) of the box height. Example: 2 rows in a 100-high box land
             // at about 33 and 67.
-            var rowSpacing = 1d / (chars.Length + 1) * textBoxSideHeight;
+            var rowSpacing = 1d / (words.Length + 1) * textBoxSideHeight;
 
-            var csRowSpacing = chars.Select((value, i) => new { i, value });
-            foreach (var charItem in csRowSpacing)
+            var indexedWords = words.Select((value, i) => new { i, value });
+            foreach (var wordItem in indexedWords)
             {
                 var measuredBox = new SKRect();
-                textPaint.MeasureText(charItem.value, ref measuredBox);
+                textPaint.MeasureText(wordItem.value, ref measuredBox);
 
                 // Subtracting the measured left bearing and half the width centres the ink
                 // horizontally, not the advance.
                 var textPos = new SKPoint((float)(textBoxX + textBoxSideWidth / 2 - measuredBox.Left - measuredBox.Width / 2),
-                    (float)(textBoxY + ((charItem.i + 1) * rowSpacing + height)));
+                    (float)(textBoxY + ((wordItem.i + 1) * rowSpacing + height)));
 
-                canvas.DrawText(charItem.value, textPos, textPaint);
+                canvas.DrawText(wordItem.value, textPos, textPaint);
             }
         }
     }
