@@ -36,23 +36,23 @@ namespace MIVOTO.Tools.Dashboard
 
             // One factor for both axes keeps shapes in proportion. Example: a 800x400 surface with
             // extents 100x80 in gives min(8, 5) = 5, so the plan is 500 wide.
-            var xInchScale = Math.Min(size.Width / maxX, size.Height / maxY);
+            var inchScale = Math.Min(size.Width / maxX, size.Height / maxY);
             var offsetX = 0d;
             // Only horizontal slack is centred; the plan stays top-aligned. In the example above,
             // offsetX = (800 - 500) / 2 = 150.
-            if (maxX * xInchScale < size.Width)
+            if (maxX * inchScale < size.Width)
             {
-                offsetX = (size.Width - maxX * xInchScale) / 2;
+                offsetX = (size.Width - maxX * inchScale) / 2;
             }
 
             // Heat exchangers are drawn before pumps, so an overlapping pump paints on top.
             foreach (var hx in HeatExchangers)
             {
-                DrawHeatExchanger(hx, canvas, size, xInchScale, offsetX);
+                DrawHeatExchanger(hx, canvas, size, inchScale, offsetX);
             }
             foreach (var p in Pumps)
             {
-                DrawPump(p, canvas, xInchScale, offsetX);
+                DrawPump(p, canvas, inchScale, offsetX);
             }
         }
 
