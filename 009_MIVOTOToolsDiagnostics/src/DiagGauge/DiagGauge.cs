@@ -63,7 +63,7 @@ namespace MIVOTO.Tools.Diagnostics.DiagGauge
             textPaint.TextSize = 16;
 
             textPaint.TextAlign = SKTextAlign.Center;
-            canvas.DrawText($"{0}h", start.X, start.Y - textPaint.FontSpacing, textPaint);
+            canvas.DrawText("0h", start.X, start.Y - textPaint.FontSpacing, textPaint);
 
             textPaint.TextAlign = SKTextAlign.Center;
             canvas.DrawText("(now)", end.X, end.Y - textPaint.FontSpacing, textPaint);

@@ -190,7 +190,7 @@ namespace MIVOTO.Tools.Diagnostics.Diagnostics
             // is never read.
             return new DiagnosticInfo(visible && diagDetailInfo.IsUserVisible)
             {
-                Status = $"{diag.State.Value.ToDiagStateString()}",
+                Status = diag.State.Value.ToDiagStateString(),
                 Code = $"{diag.FaultCode}",
                 Count = diag.Count,
                 ActiveDuration = diag.Duration,
