@@ -15,7 +15,7 @@ namespace MIVOTO.Tools.Diagnostics.Diagnostics
         private const int Yellow = -256;
         private const int Green = -16711936;
         private const int DarkGray = -12303292;
-        private const int DarkRed = -65536;
+        private const int Red = -65536;
         private const int Black = -16777216;
 
         private enum DiagColor
@@ -36,7 +36,7 @@ namespace MIVOTO.Tools.Diagnostics.Diagnostics
             {
                 { DiagColor.Green, new DiagnosticColorInfo(Green, DarkGray ) },
                 { DiagColor.Grey, new DiagnosticColorInfo(DarkGray, White)},
-                { DiagColor.Red, new DiagnosticColorInfo(DarkRed, White)},
+                { DiagColor.Red, new DiagnosticColorInfo(Red, White)},
                 { DiagColor.Yellow, new DiagnosticColorInfo(Yellow, DarkGray)},
                 { DiagColor.BlackWhite, new DiagnosticColorInfo(Black, White)},
             };
