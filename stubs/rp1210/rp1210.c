@@ -37,7 +37,7 @@ enum { ERR_DLL_NOT_INIT = 128, ERR_INVALID_CLIENT = 129, ERR_CLIENT_AREA_FULL = 
 	ERR_COMMAND_NOT_SUPPORTED = 143, ERR_INVALID_COMMAND = 144, ERR_CODE_NOT_FOUND = 154, ERR_MESSAGE_NOT_SENT = 159 };
 /* DM15 status values and errors */
 enum { MAP_PROCEED = 0, MAP_COMPLETED = 4, MAP_FAILED = 5, MAP_NO_ERROR = 0xFFFFFF, MAP_BAD_KEY = 0x1003, MAP_NO_OBJECT = 0x000103 };
-/* gateway commands and reasons (001 Gateway/GatewayMessage.2.cs), LabVIEW actions and commands
+/* gateway commands and reasons (001 Gateway/GatewayEnums.cs), LabVIEW actions and commands
  * (002 Data/Legacy/Enums), block-data commands and statuses (002 Data/ComponentElinkBlockData.cs) */
 enum { GW_INVALID = 1, GW_UNLOCKED = 3, GW_SEED = 4, GW_KEY = 5, GW_REQUEST = 7, GW_RESPONSE = 8, GW_NO_RESPONSE = 9,
 	GW_TOPOLOGY_REQUEST = 12, GW_TOPOLOGY_RESPONSE = 13, GW_BAD_KEY = 1, GW_BAD_COMMAND = 3, GW_BAD_LINK = 6 };
