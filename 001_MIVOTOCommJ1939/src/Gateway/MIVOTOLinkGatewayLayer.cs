@@ -42,10 +42,10 @@ namespace MIVOTO.Comm.J1939.Gateway
         private static bool _isTimedOut;
 
 
-        public MIVOTOLinkGatewayLayer(byte gatewayDeviceGatewayTargetId, byte gatewayGatewayToolId)
+        public MIVOTOLinkGatewayLayer(byte gatewayTargetId, byte gatewayToolId)
         {
-            _gatewayTargetId = gatewayDeviceGatewayTargetId;
-            _gatewayToolId = gatewayGatewayToolId;
+            _gatewayTargetId = gatewayTargetId;
+            _gatewayToolId = gatewayToolId;
             _waitTimer = new Timer(TimerExpired);
             StartSink();
         }
