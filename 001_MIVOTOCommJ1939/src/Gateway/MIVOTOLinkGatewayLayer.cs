@@ -95,10 +95,9 @@ namespace MIVOTO.Comm.J1939.Gateway
             List<byte[]> sendData = new List<byte[]>();
             bool isBlockData = false;
             bool isLVMsg = false;
-            var txPacketMsgBody = txPacket.MessageBody as GatewayMessage;
-            if (txPacketMsgBody != null)
+            gwMsg = txPacket.MessageBody as GatewayMessage;
+            if (gwMsg != null)
             {
-                gwMsg = txPacketMsgBody;
                 gwMsg.Sequence = _nextReceiveSeqNumber;
                 // A prebuilt gateway message sends its own data, so this one-byte entry only keeps
                 // SendData non-empty for the session.
