@@ -279,28 +279,28 @@ namespace MIVOTO.Comm.J1939.Gateway
         /// </summary>
         private static byte GetAddressAndChannelFromOffset(uint localTargetId, ref GatewayDataLink localChannel)
         {
-            byte localDataId = 0;
+            byte localAddress = 0;
             if (localTargetId >= 300)
             {
-                localDataId = (byte)(localTargetId - 300);
+                localAddress = (byte)(localTargetId - 300);
                 localChannel = GatewayDataLink.MIVOTOLink1and2;
             }
             else if (localTargetId >= 200)
             {
-                localDataId = (byte)(localTargetId - 200);
+                localAddress = (byte)(localTargetId - 200);
                 localChannel = GatewayDataLink.MIVOTOLink2;
             }
             else if (localTargetId >= 100)
             {
-                localDataId = (byte)(localTargetId - 100);
+                localAddress = (byte)(localTargetId - 100);
                 localChannel = GatewayDataLink.MIVOTOLink1;
             }
             else
             {
-                localDataId = (byte)localTargetId;
+                localAddress = (byte)localTargetId;
                 localChannel = GatewayDataLink.MIVOTOLink1;
             }
-            return localDataId;
+            return localAddress;
         }
 
         public uint NextReceiveSequenceNumber => _nextReceiveSeqNumber;
