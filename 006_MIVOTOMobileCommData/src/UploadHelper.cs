@@ -64,7 +64,7 @@ namespace MIVOTO.Mobile.Comm.Data
                     }
 
                     HttpResponseMessage response = await client.PostAsync(this.UploadUrl, formData);
-                    if (response.IsSuccessStatusCode == false)
+                    if (!response.IsSuccessStatusCode)
                     {
                         return null;
                     }
