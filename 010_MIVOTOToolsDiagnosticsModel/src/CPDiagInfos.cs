@@ -12,14 +12,12 @@ namespace MIVOTO.Tools.Diagnostics.Model
 
         public CPDiagnosticCodeInfo GetDiagDetailInfo(int primary, int secondary)
         {
-            var codeInfo = new CPDiagnosticCodeInfo();
             // D2 pads each number to at least two digits, so primary 3 and secondary 7 give
             // "03-07"; values of 100 or more produce wider parts and cannot match a two-digit
             // code.
             string codeString = string.Format("{0:D2}-{1:D2}", primary, secondary);
             // Find the exact match for the given diag codes.
-            var res = Diags.FirstOrDefault(x => x.Code == codeString);
-            return res;
+            return Diags.FirstOrDefault(x => x.Code == codeString);
         }
 
 
@@ -33,8 +31,7 @@ namespace MIVOTO.Tools.Diagnostics.Model
             {
                 var jSerializer = new JsonSerializer();
                 // Returns null for an empty stream.
-                var ret = (CPDiagInfos) jSerializer.Deserialize(reader, typeof(CPDiagInfos));
-                return ret;
+                return (CPDiagInfos) jSerializer.Deserialize(reader, typeof(CPDiagInfos));
             }
         }
 
