@@ -31,7 +31,7 @@ namespace MIVOTO.Core.Comm.Support
                 request.SetTargetId(TargetId);
                 // GoToBoot never waits for a reply, and a Write waits only when the message asks
                 // for one.
-                if (msg.Command == ComponentElinkBlockData.ComponentCommand.GoToBoot || (msg.WaitForResponse == false && msg.Command == ComponentElinkBlockData.ComponentCommand.Write))
+                if (msg.Command == ComponentElinkBlockData.ComponentCommand.GoToBoot || (!msg.WaitForResponse && msg.Command == ComponentElinkBlockData.ComponentCommand.Write))
                 {
                     request.WaitForMessageResponse = false;
                 }
@@ -89,7 +89,7 @@ namespace MIVOTO.Core.Comm.Support
                         response.ErrorInformation = data.ErrorString;
                     }
                 }
-                else if (request.WaitForMessageResponse == false)
+                else if (!request.WaitForMessageResponse)
                 {
                     response.MivotoStatus = MIVOTOStatusType.DataOK;
                 }
