@@ -170,8 +170,8 @@ namespace MIVOTO.Core.PartNumber
             // or number checks.
             if (Regex.IsMatch(mivotoPn, Pattern))
             {
-                var quad = Regex.Matches(mivotoPn, Pattern)[0].Groups[1].Value;
-                switch (quad)
+                var letter = Regex.Matches(mivotoPn, Pattern)[0].Groups[1].Value;
+                switch (letter)
                 {
                     case "A":
                         type = MivotoPnType.AppSw;

@@ -27,8 +27,8 @@ namespace MIVOTO.Core.PartNumber
             {
                 // Group 1 is the letter, or "" when the string starts with a digit, giving
                 // MissingLetter.
-                var quad = Regex.Matches(mivotoPn, Pattern)[0].Groups[1].Value;
-                switch (quad)
+                var letter = Regex.Matches(mivotoPn, Pattern)[0].Groups[1].Value;
+                switch (letter)
                 {
                     case "A":
                         type = PartNumberType.App;
