@@ -39,29 +39,28 @@ namespace MIVOTO.Core.Data.J1939.Name
             //                                    2 MSBs of 3rd byte,                 4th byte,               Remaining bitss
             var manCode = (ushort)((data[2] & 0xE0) >> 5 | (ushort)(data[3] << 3));
             var ecuInst = (byte)((data[4] & 0x07));
-            var tempInst = (byte)((data[4] & 0xF8) >> 3);
+            var functionInstance = (byte)((data[4] & 0xF8) >> 3);
 
             var function = (byte)(data[5] & 0xFF);
 
-            var tempSys = (byte)((data[6] & 0xFE) >> 1);
-            var tempSysInst = (byte)((data[7] & 0x0F));
-            var tempInd = (byte)((data[7] & 0x70) >> 4);
-            var tempAAC = (byte)((data[7] & 0x80) >> 7) == 1;
+            var vehicleSystem = (byte)((data[6] & 0xFE) >> 1);
+            var vehicleSystemInstance = (byte)((data[7] & 0x0F));
+            var industryGroup = (byte)((data[7] & 0x70) >> 4);
+            var arbitraryAddressCapable = ((data[7] & 0x80) >> 7) == 1;
 
-            var J1Name = new J1939NAME()
+            return new J1939NAME()
             {
                 SourceAddress = rxMsg.MsgSource,
                 IdentityNumber = idNum,
                 ManufacturerCode = manCode,
                 EcuInstance = ecuInst,
-                FunctionInstance = tempInst,
+                FunctionInstance = functionInstance,
                 Function = function,
-                VehicleSystem = tempSys,
-                VehicleSystemInstance = tempSysInst,
-                IndustryGroup = tempInd,
-                ArbitraryAddressCapable = tempAAC,
+                VehicleSystem = vehicleSystem,
+                VehicleSystemInstance = vehicleSystemInstance,
+                IndustryGroup = industryGroup,
+                ArbitraryAddressCapable = arbitraryAddressCapable,
             };
-            return J1Name;
         }
     }
 }
