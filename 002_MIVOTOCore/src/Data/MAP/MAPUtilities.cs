@@ -35,13 +35,12 @@ namespace MIVOTO.Core.Data.MAP
                 throw new ArgumentNullException("compatSec");
             }
 
-            var q = compatSec;
             var pointerEx = MAPUtilities.GetSpaceForVarSection(compatSec.SectionName);
 
             var dlSession = new MAPSession()
             {
                 Command = MAPCommand.Read,
-                CompatibilitySection = q,
+                CompatibilitySection = compatSec,
                 PointerExtSpace = pointerEx,
                 PointerObject = 0x80,
                 IsSpacialAddress = true,
