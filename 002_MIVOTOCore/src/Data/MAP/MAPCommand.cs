@@ -1,7 +1,6 @@
 namespace MIVOTO.Core.Data.MAP {
     /// <summary>
-    /// Values are explicit, so a member may move without changing its number; there is no value
-    /// six-free gap.
+    /// Values are explicit, so a member may move without changing its number.
     /// </summary>
     public enum MAPCommand {
         Erase = 0,
