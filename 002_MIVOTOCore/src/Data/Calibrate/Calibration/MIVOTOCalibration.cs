@@ -94,8 +94,7 @@ namespace MIVOTO.Core.Data.Calibrate.Calibration
             // not change the calibration.
             get
             {
-                var list = new List<CalibrationParameter>();
-                return CalSections.Aggregate(list, (current, p) => current.Concat(p.Parameters).ToList());
+                return CalSections.Aggregate(new List<CalibrationParameter>(), (current, p) => current.Concat(p.Parameters).ToList());
             }
         }
 
@@ -160,9 +159,9 @@ namespace MIVOTO.Core.Data.Calibrate.Calibration
                     serializer.Serialize(writer, obj);
                     // Rewind so the reader starts at the beginning of the written XML.
                     ms.Position = 0;
-                    using (XmlTextReader xmlTextReader1 = new XmlTextReader(ms))
+                    using (XmlTextReader xmlTextReader = new XmlTextReader(ms))
                     {
-                        return XElement.Load(xmlTextReader1);
+                        return XElement.Load(xmlTextReader);
                     }
                 }
             }
@@ -216,12 +215,12 @@ namespace MIVOTO.Core.Data.Calibrate.Calibration
         {
             var serializer = new XmlSerializer(typeof(T));
 
-            using (XmlTextReader xmlTextReader1 = new XmlTextReader(filePath)) //"configuration.xml"
+            using (XmlTextReader xmlTextReader = new XmlTextReader(filePath)) //"configuration.xml"
             {
                 // No resolver, so external entities and DTD references in the file are not
                 // fetched.
-                xmlTextReader1.XmlResolver = null;
-                return (T)serializer.Deserialize(xmlTextReader1);
+                xmlTextReader.XmlResolver = null;
+                return (T)serializer.Deserialize(xmlTextReader);
             }
         }
 
@@ -248,9 +247,9 @@ namespace MIVOTO.Core.Data.Calibrate.Calibration
         /// <param name="varName">Variable name to be set</param>
         internal void SetValueInParameters(string value, string varName)
         {
-            var arbitration = Parameters.FirstOrDefault(n => n.Name == varName);
-            if (arbitration != null)
-                arbitration.Value = value;
+            var parameter = Parameters.FirstOrDefault(n => n.Name == varName);
+            if (parameter != null)
+                parameter.Value = value;
         }
         #endregion Calibration Methods
 
