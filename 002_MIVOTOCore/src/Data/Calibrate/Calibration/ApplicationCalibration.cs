@@ -157,12 +157,12 @@ namespace MIVOTO.Core.Data.Calibrate.Calibration
         /// </summary>
         private float GetValue(string varName)
         {
-            var temp = Parameters.FirstOrDefault(n => n.Name.Equals(varName));
-            if (temp == null)
+            var parameter = Parameters.FirstOrDefault(n => n.Name.Equals(varName));
+            if (parameter == null)
             {
                 return 0f;
             }
-            return Convert.ToSingle(temp.Value);
+            return Convert.ToSingle(parameter.Value);
         }
     }
 }
