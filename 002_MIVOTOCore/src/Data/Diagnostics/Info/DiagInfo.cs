@@ -26,8 +26,7 @@ namespace MIVOTO.Core.Data.Diagnostics.Info
             using (var reader = new StreamReader(stream))
             {
                 var serializer = new JsonSerializer();
-                var out_ = (DiagInfos) serializer.Deserialize(reader, typeof(DiagInfos));
-                return out_;
+                return (DiagInfos) serializer.Deserialize(reader, typeof(DiagInfos));
             }
         }
 
@@ -35,9 +34,9 @@ namespace MIVOTO.Core.Data.Diagnostics.Info
         {
             // The FileStream is disposed here and also by the StreamReader in the stream overload;
             // disposing a stream twice is allowed.
-            using (var f_in = new FileStream(filePath, FileMode.Open))
+            using (var fileStream = new FileStream(filePath, FileMode.Open))
             {
-                return Load(f_in);
+                return Load(fileStream);
             }
         }
 
@@ -48,7 +47,7 @@ namespace MIVOTO.Core.Data.Diagnostics.Info
         /// </summary>
         public DiagInfo GetDiagDetailInfo(int primary, int secondary)
         {
-            var out_ = new DiagInfo();
+            var info = new DiagInfo();
             // Diags must be non-null; a file that has no "Diags" key makes this throw.
             IEnumerable<DiagInfo> filteredInfo = Diags.Where(d => d.primary == primary);
 
@@ -56,37 +55,37 @@ namespace MIVOTO.Core.Data.Diagnostics.Info
             {
                 // This branch can return null when no secondary matches, except for primary 1,
                 // which falls back to entry 01-00 when it exists.
-                out_ = filteredInfo.FirstOrDefault(p => p.secondary == secondary);
+                info = filteredInfo.FirstOrDefault(p => p.secondary == secondary);
 
-                if (out_ == null && primary == 1)
+                if (info == null && primary == 1)
                 {
                     //Hack - if we didn't find a specific match (for things like vanguard 01-11) default to 01-00 if possible
-                    out_ = filteredInfo.FirstOrDefault(p => p.secondary == 0);
+                    info = filteredInfo.FirstOrDefault(p => p.secondary == 0);
                 }
             }
             else
             {
                 // At most one entry has this primary code, so any secondary code is accepted.
                 // Example: entry 5 with source "Pump" and request 5-3 gives the source "Pump 3".
-                DiagInfo tDiag = filteredInfo.FirstOrDefault();
+                DiagInfo entry = filteredInfo.FirstOrDefault();
 
-                if (tDiag != null)
+                if (entry != null)
                 {
-                    out_.primary = tDiag.primary;
-                    out_.secondary = secondary;
-                    out_.description = tDiag.description;
-                    out_.source = $"{tDiag.source} {secondary}";
+                    info.primary = entry.primary;
+                    info.secondary = secondary;
+                    info.description = entry.description;
+                    info.source = $"{entry.source} {secondary}";
                 }
                 else
                 {
-                    out_.primary = primary;
-                    out_.secondary = secondary;
-                    out_.description = "Unknown.  Contact MIVOTO.";
-                    out_.source = "Unknown Diagnostic.";
+                    info.primary = primary;
+                    info.secondary = secondary;
+                    info.description = "Unknown.  Contact MIVOTO.";
+                    info.source = "Unknown Diagnostic.";
                 }
             }
 
-            return out_;
+            return info;
         }
     }
 }
