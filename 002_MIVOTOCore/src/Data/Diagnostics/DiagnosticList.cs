@@ -88,8 +88,7 @@ namespace MIVOTO.Core.Data.Diagnostics
 							// start at the stream's end and find no XML.
 							ms.Position = 0;
 
-							object temp = serializer.Deserialize(ms);
-							Add((DiagnosticBase)temp);
+							Add((DiagnosticBase)serializer.Deserialize(ms));
 						}
 					}
 				} while (navigator.MoveToNext());
