@@ -205,7 +205,7 @@ namespace MIVOTO.Core.Data.Diagnostics
       try
       {
         // A top field of 24 gives year 2024.
-        uint startTime = ((time & 0b11111110000000000000000000000000) >> 25) + 2000;
+        uint startYear = ((time & 0b11111110000000000000000000000000) >> 25) + 2000;
        
         uint startMonth = (time & 0b00000001111000000000000000000000) >> 21;
 
@@ -219,7 +219,7 @@ namespace MIVOTO.Core.Data.Diagnostics
         uint startSecond = (time & 0b0000000000000000000000000011111) * 2;
         // A field that does not form a valid date, such as month 0 or day 0, makes the constructor
         // throw.
-        return new DateTime((int)startTime, (int)startMonth, (int)startDay, (int)startHour, (int)startMinute, (int)startSecond,0,DateTimeKind.Utc);
+        return new DateTime((int)startYear, (int)startMonth, (int)startDay, (int)startHour, (int)startMinute, (int)startSecond,0,DateTimeKind.Utc);
       }
       catch (Exception)
       {
