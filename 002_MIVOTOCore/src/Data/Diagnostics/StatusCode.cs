@@ -46,8 +46,8 @@ namespace MIVOTO.Core.Data.Diagnostics
             // A non-StatusCode argument makes the cast throw InvalidCastException. A null argument
             // makes compareTo.StatusValue throw a NullReferenceException.
             var compareTo = (StatusCode) obj;
-            var x = new SortStatusAscendingHelper();
-            return x.Compare(StatusValue, compareTo.StatusValue);
+            var comparer = new SortStatusAscendingHelper();
+            return comparer.Compare(StatusValue, compareTo.StatusValue);
         }
 
         public static IComparer SortStatusAscending()
