@@ -100,60 +100,60 @@ namespace MIVOTO.Core.Data.Diagnostics
             for (int i = 0; i < howMany; i++)
             {
                 var fault = new ComponentDiagnostic();
-                var request1 = new LabVIEWMessageType
+                var typeRequest = new LabVIEWMessageType
                 {
                     Action = lv_action_t.LV_READ,
                     Command = lv_cmd_t.LV_FAULT_GET_TYPE,
                     Source = lv_source_t.LV_SRC_MIN,
                     Data = new lv_data_t {u32 = (uint) i},
                 };
-                var rsp1 = comm.DataManager(request1);
-                var data1 = rsp1.DataAsUInt32();
+                var typeResponse = comm.DataManager(typeRequest);
+                var typeData = typeResponse.DataAsUInt32();
                 // The type word packs source in bits 0-7, type in bits 8-15 and occurrence count
                 // in bits 16-31.
-                fault.Source = (data1 & 0x000000FF).ToString();
-                fault.Type = ((data1 & 0x0000FF00) >> 8).ToString();
-                fault.NumOfFaults = ((data1 & 0xFFFF0000)>>16).ToString();
-                fault.Active = (rsp1.Source == 1).ToString();
-                var request2 = new LabVIEWMessageType
+                fault.Source = (typeData & 0x000000FF).ToString();
+                fault.Type = ((typeData & 0x0000FF00) >> 8).ToString();
+                fault.NumOfFaults = ((typeData & 0xFFFF0000)>>16).ToString();
+                fault.Active = (typeResponse.Source == 1).ToString();
+                var timeRequest = new LabVIEWMessageType
                 {
                     Action = lv_action_t.LV_READ,
                     Command = lv_cmd_t.LV_FAULT_GET_TIME,
                     Source = lv_source_t.LV_SRC_MIN,
                     Data = new lv_data_t {u32 = (uint) i},
                 };
-                var rsp2 = comm.DataManager(request2);
-                var data2 = rsp2.DataAsUInt32();
+                var timeResponse = comm.DataManager(timeRequest);
+                var timeData = timeResponse.DataAsUInt32();
                 // The time word packs hours in the high 16 bits and minutes in the low 16.
-                fault.Hour = ((data2 & 0xFFFF0000)>>16).ToString();
-                fault.Minute = (data2 & 0x0000FFFF).ToString();
-                var request3 = new LabVIEWMessageType
+                fault.Hour = ((timeData & 0xFFFF0000)>>16).ToString();
+                fault.Minute = (timeData & 0x0000FFFF).ToString();
+                var firstTimeRequest = new LabVIEWMessageType
                 {
                     Action = lv_action_t.LV_READ,
                     Command = lv_cmd_t.LV_FAULT_GET_TIME,
                     Source = lv_source_t.LV_SRC_MIN,
                     Data = new lv_data_t {u32 = (uint) i + 65536},
                 };
-                var rsp3 = comm.DataManager(request3);
-                var data3 = rsp3.DataAsUInt32();
+                var firstTimeResponse = comm.DataManager(firstTimeRequest);
+                var firstTimeData = firstTimeResponse.DataAsUInt32();
                 // The first-occurrence time stays equal to the latest time unless the response
                 // status is 5.
                 fault.FirstHour = fault.Hour;
                 fault.FirstMinute = fault.Minute;
-                if (rsp3.Status == 5)
+                if (firstTimeResponse.Status == 5)
                 {
-                    fault.FirstHour = ((data3 & 0xFFFF0000) >> 16).ToString();
-                    fault.FirstMinute = (data3 & 0x0000FFFF).ToString();
+                    fault.FirstHour = ((firstTimeData & 0xFFFF0000) >> 16).ToString();
+                    fault.FirstMinute = (firstTimeData & 0x0000FFFF).ToString();
                 }
-                var request4 = new LabVIEWMessageType(){
+                var lineRequest = new LabVIEWMessageType(){
                     Action = lv_action_t.LV_READ,
                     Command = lv_cmd_t.LV_FAULT_GET_TYPE,
-                    Source = (lv_source_t)rsp3.Source,
+                    Source = (lv_source_t)firstTimeResponse.Source,
                     Data = new lv_data_t {u32 = (uint) i + 65536},
                };
-                var rsp4 = comm.DataManager(request4);
-                var data4 = rsp4.DataAsUInt32();
-                fault.LineNumber = data4.ToString();
+                var lineResponse = comm.DataManager(lineRequest);
+                var lineData = lineResponse.DataAsUInt32();
+                fault.LineNumber = lineData.ToString();
                 theList.Add(fault);
             }
             return theList;
