@@ -137,10 +137,10 @@ namespace MIVOTO.Core.Data.Diagnostics
                 var firstTimeResponse = comm.DataManager(firstTimeRequest);
                 var firstTimeData = firstTimeResponse.DataAsUInt32();
                 // The first-occurrence time stays equal to the latest time unless the response
-                // status is 5.
+                // reports success.
                 fault.FirstHour = fault.Hour;
                 fault.FirstMinute = fault.Minute;
-                if (firstTimeResponse.Status == 5)
+                if (firstTimeResponse.Status == lv_action_t.LV_RSP_SUCCESS.ToValueByte())
                 {
                     fault.FirstHour = ((firstTimeData & 0xFFFF0000) >> 16).ToString();
                     fault.FirstMinute = (firstTimeData & 0x0000FFFF).ToString();
