@@ -25,14 +25,12 @@ namespace MIVOTO.Core.Data.Calibrate
             // the build number, the SW byte and the rev byte.
             uint CalBuildNumber = BitConverter.ToUInt32(build, 0);
 
-            uint aHWC = hwCompatNumber;
-
             // The compatibility number has the same layout: the top byte holds the hardware flags,
             // then the build number, then the value compared against SW and rev.
-            uint aHWCNo = (aHWC >> 24) & 0xFF;
+            uint aHWCNo = (hwCompatNumber >> 24) & 0xFF;
 
-            uint aHWCBNo = (aHWC >> 16) & 0xFF;
-            uint aHWCHW = (aHWC >> 8) & 0xFF;
+            uint aHWCBNo = (hwCompatNumber >> 16) & 0xFF;
+            uint aHWCHW = (hwCompatNumber >> 8) & 0xFF;
 
             uint aBNo = (CalBuildNumber >> 16) & 0xFF;
             uint aHW = (CalBuildNumber >> 24) & 0xFF;
@@ -40,21 +38,21 @@ namespace MIVOTO.Core.Data.Calibrate
             uint aRev = CalBuildNumber & 0xFF;
 
             // Check against hardware Compatibility part number:
-            bool tresult = (((aHWCBNo == aBNo) && (aHWCHW <= aSW)) && (aHWCHW >= aRev));
+            bool isCompatible = (((aHWCBNo == aBNo) && (aHWCHW <= aSW)) && (aHWCHW >= aRev));
 
             // Don't check any further if either is unset
             if ((aHW != 0x00) && (aHWCNo != 0x00))
             {
                 //Check any additional hardware flags.
-                tresult &= ((aHW & aHWCNo) > 0);
+                isCompatible &= ((aHW & aHWCNo) > 0);
             }
 
             // If the build part number is unset, we can be sure it's compatible.
             if (CalBuildNumber == 0)
             {
-                tresult = true;
+                isCompatible = true;
             }
-            return tresult;
+            return isCompatible;
         }
     }
 
