@@ -72,11 +72,8 @@ namespace MIVOTO.Core.Data.Diagnostics
                 //Give state a weighted rank and order by it
                 var a = (StatusEnum) x;
                 var b = (StatusEnum) y;
-                int aWeight;
-                int bWeight;
-
-                aWeight = GetStatusWeight(a);
-                bWeight = GetStatusWeight(b);
+                int aWeight = GetStatusWeight(a);
+                int bWeight = GetStatusWeight(b);
                 return aWeight.CompareTo(bWeight);
             }
 
