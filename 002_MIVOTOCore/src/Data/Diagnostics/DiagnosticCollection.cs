@@ -90,20 +90,20 @@ namespace MIVOTO.Core.Data.Diagnostics
       }
       foreach (var histFirstClock in cntrlData.Where(x => x.Key.Contains("Hist_First_Clock[")).Select(x => x))
       {
-        var idleTimer = Convert.ToUInt32(histFirstClock.Value.ValueAsString.Split('.')[0]);// UnsignedNum
-        diagCol[histFirstClock.Key.GetArrayIndex()].EcuHistFirstClock = DiagnosticCollection.ParseEcuTime(idleTimer);
+        var packedClock = Convert.ToUInt32(histFirstClock.Value.ValueAsString.Split('.')[0]);// UnsignedNum
+        diagCol[histFirstClock.Key.GetArrayIndex()].EcuHistFirstClock = DiagnosticCollection.ParseEcuTime(packedClock);
       }
       // "First_Clock[" is also a substring of "Hist_First_Clock[", so those keys are excluded here
       // to keep the history clock from overwriting the first clock.
       foreach (var firstClock in cntrlData.Where(x => x.Key.Contains("First_Clock[") && !x.Key.Contains("Hist_First_Clock[")).Select(x => x))
       {
-        var idleTimer = Convert.ToUInt32(firstClock.Value.ValueAsString.Split('.')[0]);// UnsignedNum
-        diagCol[firstClock.Key.GetArrayIndex()].EcuFirstClock=DiagnosticCollection.ParseEcuTime(idleTimer);
+        var packedClock = Convert.ToUInt32(firstClock.Value.ValueAsString.Split('.')[0]);// UnsignedNum
+        diagCol[firstClock.Key.GetArrayIndex()].EcuFirstClock=DiagnosticCollection.ParseEcuTime(packedClock);
       }
       foreach (var clock in cntrlData.Where(x => x.Key.Contains("Recent_Clock[")).Select(x => x))
       {
-        var idleTimer = Convert.ToUInt32(clock.Value.ValueAsString.Split('.')[0]);// UnsignedNum
-        diagCol[clock.Key.GetArrayIndex()].EcuRecentClock=DiagnosticCollection.ParseEcuTime(idleTimer);
+        var packedClock = Convert.ToUInt32(clock.Value.ValueAsString.Split('.')[0]);// UnsignedNum
+        diagCol[clock.Key.GetArrayIndex()].EcuRecentClock=DiagnosticCollection.ParseEcuTime(packedClock);
       }
       foreach (var recentDuration in cntrlData.Where(x => x.Key.IsDiagMatch("recentduration")).Select(x => x))
       {
