@@ -15,8 +15,7 @@ namespace MIVOTO.Core.Data.Legacy.Enums {
         LV_SRC_MAX = 152,
 
         /// <summary>
-        /// Source of a request for a firmware variable; no value is documented, so it takes the
-        /// first free one above LV_SRC_CSC.
+        /// Source of a request for a firmware variable, the first free value above LV_SRC_CSC.
         /// </summary>
         lv_source_FIRMWARE = 3
     }
