@@ -21,21 +21,20 @@ namespace MIVOTO.Core.Comm.Support
             // Default wait of 5000 ms, replaced by the message's own ReadTimeout for reflash
             // messages.
             int timeout = 5000;
-            var request = packet;
 
             // Overwrites the ids already on the caller's packet; SourceId is zero unless
             // SetSourceId was called.
-            request.SetSourceId(SourceId);
-            request.SetTargetId(TargetId);
+            packet.SetSourceId(SourceId);
+            packet.SetTargetId(TargetId);
             // Asks the layers to pass every received frame up, so raw byte replies can reach the
             // queue.
-            request.LayerShouldPassAllRxThrough = true;
+            packet.LayerShouldPassAllRxThrough = true;
 
             Log.Debug("Tx. Data");
 
-            Layer.Transmit(request);
+            Layer.Transmit(packet);
 
-            if (request.MessageBody is TTLStyleReflashMessage message)
+            if (packet.MessageBody is TTLStyleReflashMessage message)
             {
                 timeout = message.ReadTimeout;
             }
