@@ -106,12 +106,10 @@ namespace MIVOTO.Core.Data.Diagnostics
 		//!!---------------------------------------------------
 		public void WriteXml(XmlWriter writer)
 		{
-			var serializer = DiagnosticBaseSerializer;
-
 			foreach (var value in this)
 			{
 				// Each entry becomes its own DiagnosticBase element.
-				serializer.Serialize(writer, value);
+				DiagnosticBaseSerializer.Serialize(writer, value);
 			}
 		}
 
