@@ -37,7 +37,7 @@ namespace MIVOTO.Core.Data.MAP
 
             var pointerEx = MAPUtilities.GetSpaceForVarSection(compatSec.SectionName);
 
-            var dlSession = new MAPSession()
+            return new MAPSession()
             {
                 Command = MAPCommand.Read,
                 CompatibilitySection = compatSec,
@@ -46,8 +46,6 @@ namespace MIVOTO.Core.Data.MAP
                 IsSpacialAddress = true,
                 DataLength = 0
             };
-
-            return dlSession;
         }
 
         public static object GetReadSession(CompatibilityFile compat, string memorySection)
@@ -80,7 +78,7 @@ namespace MIVOTO.Core.Data.MAP
             }
             var pointerEx = MAPUtilities.GetSpaceForVarSection(compatibilitySection.SectionName);
 
-            var dlSession = new MAPSession()
+            return new MAPSession()
             {
                 Command = MAPCommand.Write,
                 CompatibilitySection = compatibilitySection,
@@ -90,8 +88,6 @@ namespace MIVOTO.Core.Data.MAP
                 DataLength = compatibilitySection.LengthOfData,
                 Data = writeData
             };
-
-            return dlSession;
         }
     }
 }
