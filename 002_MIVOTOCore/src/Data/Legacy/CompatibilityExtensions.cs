@@ -8,9 +8,9 @@ namespace MIVOTO.Core.Data.Legacy
     {
         public static List<lv_cmd_t> GetLabViewCommands(this CompatibilityFile cFile)
         {
-            return cFile.Sections.SelectMany(n => n.Variables, (n, j) => new {n, j})
-                .Where(b => b.j.VariableNameRaw.StartsWith("LV_"))
-                .Select(b => b.j.VariableNameRaw.ToLabVIEWCmdType()).ToList();
+            return cFile.Sections.SelectMany(n => n.Variables, (section, variable) => new {section, variable})
+                .Where(pair => pair.variable.VariableNameRaw.StartsWith("LV_"))
+                .Select(pair => pair.variable.VariableNameRaw.ToLabVIEWCmdType()).ToList();
         }
     }
 }
