@@ -54,16 +54,24 @@ namespace MIVOTO.Tests.App
         }
 
         /// <summary>
-        /// Lets the app work until the screen shows the text (15 s at most).
+        /// Lets the app work until the screen shows the text, or no longer shows it when gone is
+        /// set (15 s at most).
         /// </summary>
-        public string WaitFor(string text)
+        public string WaitFor(string text, bool gone = false)
         {
             var clock = Stopwatch.StartNew();
-            while (!Screen.Contains(text) && clock.Elapsed < TimeSpan.FromSeconds(15))
+            while (Screen.Contains(text) == gone && clock.Elapsed < TimeSpan.FromSeconds(15))
             {
                 Run("wait 200");
             }
-            Assert.Contains(text, Screen);
+            if (gone)
+            {
+                Assert.DoesNotContain(text, Screen);
+            }
+            else
+            {
+                Assert.Contains(text, Screen);
+            }
             return Screen;
         }
 

@@ -18,8 +18,8 @@ namespace MIVOTO.Tests.App
                 Assert.Contains("TextView txtTimeDetails \"15% Active. Started 10 hours ago.\"", screen);
                 Assert.Matches("Refreshed \\d+ seconds ago", app.WaitFor("seconds ago"));
 
-                Assert.Contains("Refreshed 0 second", app.Run("swipe main_content"));
-                Assert.Contains("04--01", app.Screen);
+                app.Run("swipe main_content");
+                Assert.Contains("04--01", app.WaitFor(" second ago"));
             }
         }
 

@@ -20,7 +20,8 @@ namespace MIVOTO.Tests.App
         private static string Download(App app, string vehicleId)
         {
             app.Run("click downloadHistory", "type histDataDLVehicleId " + vehicleId, "type histDataDLUser tech", "type histDataDLSiteLocation Depot", "menu cardDialogAccept");
-            return app.WaitFor("Button morebutton");
+            app.WaitFor("TextView fileCarrier \"" + vehicleId + "\"");
+            return app.WaitFor("ProgressBar fileUploadProgress", gone: true);
         }
 
         private static string[] Saved(App app)
@@ -91,8 +92,8 @@ namespace MIVOTO.Tests.App
                 app.Run("item recyclerView 0 morebutton", "menu action_delete");
                 Assert.Contains("\"SECOND\"", app.Run("dialog No"));
                 app.Run("item recyclerView 0 morebutton", "menu action_delete");
-                screen = app.Run("dialog Yes");
-                Assert.DoesNotContain("\"SECOND\"", screen);
+                app.Run("dialog Yes");
+                screen = app.WaitFor("\"SECOND\"", gone: true);
                 Assert.Contains("\"FIRST\"", screen);
 
                 app.Run("click deleteAllHistory", "dialog Yes");
